@@ -1,0 +1,7 @@
+namespace CSScriptEvaluatorApi
+{
+    public interface ICalc
+    {
+        int Sum(int a, int b);
+    }
+}
