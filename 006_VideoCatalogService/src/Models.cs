@@ -82,6 +82,37 @@ namespace VideoCatalogService
 
         [CoreWCF.OperationContract]
         string RecoverCatalog(string target_path);
+
+        /// <summary>
+        /// Background jobs: Start returns false while one of the same kind runs; clients poll the
+        /// status and may cancel.
+        /// </summary>
+        [CoreWCF.OperationContract]
+        bool StartBackup();
+
+        [CoreWCF.OperationContract]
+        BackupStatus GetBackupStatus();
+
+        [CoreWCF.OperationContract]
+        void CancelBackup();
+
+        [CoreWCF.OperationContract]
+        bool StartOptimize(bool indexes_only);
+
+        [CoreWCF.OperationContract]
+        BackupStatus GetOptimizeStatus();
+
+        [CoreWCF.OperationContract]
+        void CancelOptimize();
+
+        [CoreWCF.OperationContract]
+        bool StartRecover(string target_path);
+
+        [CoreWCF.OperationContract]
+        RecoverStatus GetRecoverStatus();
+
+        [CoreWCF.OperationContract]
+        void CancelRecover();
     }
 
     /// <summary>

@@ -640,6 +640,7 @@ namespace VideoCatalogService
                     if (!BackupSourceQuickCheck(out quickCheckErr))
                     {
                         diag.AppendLine($"[source_check] FAILED after {swQC.ElapsedMilliseconds}ms - {quickCheckErr}");
+                        m_LastBackupWarning = "Source integrity check failed: " + quickCheckErr;
                     }
                     else
                     {

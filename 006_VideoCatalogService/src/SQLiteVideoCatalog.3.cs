@@ -288,7 +288,7 @@ namespace VideoCatalogService
         DataSet dataSet = new DataSet();
         if (selected_thumbs != null && selected_thumbs.Length > 0)
         {
-          using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+          using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
           using (SqliteCommand cmd = Db.CreateCommand())
           {
             // There is one query per thumbnail, and results are appended in input order. Sorting
@@ -377,7 +377,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // get tag ref before deleting
@@ -413,7 +413,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // Both counts are only compared with zero, so DISTINCT in one and * in the other gives
@@ -453,7 +453,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // Only video links are removed. If any thumbnail still carries the tag, DeleteVideoTag
@@ -475,7 +475,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // Only the links are removed, and the Tags row stays even when nothing uses it any more.
@@ -495,7 +495,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // Only the links are removed, and the Tags row is kept.
@@ -517,7 +517,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // Only thumbnail links are removed. If any video still carries the tag, DeleteVideoTag
@@ -542,7 +542,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // get tag ref before deleting
@@ -575,7 +575,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           string mod_val = SQLiteVideoCatalog.EscapeQuotes(value);
@@ -609,7 +609,7 @@ namespace VideoCatalogService
 
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
 
@@ -703,7 +703,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
 
@@ -743,7 +743,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           string mod_val = SQLiteVideoCatalog.EscapeQuotes(value);
@@ -771,7 +771,7 @@ namespace VideoCatalogService
       Collection<CoverImage> list = new Collection<CoverImage>();
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand command = Db.CreateCommand())
         {
           command.CommandText = "SELECT VideoFileID, FrontCoverID, BackCoverID FROM CoverImages";
@@ -809,7 +809,7 @@ namespace VideoCatalogService
 
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // NOCASE makes ordering ignore letter case, so "abc" and "Abc" sort together.
@@ -887,7 +887,7 @@ namespace VideoCatalogService
 
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           SqliteDataAdapter dataAdapter = new SqliteDataAdapter(cmd);
@@ -925,7 +925,7 @@ namespace VideoCatalogService
 
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           SqliteDataAdapter dataAdapter = new SqliteDataAdapter(cmd);
@@ -984,7 +984,7 @@ namespace VideoCatalogService
       List<TagInstance> list = new List<TagInstance>();
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           SqliteDataAdapter dataAdapter = new SqliteDataAdapter(cmd);
@@ -1047,7 +1047,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           string mod_val = SQLiteVideoCatalog.EscapeQuotes(value);
@@ -1077,7 +1077,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           cmd.CommandText = "SELECT * FROM Actor WHERE ID = '" + actor_id.ToString() + "'";
@@ -1153,7 +1153,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           //<summary>don't delete if in use by any actors</summary>
@@ -1180,7 +1180,7 @@ namespace VideoCatalogService
       m_LastError = "";
       try
       {
-        using (VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
+        using (global::VideoCatalogService.SQLiteVideoCatalog.DbScope _ = this.BeginDbScope())
         using (SqliteCommand cmd = Db.CreateCommand())
         {
           // Every call inserts a new link row.

@@ -24,6 +24,8 @@ namespace VideoCatalogService
         /// callers must inspect the result instead of testing for success.
         /// </summary>
         string RecoverCatalog(string target_path);
+        /// <summary>Recovery as a job: cancellable, with status snapshots; null on failure.</summary>
+        string RecoverCatalog(string target_path, CancellationToken token, Action<RecoverStatus> progress);
         void ChangePassword(string new_password);
         void Disconnect();
         string GetServerVersion();
@@ -171,9 +173,9 @@ namespace VideoCatalogService
         /// </summary>
         byte[] GetActorFaceEmbedding(long actorId);
         // Returns actor_id, embedding bytes and source type
-        (long actorId, byte[] embedding, string sourceType)[] GetAllActorEmbeddings();
+        (long ActorID, byte[] Embedding, string SourceType)[] GetAllActorEmbeddings();
         // Paginated version - loads a page of embeddings at a time
-        (long actorId, byte[] embedding, string sourceType)[] GetActorEmbeddingsPage(int skip, int take);
+        (long ActorID, byte[] Embedding, string SourceType)[] GetActorEmbeddingsPage(int skip, int take);
         void DeleteActorFaceEmbedding(long actorId);
 
         // VideoFaceDetection for detected faces in video thumbnails
@@ -182,7 +184,7 @@ namespace VideoCatalogService
 
         // Scene classification for video thumbnails
         void SaveSceneClassification(long thumbnailId, string label, double confidence, string modelName, string classificationType, string boundingBox = null);
-        (long id, string label, double confidence, string modelName, string classificationType)[] GetSceneClassifications(long thumbnailId);
+        (long ID, string Label, double Confidence, string? ClassificationType, string? BoundingBox)[] GetSceneClassifications(long thumbnailId);
         /// <summary>
         /// Statistics are keyed by vocabulary hash, so a change in the enabled vocabulary starts
         /// fresh statistics.
@@ -191,7 +193,7 @@ namespace VideoCatalogService
         void SaveTagStatistics(string modelName, string vocabularyHash, int tagCount, int frameCount, byte[] stats);
 
         // Bulk query for smart bins: all classifications for a video (across all its thumbnails)
-        (long thumbnailId, string label, double confidence)[] GetSceneClassificationsForVideo(long videoId);
+        (long ThumbnailID, string Label, double Confidence)[] GetSceneClassificationsForVideo(long videoId);
         void DeleteSceneClassifications(long thumbnailId);
         void DeleteSceneClassificationsForVideo(long videoId);
 
@@ -207,13 +209,13 @@ namespace VideoCatalogService
 
         // Trained / user-defined tags (embedding-exemplar classifier)
         long CreateTrainedTag(string name, string parentLabel, string modelId);
-        (long id, string name, string parentLabel, bool enabled, double? cosineThreshold, double? marginThreshold, string modelId, int exampleCount)[] GetTrainedTags();
+        (long TrainedTagID, string Name, string? ParentLabel, bool Enabled, double? CosineThreshold, double? MarginThreshold, string? ModelID, int NumSamples)[] GetTrainedTags();
         void UpdateTrainedTag(long trainedTagId, string name, string parentLabel, bool enabled, double? cosineThreshold, double? marginThreshold);
         /// <summary>
         /// sourceThumbnailId may be null here, yet the examples read back carry a non-null long.
         /// </summary>
         long AddTrainedTagExample(long trainedTagId, byte[] embedding, long? sourceThumbnailId, string sourceRect, string sourceDescription);
-        (long id, byte[] embedding, long sourceThumbnailId, string sourceRect, string sourceDescription)[] GetTrainedTagExamples(long trainedTagId);
+        (long ID, byte[] Embedding, long SourceThumbnailID, string? SourceRect, string? SourceDescription)[] GetTrainedTagExamples(long trainedTagId);
         void DeleteTrainedTagExample(long exampleId);
         void DeleteTrainedTag(long trainedTagId);
 
@@ -324,6 +326,9 @@ namespace VideoCatalogService
         /// Compare VerifyBackupIntegrity before trusting the copy.
         /// </summary>
         bool Backup(string target_path);
+        bool Backup(string target_path, CancellationToken token, Action<string, int, int> progress);
+        string GetLastBackupWarning();
+        bool Vacuum(bool indexes_only, CancellationToken token, Action<string, int, int> progress);
 
         /// <summary>
         /// Verify a backup SQLite file is readable and not obviously corrupt. On failure,

@@ -377,6 +377,51 @@ namespace VideoCatalogService
             }
         }
 
+        // The jobs lock the catalog themselves while they run, so starting one takes no lock here.
+        public bool StartBackup()
+        {
+            string connectedPath = VideoCatalogInstanceManager.CatalogFilePath;
+            if( String.IsNullOrEmpty(connectedPath) )
+            {
+                LogString("No database connected");
+                throw new FaultException("No database connected");
+            }
+            return BackupJob.Start(m_VideoCatalog, connectedPath + ".bak");
+        }
+
+        public BackupStatus GetBackupStatus() { return BackupJob.Status(); }
+
+        public void CancelBackup() { BackupJob.Cancel(); }
+
+        public bool StartOptimize( bool indexes_only)
+        {
+            if( String.IsNullOrEmpty(VideoCatalogInstanceManager.CatalogFilePath) )
+            {
+                LogString("No database connected");
+                throw new FaultException("No database connected");
+            }
+            return OptimizeJob.Start(m_VideoCatalog, indexes_only);
+        }
+
+        public BackupStatus GetOptimizeStatus() { return OptimizeJob.Status(); }
+
+        public void CancelOptimize() { OptimizeJob.Cancel(); }
+
+        public bool StartRecover( string target_path)
+        {
+            if( String.IsNullOrEmpty(VideoCatalogInstanceManager.CatalogFilePath) )
+            {
+                LogString("No database connected");
+                throw new FaultException("No database connected");
+            }
+            LogString("StartRecover target=" + target_path);
+            return RecoverJob.Start(m_VideoCatalog, target_path);
+        }
+
+        public RecoverStatus GetRecoverStatus() { return RecoverJob.Status(); }
+
+        public void CancelRecover() { RecoverJob.Cancel(); }
+
         public string Restore( string path)
         {
             lock( m_VideoCatalog )

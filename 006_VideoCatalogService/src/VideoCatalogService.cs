@@ -1630,10 +1630,10 @@ namespace VideoCatalogService
                 {
                     ID = r.ID,
                     ThumbnailID = thumbnailId,
-                    Label = r.label,
-                    Confidence = r.confidence,
-                    ClassificationType = r.cType,
-                    BoundingBox = r.bbox
+                    Label = r.Label,
+                    Confidence = r.Confidence,
+                    ClassificationType = r.ClassificationType,
+                    BoundingBox = r.BoundingBox
                 }).ToArray();
             }
             catch (Exception ex)
@@ -1653,9 +1653,9 @@ namespace VideoCatalogService
                 var rows = m_VideoCatalog.GetSceneClassificationsForVideo(videoId);
                 ret = rows.Select(r => new SceneClassificationEntryDTO
                 {
-                    ThumbnailID = r.thumbId,
-                    Label = r.label,
-                    Confidence = r.confidence
+                    ThumbnailID = r.ThumbnailID,
+                    Label = r.Label,
+                    Confidence = r.Confidence
                 }).ToArray();
             }
             catch (Exception ex)
@@ -1723,14 +1723,14 @@ namespace VideoCatalogService
                 var rows = m_VideoCatalog.GetTrainedTags();
                 return rows.Select(t => new TrainedTagDTO
                 {
-                    ID = t.Id,
+                    ID = t.TrainedTagID,
                     Name = t.Name,
                     ParentLabel = t.ParentLabel,
                     Enabled = t.Enabled,
                     CosineThreshold = t.CosineThreshold ?? -1,
                     MarginThreshold = t.MarginThreshold ?? -1,
-                    ModelId = t.ModelId,
-                    ExampleCount = t.ExampleCount
+                    ModelId = t.ModelID,
+                    ExampleCount = t.NumSamples
                 }).ToArray();
             }
             catch (Exception ex)
@@ -1786,10 +1786,10 @@ namespace VideoCatalogService
                 var rows = m_VideoCatalog.GetTrainedTagExamples(trainedTagId);
                 return rows.Select(e => new TrainedTagExampleDTO
                 {
-                    ID = e.Id,
+                    ID = e.ID,
                     TrainedTagID = trainedTagId,
                     Embedding = e.Embedding,
-                    SourceThumbnailID = e.SourceThumbnailId,
+                    SourceThumbnailID = e.SourceThumbnailID,
                     SourceRect = e.SourceRect,
                     SourceDescription = e.SourceDescription
                 }).ToArray();

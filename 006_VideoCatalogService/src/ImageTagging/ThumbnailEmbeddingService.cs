@@ -67,7 +67,7 @@ public sealed class ThumbnailEmbeddingService : IDisposable
                 // Encoder compartido por proceso (SiglipEncoderRegistry); el pool
                 // vive ahi.
                 _encoderLease = SiglipEncoderRegistry.Acquire(
-                    modelFile, imageSize: imgSize, poolSize: poolSize > 0 ? poolSize : 1);
+                    modelFile, inputSize: imgSize, poolSize: poolSize > 0 ? poolSize : 1);
                 _encoder = _encoderLease.Encoder;
                 _isInitialized = true;
                 return true;

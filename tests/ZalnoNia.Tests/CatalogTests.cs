@@ -1,0 +1,58 @@
+using VideoCatalogService;
+using Xunit;
+
+namespace ZalnoNia.Tests;
+
+public class CatalogTests
+{
+    static string NewCatalogPath() =>
+        Path.Combine(Directory.CreateTempSubdirectory("fvc-cat").FullName, "catalog.vcat");
+
+    [Fact]
+    public void NewCatalogGetsSchemaAndAdminUser()
+    {
+        var catalog = new SQLiteVideoCatalog();
+        Assert.True(catalog.Connect(NewCatalogPath(), ""), catalog.GetLastError());
+        Assert.Equal(ConnectionStatus.CONNECTED, catalog.GetConnectionStatus());
+
+        var login = catalog.AuthenticateUser("admin", "admin");
+        Assert.True(login.Success, login.ErrorMessage);
+        Assert.Equal(UserRole.Admin, login.Role);
+        Assert.False(catalog.AuthenticateUser("admin", "wrong").Success);
+        catalog.Disconnect();
+    }
+
+    [Fact]
+    public void AddedVideoIsFoundBySearch()
+    {
+        var catalog = new SQLiteVideoCatalog();
+        Assert.True(catalog.Connect(NewCatalogPath(), ""));
+        long id = catalog.AddVideo("/videos/holiday beach.mp4", "Holiday at the beach", 12.5, "sand and sea", 0, 3, "", null, 1000, "", null);
+        Assert.True(id > 0, catalog.GetLastError());
+        catalog.AddVideo("/videos/office.mp4", "Office party", 8, "", 0, 1, "", null, 500, "", null);
+
+        var found = catalog.SearchVideosFromString("beach");
+        Assert.Equal(new[] { id }, found.Select(v => v.ID));
+        Assert.Equal("Holiday at the beach", found[0].Title);
+        catalog.Disconnect();
+    }
+
+    [Fact]
+    public void CatalogWithPasswordDoesNotOpenWithoutIt()
+    {
+        string path = NewCatalogPath();
+        var catalog = new SQLiteVideoCatalog();
+        Assert.True(catalog.Connect(path, "s3cret"));
+        catalog.AddVideo("/videos/a.mp4", "Secret video", 1, "", 0, 0, "", null, 1, "", null);
+        catalog.Disconnect();
+
+        var noKey = new SQLiteVideoCatalog();
+        Assert.False(noKey.Connect(path, ""));
+        Assert.Equal(ConnectionStatus.ERROR_PASSWORD_WRONG, noKey.GetConnectionStatus());
+
+        var withKey = new SQLiteVideoCatalog();
+        Assert.True(withKey.Connect(path, "s3cret"), withKey.GetLastError());
+        Assert.Single(withKey.SearchVideosFromString("Secret"));
+        withKey.Disconnect();
+    }
+}
