@@ -260,7 +260,13 @@ namespace VideoCatalogService
                 // Without a readable minimum, reading starts where the catalog's ids start.
                 long from = minRowid != long.MinValue ? minRowid : 0, damageStart = 0, step = 1;
                 int resumes = 0, noProgress = 0;
-                bool inDamage = false;
+                bool inDamage = false, outOfOrder = false;
+                void EndDamage(long upTo)
+                {
+                    r.LostUpTo = upTo;
+                    status.RowsInLostAreas += upTo - damageStart + 1;
+                    inDamage = false;
+                }
                 while (true)
                 {
                     try
@@ -272,13 +278,10 @@ namespace VideoCatalogService
                             {
                                 token.ThrowIfCancellationRequested();
                                 long rowid = rdr.GetInt64(0);
-                                if (inDamage)
-                                {
-                                    // The area ends where this read started: rows in it are lost.
-                                    r.LostUpTo = from - 1;
-                                    status.RowsInLostAreas += from - damageStart;
-                                    inDamage = false;
-                                }
+                                // Keys out of order come from a damaged page.
+                                if (rowid < from) { outOfOrder = true; break; }
+                                // A damaged area ends where this read started: rows in it are lost.
+                                if (inDamage) EndDamage(from - 1);
                                 for (int i = 0; i <= cols.Count; i++) ins.Parameters[i].Value = rdr.GetValue(i);
                                 try
                                 {
@@ -300,62 +303,62 @@ namespace VideoCatalogService
                                 publish(false);
                             }
                         }
-                        break;
+                        // A read that ends before the table's last row passed a damaged page
+                        // without an error.
+                        if (!outOfOrder && (maxRowid == long.MaxValue || from > maxRowid)) break;
                     }
-                    catch (SqliteException ex) when (ex.SqliteErrorCode != 13)
+                    catch (SqliteException ex) when (ex.SqliteErrorCode != 13) { /* read error: resumed below */ }
+
+                    outOfOrder = false;
+                    if (++resumes > COPY_MAX_RESUMES) { r.Failed = true; break; }
+                    long? next = null;
+                    try
                     {
-                        if (++resumes > COPY_MAX_RESUMES) { r.Failed = true; break; }
-                        long? next = null;
-                        try
-                        {
-                            probeFrom.Value = from;
-                            object o = probe.ExecuteScalar();
-                            if (o != null && o != DBNull.Value) next = Convert.ToInt64(o, CultureInfo.InvariantCulture);
-                        }
-                        catch (SqliteException) { /* the tree itself is damaged here */ }
+                        probeFrom.Value = from;
+                        object o = probe.ExecuteScalar();
+                        if (o != null && o != DBNull.Value) next = Convert.ToInt64(o, CultureInfo.InvariantCulture);
+                        // A key outside the range comes from a damaged page, not from a row.
+                        if (next < from || next > maxRowid) next = null;
                         if (next != null)
                         {
-                            // The row's key is readable but its data is not; a damaged area
-                            // before it ends where this read started.
-                            if (inDamage)
-                            {
-                                r.LostUpTo = from - 1;
-                                status.RowsInLostAreas += from - damageStart;
-                                inDamage = false;
-                            }
-                            noProgress = 0;
-                            r.Unreadable++;
-                            status.RowsUnreadable++;
-                            if (next == long.MaxValue) break;
-                            from = next.Value + 1;
-                            continue;
-                        }
-                        if (!inDamage)
-                        {
-                            inDamage = true;
-                            damageStart = from;
-                            step = 1;
-                            r.DamagedAreas++;
-                            status.DamagedAreas++;
-                        }
-                        else step = Math.Min(step * 2, COPY_MAX_SKIP);
-                        if (++noProgress > COPY_MAX_NO_PROGRESS_RESUMES || from > long.MaxValue - step) { r.Failed = true; break; }
-                        from += step;
-                        if (from > maxRowid)
-                        {
-                            // Past the table's last row: the area runs to the end.
-                            r.LostUpTo = maxRowid;
-                            status.RowsInLostAreas += maxRowid - damageStart + 1;
-                            inDamage = false;
-                            break;
+                            // A key whose row reads fine when looked up by itself also came from
+                            // a damaged page.
+                            selFrom.Value = next.Value;
+                            using (SqliteDataReader rdr = sel.ExecuteReader())
+                                if (rdr.Read() && rdr.GetInt64(0) == next)
+                                {
+                                    for (int i = 0; i <= cols.Count; i++) rdr.GetValue(i);
+                                    next = null;
+                                }
                         }
                     }
+                    catch (SqliteException) { /* the tree itself is damaged here, or the row is unreadable */ }
+                    if (next != null)
+                    {
+                        // The row's key is readable but its data is not.
+                        if (inDamage) EndDamage(from - 1);
+                        noProgress = 0;
+                        r.Unreadable++;
+                        status.RowsUnreadable++;
+                        if (next == long.MaxValue) break;
+                        from = next.Value + 1;
+                        continue;
+                    }
+                    if (!inDamage)
+                    {
+                        inDamage = true;
+                        damageStart = from;
+                        step = 1;
+                        r.DamagedAreas++;
+                        status.DamagedAreas++;
+                    }
+                    else step = Math.Min(step * 2, COPY_MAX_SKIP);
+                    if (++noProgress > COPY_MAX_NO_PROGRESS_RESUMES || from > long.MaxValue - step) { r.Failed = true; break; }
+                    from += step;
+                    // Past the table's last row: the area runs to the end.
+                    if (from > maxRowid) { EndDamage(maxRowid); break; }
                 }
-                if (inDamage)
-                {
-                    r.LostUpTo = maxRowid != long.MaxValue ? maxRowid : from - 1;
-                    status.RowsInLostAreas += r.LostUpTo - damageStart + 1;
-                }
+                if (inDamage) EndDamage(maxRowid != long.MaxValue ? maxRowid : from - 1);
                 tx.Commit();
             }
             return r;

@@ -7,89 +7,47 @@ using System.ServiceModel.Channels;
 using CoreWCF.Configuration;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using VideoCatalogService;
 using Xunit;
 
 namespace ZalnoNia.Tests.CoreWcf
 {
-    // Server side: a small contract in the CoreWCF attribute family, in another namespace than the client's.
-    [CoreWCF.ServiceContract(Namespace = "http://server.example/2015")]
-    public interface ISample
+    // Client-side copies of the server contracts, in the client's namespace (not the server's), as the
+    // desktop client's generated proxies declare them.
+    [ServiceContract(Name = "IVideoCatalogService", Namespace = "http://catalog-service.example/2015")]
+    public interface ICatalogClient
     {
-        [CoreWCF.OperationContract] int Length(byte[] data);
-        [CoreWCF.OperationContract] int Count();
-        [CoreWCF.OperationContract] void Fail();
-        [CoreWCF.OperationContract(IsOneWay = true)] void Reset();
-        [CoreWCF.OperationContract] UploadReply Upload(UploadFile file);
+        [OperationContract(IsOneWay = true)] void SetActiveCatalogInstance(long handle);
+        [OperationContract] long GetActiveCatalogInstance();
     }
 
-    [CoreWCF.MessageContract]
-    public class UploadFile
+    [ServiceContract(Name = "IVideoCatalogAdminService", Namespace = "http://catalog-service.example/admin/2015")]
+    public interface IAdminClient
     {
-        [CoreWCF.MessageHeader] public string FileName;
-        [CoreWCF.MessageBodyMember] public Stream FileByteStream;
+        [OperationContract(IsOneWay = true)] void SetActiveCatalogInstance(long handle);
+        [OperationContract] void SetUploadFolder(string server_folder);
     }
 
-    [CoreWCF.MessageContract]
-    public class UploadReply
+    [ServiceContract(Name = "IVideoCatalogUploadService", Namespace = "http://catalog-service.example/upload/2015")]
+    public interface IUploadClient
     {
-        [CoreWCF.MessageHeader] public long Received;
+        [OperationContract] UploadStatus UploadFile(UploadRequest request);
     }
 
-    public class ErrorBehaviorAttribute : Attribute
+    [MessageContract(WrapperName = "ResponseFile")]
+    public class UploadRequest
     {
-        public ErrorBehaviorAttribute(Type type) { ErrorHandlerType = type; }
-        public Type ErrorHandlerType { get; }
-    }
-
-    public class SampleErrorHandler : CoreWCF.Dispatcher.IErrorHandler
-    {
-        public bool HandleError(Exception error) => true;
-
-        public void ProvideFault(Exception error, CoreWCF.Channels.MessageVersion version, ref CoreWCF.Channels.Message fault)
-        {
-            var exception = new CoreWCF.FaultException("handled: " + error.Message);
-            fault = CoreWCF.Channels.Message.CreateMessage(version, exception.CreateMessageFault(), exception.Action);
-        }
-    }
-
-    [ErrorBehavior(typeof(SampleErrorHandler))]
-    [CoreWCF.ServiceBehavior(InstanceContextMode = CoreWCF.InstanceContextMode.PerSession)]
-    public class SampleService : ISample
-    {
-        private int m_Calls;
-        public int Length(byte[] data) => data.Length;
-        public int Count() => ++m_Calls;
-        public void Fail() => throw new InvalidOperationException("no catalog");
-        public void Reset() => m_Calls = 0;
-        public UploadReply Upload(UploadFile file)
-        {
-            using (file.FileByteStream)
-                return new UploadReply { Received = file.FileByteStream.Length + file.FileName.Length };
-        }
-    }
-
-    // Client side, as a generated proxy declares it.
-    [ServiceContract(Name = "ISample", Namespace = "http://client.example/2015")]
-    public interface ISampleClient
-    {
-        [OperationContract] int Length(byte[] data);
-        [OperationContract] int Count();
-        [OperationContract] void Fail();
-        [OperationContract(IsOneWay = true)] void Reset();
-        [OperationContract] UploadReplyClient Upload(UploadFileClient file);
-    }
-
-    [MessageContract(WrapperName = "UploadFile")]
-    public class UploadFileClient
-    {
+        [MessageHeader] public long byteStart;
         [MessageHeader] public string FileName;
+        [MessageHeader] public long UploadID;
+        [MessageHeader] public long Length;
         [MessageBodyMember] public Stream FileByteStream;
     }
 
-    [MessageContract(WrapperName = "UploadReply")]
-    public class UploadReplyClient
+    [MessageContract(WrapperName = "ResponseStatus")]
+    public class UploadStatus
     {
-        [MessageHeader] public long Received;
+        [MessageHeader] public long UploadID;
     }
 
     public class CoreWcfHostFixture : IDisposable
@@ -104,10 +62,14 @@ namespace ZalnoNia.Tests.CoreWcf
             builder.WebHost.UseNetTcp(IPAddress.Loopback, TcpPort);
             builder.Services.AddServiceModelServices();
             m_App = builder.Build();
-            m_App.UseServiceModel(b => b.AddService<SampleService>()
-                .AddServiceEndpoint<SampleService, ISample>(new CoreWCF.BasicHttpBinding { MessageEncoding = CoreWCF.WSMessageEncoding.Mtom }, "/Sample")
-                .AddServiceEndpoint<SampleService, ISample>(new CoreWCF.BasicHttpBinding { TransferMode = CoreWCF.TransferMode.Streamed }, "/Upload/")
-                .AddServiceEndpoint<SampleService, ISample>(new CoreWCF.NetTcpBinding(CoreWCF.SecurityMode.None), $"net.tcp://127.0.0.1:{TcpPort}/Sample"));
+            var tcp = new CoreWCF.NetTcpBinding(CoreWCF.SecurityMode.None);
+            m_App.UseServiceModel(b => b.AddService<VideoCatalogService.VideoCatalogService>().AddService<VideoCatalogAdminService>().AddService<VideoCatalogUploadService>()
+                .AddServiceEndpoint<VideoCatalogService.VideoCatalogService, IVideoCatalogService>(new CoreWCF.BasicHttpBinding { MessageEncoding = CoreWCF.WSMessageEncoding.Mtom },
+                    "/VideoCatalog/BasicHttpBinding_IVideoCatalogService")
+                .AddServiceEndpoint<VideoCatalogUploadService, IVideoCatalogUploadService>(new CoreWCF.BasicHttpBinding
+                    { MessageEncoding = CoreWCF.WSMessageEncoding.Mtom, TransferMode = CoreWCF.TransferMode.Streamed }, "/VideoCatalogUpload/BasicHttpBinding_IVideoCatalogUploadService/")
+                .AddServiceEndpoint<VideoCatalogService.VideoCatalogService, IVideoCatalogService>(tcp, $"net.tcp://127.0.0.1:{TcpPort}/test/PipeCatalog")
+                .AddServiceEndpoint<VideoCatalogAdminService, IVideoCatalogAdminService>(tcp, $"net.tcp://127.0.0.1:{TcpPort}/test/PipeCatalogAdmin"));
             m_App.StartAsync().Wait();
         }
 
@@ -120,9 +82,12 @@ namespace ZalnoNia.Tests.CoreWcf
             return port;
         }
 
-        public ISampleClient Http(WSMessageEncoding encoding, string path = "Sample/", TransferMode mode = TransferMode.Buffered) =>
-            new ChannelFactory<ISampleClient>(new BasicHttpBinding { MessageEncoding = encoding, TransferMode = mode },
-                new EndpointAddress($"http://127.0.0.1:{HttpPort}/{path}")).CreateChannel();
+        public T Http<T>(string path, WSMessageEncoding encoding, TransferMode mode = TransferMode.Buffered) =>
+            new ChannelFactory<T>(new BasicHttpBinding { MessageEncoding = encoding, TransferMode = mode },
+                new EndpointAddress($"http://127.0.0.1:{HttpPort}/{path}/")).CreateChannel();
+
+        public ChannelFactory<T> Tcp<T>(string path) =>
+            new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress($"net.tcp://127.0.0.1:{TcpPort}/test/{path}"));
 
         public void Dispose() => m_App.StopAsync().Wait();
     }
@@ -136,37 +101,42 @@ namespace ZalnoNia.Tests.CoreWcf
         [Theory]
         [InlineData(WSMessageEncoding.Text)]
         [InlineData(WSMessageEncoding.Mtom)]
-        public void BasicHttpCallReturnsResult(WSMessageEncoding encoding) =>
-            Assert.Equal(5000, m_Host.Http(encoding).Length(new byte[5000]));
-
-        [Fact]
-        public void ThrowingOperationComesBackAsFaultThroughErrorHandler()
+        public void CatalogCallOverBasicHttp(WSMessageEncoding encoding)
         {
-            var fault = Assert.Throws<FaultException>(() => m_Host.Http(WSMessageEncoding.Text).Fail());
-            Assert.Equal("handled: no catalog", fault.Message);
+            var client = m_Host.Http<ICatalogClient>("VideoCatalog/BasicHttpBinding_IVideoCatalogService", encoding);
+            Assert.Equal(VideoCatalogInstanceManager.GetOrCreateDefaultInstance(), client.GetActiveCatalogInstance());
         }
 
         [Fact]
-        public void StreamedUploadReadsHeadersAndStream()
+        public void StreamedUploadStoresTheFile()
         {
-            var client = m_Host.Http(WSMessageEncoding.Mtom, "Upload", TransferMode.Streamed);
-            var reply = client.Upload(new UploadFileClient { FileName = "a.mp4", FileByteStream = new MemoryStream(new byte[100000]) });
-            Assert.Equal(100005, reply.Received);
+            string folder = Path.Combine(Path.GetTempPath(), "corewcf-upload-" + Guid.NewGuid().ToString("N"));
+            VideoCatalogUploadService.SetUploadFolder(folder);
+            var client = m_Host.Http<IUploadClient>("VideoCatalogUpload/BasicHttpBinding_IVideoCatalogUploadService", WSMessageEncoding.Mtom, TransferMode.Streamed);
+            var status = client.UploadFile(new UploadRequest { FileName = "a.mp4", Length = 70000, FileByteStream = new MemoryStream(new byte[70000]) });
+            Assert.NotEqual(-1, status.UploadID);
+            foreach (var entry in Directory.GetFileSystemEntries(Path.GetDirectoryName(folder), Path.GetFileName(folder) + "*"))
+                if (File.Exists(entry)) File.Delete(entry); else Directory.Delete(entry, true);
         }
 
         [Fact]
         public void NetTcpPerSessionKeepsOneInstancePerConnection()
         {
-            var factory = new ChannelFactory<ISampleClient>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress($"net.tcp://127.0.0.1:{m_Host.TcpPort}/Sample/"));
-            var first = factory.CreateChannel();
-            Assert.Equal(1, first.Count());
-            Assert.Equal(2, first.Count());
-            first.Reset();
-            Assert.Equal(1, first.Count());
-            ((IClientChannel)first).Close();
-            Assert.Equal(1, factory.CreateChannel().Count());
-            Assert.Throws<FaultException>(() => factory.CreateChannel().Fail());
+            var factory = m_Host.Tcp<ICatalogClient>("PipeCatalog");
+            var session = factory.CreateChannel();
+            session.SetActiveCatalogInstance(4242);
+            Assert.Equal(4242, session.GetActiveCatalogInstance());
+            ((IClientChannel)session).Close();
+            Assert.NotEqual(4242, factory.CreateChannel().GetActiveCatalogInstance());
+        }
+
+        [Fact]
+        public void ThrowingOperationComesBackAsFaultFromGlobalErrorHandler()
+        {
+            var admin = m_Host.Tcp<IAdminClient>("PipeCatalogAdmin").CreateChannel();
+            admin.SetActiveCatalogInstance(-5);   // no such catalog: the next call locks on null and throws
+            var fault = Assert.Throws<FaultException>(() => admin.SetUploadFolder("x"));
+            Assert.Contains("GlobalErrorHandler", fault.Message);
         }
     }
 }

@@ -78,19 +78,24 @@ namespace ZalnoNia.Tests
             Assert.Equal("1.00", m_Client.GetVersion());
         }
 
-        [Fact]
-        public void TranscribeWav_MissingModel_ReturnsEmptyAndQueuesError()
+        // A missing model is refused before Whisper is asked; an unreadable one fails inside Whisper.net's
+        // native loader. Either way the call returns no segments and leaves the reason in the update queue.
+        [Theory]
+        [InlineData(false, "Whisper model file not found: ")]
+        [InlineData(true, "Transcription error: ")]
+        public void TranscribeWav_BadModel_ReturnsEmptyAndQueuesError(bool modelExists, string expected)
         {
             string wav = Path.GetTempFileName();
             File.WriteAllBytes(wav, new byte[1044]);
             string model = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "-ggml-base.en.bin");
+            if (modelExists) File.WriteAllBytes(model, new byte[4096]);
             try
             {
                 Assert.Empty(m_Client.TranscribeWav(wav, model, "auto"));
                 var error = Assert.Single(m_Client.GetUpdates(), u => u.Type == TranscriptionUpdateTypeDto.Error);
-                Assert.Equal("Whisper model file not found: " + model, error.ErrorMessage);
+                Assert.StartsWith(expected, error.ErrorMessage);
             }
-            finally { File.Delete(wav); }
+            finally { File.Delete(wav); File.Delete(model); }
         }
     }
 }

@@ -83,9 +83,9 @@ namespace Host.Controllers
                 // result becomes an empty array below.
                 var dtos = results?.Select(t => new VideoSceneClassificationDTO
                 {
-                    ThumbnailID = t.thumbnailID,
-                    Label      = t.label,
-                    Confidence = t.confidence
+                    ThumbnailID = t.ThumbnailID,
+                    Label      = t.Label,
+                    Confidence = t.Confidence
                 }).ToArray();
 
                 return Ok(ApiResponse<VideoSceneClassificationDTO[]>.Ok(dtos ?? Array.Empty<VideoSceneClassificationDTO>()));

@@ -23,6 +23,7 @@ namespace Host.Services
     {
         private const string IMGCAP_PORT = "8739";
         private const string SERVICE_GUID = "9E8AB5FE-5DA4-44A4-94C8-9FD9E63672A2";
+        private static readonly string ImgCapHostExe = OperatingSystem.IsWindows() ? "ImgCapHost.exe" : "ImgCapHost";
         
         private Process? _imgCapProcess;
         private IVideoIndexer? _indexerClient;
@@ -81,7 +82,7 @@ namespace Host.Services
         /// Returns true if video indexing is available (ImgCapHost.exe found)
         /// </summary>
         public bool IsIndexingAvailable => !string.IsNullOrEmpty(_installPath) && 
-            File.Exists(Path.Combine(_installPath, "ImgCapHost.exe"));
+            File.Exists(Path.Combine(_installPath, ImgCapHostExe));
 
         public VideoIndexingService(ServerConfiguration? config = null)
         {
@@ -94,7 +95,7 @@ namespace Host.Services
         /// <summary>
         /// Find the fvc install path where ImgCapHost.exe exists
         /// </summary>
-        private string FindInstallPath()
+        public static string FindInstallPath()
         {
             // Check common locations
             var candidates = new[]
@@ -109,7 +110,7 @@ namespace Host.Services
             // installed copies.
             foreach (var path in candidates)
             {
-                var imgCapPath = Path.Combine(path, "ImgCapHost.exe");
+                var imgCapPath = Path.Combine(path, ImgCapHostExe);
                 if (File.Exists(imgCapPath))
                 {
                     return path;
@@ -131,7 +132,7 @@ namespace Host.Services
 
                 try
                 {
-                    var imgCapPath = Path.Combine(_installPath, "ImgCapHost.exe");
+                    var imgCapPath = Path.Combine(_installPath, ImgCapHostExe);
                     if (!File.Exists(imgCapPath))
                     {
                         Log($"ImgCapHost.exe not found at {imgCapPath}. Video indexing will not be available.");
@@ -966,7 +967,7 @@ namespace Host.Services
                     // Found a matching actor with good confidence
                     catalog.AddActorToVideo(videoId, match.Value.actorId);
                     taggedActors.Add(match.Value.actorId);
-                    Log($"[FaceRecognition] Auto-tagged actor {match.Value.actorId} with confidence {match.Value.confidence:P0}");
+                    Log($"[FaceRecognition] Auto-tagged actor {match.Value.actorId} with confidence {match.Value.similarity:P0}");
 
                     // Record detection record
                     catalog.AddVideoFaceDetection(
@@ -975,7 +976,7 @@ namespace Host.Services
                         face.GetBoundingBoxJson(),
                         null,
                         match.Value.actorId,
-                        match.Value.confidence);
+                        match.Value.similarity);
                 }
 
                 // faceIndex counts every detected face, matched or not, so stored indexes keep the

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using System.IO;
 
-using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Host
 {

@@ -122,7 +122,7 @@ namespace VideoCatalogService.TrainedTags
 
         /// <summary>
         /// Replaces the tag set. Disabled tags, tags without examples and tags taught with another
-        /// model (listed in MismatchedTagNames) are kept out of matching.
+        /// model are kept out of matching; the last are disabled and listed in MismatchedTagNames.
         /// </summary>
         public void SetTrainedTags(IEnumerable<TrainedTagDefinition> definitions)
         {
@@ -133,6 +133,8 @@ namespace VideoCatalogService.TrainedTags
                 if (def == null || !def.Enabled) continue;
                 if (!string.IsNullOrEmpty(def.ModelId) && !string.Equals(def.ModelId, _modelId, StringComparison.OrdinalIgnoreCase))
                 {
+                    // Disabled here, so the loader does not count it as loaded.
+                    def.Enabled = false;
                     mismatched.Add(def.Name);
                     continue;
                 }
