@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using SSM = System.ServiceModel;
 
 namespace CoreWCF
@@ -16,15 +17,12 @@ namespace CoreWCF
     [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class, Inherited = false)]
     public sealed class ServiceContractAttribute : Attribute
     {
-        public string Name { get; set; }
         public string Namespace { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class OperationContractAttribute : Attribute
     {
-        public string Name { get; set; }
-        public string Action { get; set; }
         public bool IsOneWay { get; set; }
     }
 
@@ -41,24 +39,16 @@ namespace CoreWCF
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class MessageContractAttribute : Attribute
     {
-        public string WrapperName { get; set; }
-        public string WrapperNamespace { get; set; }
-        public bool IsWrapped { get; set; } = true;
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class MessageHeaderAttribute : Attribute
     {
-        public string Name { get; set; }
-        public string Namespace { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class MessageBodyMemberAttribute : Attribute
     {
-        public string Name { get; set; }
-        public string Namespace { get; set; }
-        public int Order { get; set; }
     }
 
     public class FaultException : Exception
@@ -72,9 +62,9 @@ namespace CoreWCF
     }
 
     public enum WSMessageEncoding { Text, Mtom }
-    public enum TransferMode { Buffered, Streamed, StreamedRequest, StreamedResponse }
-    public enum BasicHttpSecurityMode { None, Transport, Message, TransportWithMessageCredential, TransportCredentialOnly }
-    public enum SecurityMode { None, Transport, Message, TransportWithMessageCredential }
+    public enum TransferMode { Buffered, Streamed }
+    public enum BasicHttpSecurityMode { None }
+    public enum SecurityMode { None, Transport }
 
     public sealed class BasicHttpSecurity
     {
@@ -195,7 +185,7 @@ namespace CoreWCF.Configuration
     {
         public static IServiceCollection AddServiceModelServices(this IServiceCollection services)
         {
-            services.AddSingleton<ServiceModelEndpoints>();
+            services.TryAddSingleton<ServiceModelEndpoints>();
             return services;
         }
 
@@ -216,7 +206,8 @@ namespace CoreWCF.Configuration
 
     public static class NetTcpWebHostBuilderExtensions
     {
-        public static IWebHostBuilder UseNetTcp(this IWebHostBuilder builder, int port) => UseNetTcp(builder, IPAddress.Any, port);
+        /// <summary>Without an address the listener stays on loopback, where every caller's net.tcp address points.</summary>
+        public static IWebHostBuilder UseNetTcp(this IWebHostBuilder builder, int port) => UseNetTcp(builder, IPAddress.Loopback, port);
 
         public static IWebHostBuilder UseNetTcp(this IWebHostBuilder builder, IPAddress address, int port) =>
             NetTcpTransport.Listen(builder, address, port);
