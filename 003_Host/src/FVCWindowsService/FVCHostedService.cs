@@ -10,8 +10,8 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.Hosting;
-using FVCWindowsService.Host;
- using FVCWindowsService.Host.Middleware;
+using Host;
+ using Host.Middleware;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.OpenApi.Models;
@@ -245,10 +245,10 @@ public class FVCHostedService : IHostedService, IDisposable
                 // Even when disabled, initialize hosting info so catalog service doesn't crash on null
                 VideoCatalogService.VideoCatalogService.SetHostingInfo(
                     enabled: false,
-                    requireAuth: false,
-                    videoBaseUrl: null,
-                    photoBaseUrl: null,
-                    actorPhotoBaseUrl: null,
+                    authRequired: false,
+                    videoUrl: null,
+                    photoUrl: null,
+                    actorUrl: null,
                     useIdBasedStreaming: false
                 );
             }
@@ -802,10 +802,10 @@ public class FVCHostedService : IHostedService, IDisposable
         var baseUrl = $"http://0.0.0.0:{port}";
         VideoCatalogService.VideoCatalogService.SetHostingInfo(
             enabled: true,
-            requireAuth: config.RequireAuthForFileHosting,
-            videoBaseUrl: $"{baseUrl}/files/videos/",
-            photoBaseUrl: $"{baseUrl}/files/photos/",
-            actorPhotoBaseUrl: $"{baseUrl}/files/actors/",
+            authRequired: config.RequireAuthForFileHosting,
+            videoUrl: $"{baseUrl}/files/videos/",
+            photoUrl: $"{baseUrl}/files/photos/",
+            actorUrl: $"{baseUrl}/files/actors/",
             useIdBasedStreaming: config.UseIdBasedStreaming
         );
         _logger.LogInformation("Static file hosting configured successfully");
