@@ -35,7 +35,7 @@ namespace FVCWindowsService
                     var configFile = Host.ServerConfiguration.GetConfigPath();
                     try
                     {
-                        return Host.ServerConfiguration.LoadConfig(configFile);
+                        return Host.ServerConfiguration.LoadConfig(configFile) ?? throw new InvalidOperationException("No server configuration could be read");
                     }
                     catch (Exception ex)
                     {
@@ -52,6 +52,7 @@ namespace FVCWindowsService
             {
                 // The event log source name matches the service name so entries are grouped under
                 // the service.
+                if (OperatingSystem.IsWindows())
                 logging.AddEventLog(settings =>
                 {
                     settings.SourceName = "FastZalnoNiaService";
