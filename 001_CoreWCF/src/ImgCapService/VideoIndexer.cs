@@ -342,9 +342,8 @@ namespace ImgCapService
         }
 
         /// <summary>
-        /// Whisper is not part of this host (the TranscriptionHost runs it on a WAV from
-        /// ExtractAudio): as when the model is missing, the result is empty and the reason is
-        /// queued as an Error update.
+        /// Extracts the audio to a temporary WAV and runs the transcription host's Whisper service on
+        /// it in this process. Failures give an empty result with the reason queued as an Error update.
         /// </summary>
         public TranscriptionSegment[] TranscribeVideo(string videoPath, string modelPath, string language)
         {
@@ -355,7 +354,24 @@ namespace ImgCapService
             else if (!File.Exists(modelPath))
                 AddError("Whisper model file not found: " + modelPath);
             else
-                AddError("Whisper transcription is not available in this indexer host");
+            {
+                string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
+                try
+                {
+                    if (ExtractAudio(videoPath, wav) < 0)
+                        return Array.Empty<TranscriptionSegment>();
+                    var whisper = new TranscriptionHost.TranscriptionService();
+                    var segments = whisper.TranscribeWav(wav, modelPath, language);
+                    foreach (var update in whisper.GetUpdates())
+                        if (update.Type == TranscriptionHost.TranscriptionUpdateType.Error)
+                            AddError(update.ErrorMessage);
+                    return segments.Select(s => new TranscriptionSegment { Start = s.Start, End = s.End, Text = s.Text }).ToArray();
+                }
+                finally
+                {
+                    try { File.Delete(wav); } catch { }
+                }
+            }
             return Array.Empty<TranscriptionSegment>();
         }
 
