@@ -36,7 +36,6 @@ namespace CefSharp
     public interface IRunContextMenuCallback : System.IDisposable
     {
         bool IsDisposed { get; }
-        void Continue(CefMenuCommand commandId, CefEventFlags eventFlags);
         void Cancel();
     }
 
@@ -67,12 +66,5 @@ namespace CefSharp
     public enum CefEventFlags
     {
         None = 0,
-        CapsLockOn = 1 << 0,
-        ShiftDown = 1 << 1,
-        ControlDown = 1 << 2,
-        AltDown = 1 << 3,
-        LeftMouseButton = 1 << 4,
-        MiddleMouseButton = 1 << 5,
-        RightMouseButton = 1 << 6,
     }
 }

@@ -69,12 +69,9 @@ namespace CefSharp
     {
         public int Id { get; set; }
         public bool IsValid { get; set; }
-        public bool IsInProgress { get; set; }
         public bool IsComplete { get; set; }
         public bool IsCancelled { get; set; }
         public int PercentComplete { get; set; }
-        public long ReceivedBytes { get; set; }
-        public long TotalBytes { get; set; }
         public string Url { get; set; }
         public string SuggestedFileName { get; set; }
         public string FullPath { get; set; }
@@ -83,18 +80,14 @@ namespace CefSharp
     public interface IAuthCallback : IDisposable
     {
         void Continue(string username, string password);
-        void Cancel();
     }
 
     public interface IRequestCallback : IDisposable
     {
-        void Continue(bool allow);
-        void Cancel();
     }
 
     public interface IRequest
     {
-        string Url { get; set; }
         TransitionType TransitionType { get; }
         System.Collections.Specialized.NameValueCollection Headers { get; set; }
     }
@@ -243,9 +236,6 @@ namespace CefSharp.Structs
 
     public struct CursorInfo
     {
-        public IntPtr Buffer { get; set; }
-        public Size Size { get; set; }
-        public float ImageScaleFactor { get; set; }
     }
 }
 

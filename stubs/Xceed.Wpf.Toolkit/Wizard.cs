@@ -2,9 +2,11 @@
 // page at a time with Back, Next, Finish and Cancel buttons. Next goes to the page's NextPage, else
 // the following item; Back to PreviousPage, else the item before. Leaving a page by Back or Next
 // raises its Leave event first; a Leave handler that sets CurrentPage itself keeps that page.
-// Entering a page raises its Enter event. Finish and Cancel close the window (as its dialog
-// result when it was shown with ShowDialog), unless a Finish handler cancels.
+// Entering a page raises its Enter event. Finish raises Finish and then, unless a handler cancels
+// or FinishButtonClosesWindow is false, closes the window; Cancel closes it. The window's dialog
+// result is true after Finish and false after Cancel when it was shown with ShowDialog.
 using System;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit.Core;
@@ -91,6 +93,17 @@ namespace Xceed.Wpf.Toolkit
             if (button != null)
                 button.Click += handler;
             return button;
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            foreach (object item in Items)
+            {
+                if (item is WizardPage page)
+                    page.Owner = this;
+            }
+            UpdateButtons();
         }
 
         void OnLoaded(object sender, RoutedEventArgs e)

@@ -141,10 +141,8 @@ namespace Xceed.Wpf.Toolkit
             remove { RemoveHandler(LeaveEvent, value); }
         }
 
-        internal Wizard Owner
-        {
-            get { return LogicalTreeHelper.GetParent(this) as Wizard; }
-        }
+        /// <summary>The wizard that holds this page (set when the page is added to its items).</summary>
+        internal Wizard Owner { get; set; }
 
         static void OnButtonStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
