@@ -33,7 +33,7 @@ namespace ZalnoNia.DeviceInput
         /// Reads 0 when there is no player, so position maths stays defined.
         /// </summary>
         public double GetPositionSeconds() => Player?.GetPlayPosition() ?? 0.0;
-        public double GetDurationSeconds() => Player?.GetTotalTimeMS() ?? 0.0;
+        public double GetDurationSeconds() => (Player?.GetTotalTimeMS() ?? 0.0) / 1000.0;
         public void PauseNoToggle()         => Player?.PauseNoToggleMovie();
         public void UnPause()               => Player?.UnPauseMovie();
         public void Play()                  => Player?.PlayMovie();
