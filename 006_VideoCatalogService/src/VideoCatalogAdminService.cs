@@ -502,7 +502,7 @@ namespace VideoCatalogService
         public static void SetUploadFolder(string server_folder)
         {
             m_UploadFolder = server_folder;
-            if (m_UploadFolder.Last() != '\\') m_UploadFolder += "\\";
+            if (m_UploadFolder.Last() != Path.DirectorySeparatorChar) m_UploadFolder += Path.DirectorySeparatorChar;
 
             try
             {
@@ -528,7 +528,7 @@ namespace VideoCatalogService
             // generate a random name for this folder
             string temp_folder = System.Guid.NewGuid().ToString();
             m_UploadFolder += temp_folder;
-            m_UploadFolder += "\\";
+            m_UploadFolder += Path.DirectorySeparatorChar;
 
             try
             {
@@ -627,7 +627,7 @@ namespace VideoCatalogService
             {
                 destFileName += "fvc_";
                 destFileName += folder_id.ToString();
-                destFileName += "\\";
+                destFileName += Path.DirectorySeparatorChar;
             }
 
             try
