@@ -303,7 +303,7 @@ namespace ZalnoNia
                             var statsBlob = tagService.GetStatisticsBlob();
                             if (!string.IsNullOrEmpty(vocabHash) && statsBlob != null)
                             {
-                                await Task.Run(() => m_VideoCatalog.SaveTagStatistics(vocabHash, statsBlob));
+                                await Task.Run(() => m_VideoCatalog.SaveTagStatistics(System.IO.Path.GetFileNameWithoutExtension(tagService.LoadedModelFile), vocabHash, tagService.TagCount, (int)Math.Min(int.MaxValue, tagService.StatisticsFrameCount), statsBlob));
                             }
                         }
                         catch (Exception) { /* non-blocking */ }

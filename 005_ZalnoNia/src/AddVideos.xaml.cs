@@ -384,7 +384,7 @@ namespace ZalnoNia
         /// <summary>
         /// Object that maintains and handles callbacks from the Indexing service
         /// </summary>
-        public static IVideoIndexerCallbacks m_IndexingCallbacks = null;
+        public static IVideoIndexerCallback m_IndexingCallbacks = null;
 
         /// <summary>
         /// Whether the indexer is currently running

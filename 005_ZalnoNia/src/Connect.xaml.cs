@@ -13,6 +13,7 @@ using Microsoft.Win32;
 using ZalnoNia.RemoteCatalogService;
 using ZalnoNia.RemoteCatalogUploadService;
 using ZalnoNia.RemoteUserAuthService;
+using static ZalnoNia.ServiceBindings;
 using Xceed.Wpf.Toolkit;
 
 namespace ZalnoNia;

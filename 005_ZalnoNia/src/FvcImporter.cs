@@ -172,17 +172,17 @@ namespace ZalnoNia
                     web_app_builder.Services
                         .AddServiceModelServices()
                         .AddServiceModelMetadata()
-                        .AddSingleton<ZalnoNia.RemoteCatalogService.IVideoCatalogService, ZalnoNia.RemoteCatalogService.VideoCatalogService>();
+                        .AddSingleton<global::VideoCatalogService.IVideoCatalogService, global::VideoCatalogService.VideoCatalogService>();
 
                     m_ImportWebApp = web_app_builder.Build();
 
                     m_ImportWebApp.UseServiceModel(builder =>
                     {
-                        builder.AddService<ZalnoNia.RemoteCatalogService.VideoCatalogService>(serviceOptions =>
+                        builder.AddService<global::VideoCatalogService.VideoCatalogService>(serviceOptions =>
                         {
                             serviceOptions.DebugBehavior.IncludeExceptionDetailInFaults = true;
                         });
-                        builder.AddServiceEndpoint<ZalnoNia.RemoteCatalogService.VideoCatalogService, ZalnoNia.RemoteCatalogService.IVideoCatalogService>(
+                        builder.AddServiceEndpoint<global::VideoCatalogService.VideoCatalogService, global::VideoCatalogService.IVideoCatalogService>(
                             new BasicHttpBinding
                             {
                                 MessageEncoding = WSMessageEncoding.Text,
@@ -190,7 +190,7 @@ namespace ZalnoNia
                                 Security = { Mode = BasicHttpSecurityMode.None }
                             },
                             "/VideoCatalogService.svc");
-                        builder.AddServiceEndpoint<ZalnoNia.RemoteCatalogService.VideoCatalogService, ZalnoNia.RemoteCatalogService.IVideoCatalogService>(
+                        builder.AddServiceEndpoint<global::VideoCatalogService.VideoCatalogService, global::VideoCatalogService.IVideoCatalogService>(
                             new NetTcpBinding
                             {
                                 MaxReceivedMessageSize = 2147483647,

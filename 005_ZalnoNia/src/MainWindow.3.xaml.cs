@@ -63,7 +63,7 @@ namespace ZalnoNia
 
             // We start with unknown status so that we will know to hide
             // admin UI when we don't have an endpoint
-            VideoCatalogService.ConnectionStatus connectionStatus = VideoCatalogService.ConnectionStatus.Unknown;
+            VideoCatalogService.ConnectionStatus connectionStatus = VideoCatalogService.ConnectionStatus.DISCONNECTED;
             // An empty RemoteServer means no connection attempt is made, and the status stays
             // Unknown.
             if (m_ApplicationSettings.RemoteServer != "")
@@ -77,7 +77,7 @@ namespace ZalnoNia
                 // Connected is set only when ConnectToRemoteServer left an upload object. A failed
                 // connection leaves the status Unknown.
                 if (m_VideoCatalogUpload != null)
-                    connectionStatus = VideoCatalogService.ConnectionStatus.Connected;
+                    connectionStatus = VideoCatalogService.ConnectionStatus.CONNECTED;
 
                 main_busy_indicator.BusyContent = (string)Application.Current.TryFindResource("Status_Working") ?? "Working...";
             }
@@ -112,7 +112,7 @@ namespace ZalnoNia
             UpdateLayoutAnchorableTooltips();
 
             // Enable/disable menu items
-            if (connectionStatus != VideoCatalogService.ConnectionStatus.Connected)
+            if (connectionStatus != VideoCatalogService.ConnectionStatus.CONNECTED)
             {
                 this.file_hostvideos.IsEnabled = false;
             }
@@ -150,7 +150,7 @@ namespace ZalnoNia
                 connectionStatus = m_VideoCatalogAdmin.GetConnectionStatus();
 
             // View types are refreshed only when there is no connection to the remote server.
-            if (connectionStatus != VideoCatalogService.ConnectionStatus.Connected)
+            if (connectionStatus != VideoCatalogService.ConnectionStatus.CONNECTED)
             {
                 UpdateVideoViewType();
                 UpdateVideoWallViewType();

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using ZalnoNia.RemoteCatalogAdminService;
 using VideoCatalogService;
+using IVideoCatalogAdminService = ZalnoNia.RemoteCatalogAdminService.IVideoCatalogAdminService;
 
 namespace ZalnoNia
 {

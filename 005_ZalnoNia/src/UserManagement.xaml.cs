@@ -7,6 +7,7 @@ using ZalnoNia.RemoteUserManagementService;
 using ZalnoNia.RemoteUserAuthService;
 using System.Threading.Tasks;
 using System.ServiceModel;
+using static ZalnoNia.ServiceBindings;
 
 namespace ZalnoNia
 {

@@ -65,7 +65,7 @@ namespace ZalnoNia
       }
 
       // Set callback interface for receiving indexing notifications
-      public void SetIndexingCallbacks(IVideoIndexerCallbacks callbacks)
+      public void SetIndexingCallbacks(RemoteVideoIndexer.IVideoIndexerCallback callbacks)
       {
          // One callback object per window; a later call replaces the earlier one.
          m_MainWindow.SetIndexerCallbacks(callbacks);

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using static ZalnoNia.RemoteUserAuthService;
+using ZalnoNia.RemoteUserAuthService;
 
 namespace ZalnoNia
 {

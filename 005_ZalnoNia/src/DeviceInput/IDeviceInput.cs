@@ -9,7 +9,9 @@ namespace ZalnoNia.DeviceInput
     {
         Button,
         Axis,
-        Unknown
+        Unknown,
+        AbsoluteAxis,
+        RelativeEncoder
     }
     public class DeviceControlInfo
     {
@@ -26,7 +28,9 @@ namespace ZalnoNia.DeviceInput
         /// <summary>
         /// Reported for a control that has no binding, so a binding editor can capture it.
         /// </summary>
-        UnboundControl
+        UnboundControl,
+        AbsoluteValue,
+        RelativeTicks
     }
     public class DeviceInputEvent
     {

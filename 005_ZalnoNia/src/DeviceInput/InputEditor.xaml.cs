@@ -495,7 +495,7 @@ namespace ZalnoNia.DeviceInput
 
                     // The default follows the event's input type, not the descriptor map. A
                     // digital event gives the fine toggle, and anything else gives Scrub.
-                    var kind = ( ev.Type == DeviceInputType.Digital )
+                    var kind = ( ev.Type == DeviceInputEventType.ButtonDown )
                         ? DeviceBindingKind.ToggleScrubFine
                         : DeviceBindingKind.Scrub;
 

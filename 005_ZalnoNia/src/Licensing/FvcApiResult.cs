@@ -19,6 +19,8 @@ public class FvcApiResult
 public class FvcLicensePayload
 {
     public string Key { get; set; }
+    /// <summary>Computers the licence runs on; null when the licence doesn't say.</summary>
+    public int? Seats { get; set; }
     /// <summary>User accounts a server licence allows; null when the licence doesn't say.</summary>
     public int? MaxUsers { get; set; }
 }

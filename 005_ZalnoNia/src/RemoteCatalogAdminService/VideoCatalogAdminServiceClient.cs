@@ -159,5 +159,77 @@ namespace ZalnoNia.RemoteCatalogAdminService {
         public System.Threading.Tasks.Task<string> RestoreAsync(string catalog_path) {
             return base.Channel.RestoreAsync(catalog_path);
         }
+
+        public bool StartBackup() {
+            return base.Channel.StartBackup();
+        }
+
+        public System.Threading.Tasks.Task<bool> StartBackupAsync() {
+            return base.Channel.StartBackupAsync();
+        }
+
+        public VideoCatalogService.BackupStatus GetBackupStatus() {
+            return base.Channel.GetBackupStatus();
+        }
+
+        public System.Threading.Tasks.Task<VideoCatalogService.BackupStatus> GetBackupStatusAsync() {
+            return base.Channel.GetBackupStatusAsync();
+        }
+
+        public void CancelBackup() {
+            base.Channel.CancelBackup();
+        }
+
+        public System.Threading.Tasks.Task CancelBackupAsync() {
+            return base.Channel.CancelBackupAsync();
+        }
+
+        public bool StartOptimize(bool indexes_only) {
+            return base.Channel.StartOptimize(indexes_only);
+        }
+
+        public System.Threading.Tasks.Task<bool> StartOptimizeAsync(bool indexes_only) {
+            return base.Channel.StartOptimizeAsync(indexes_only);
+        }
+
+        public VideoCatalogService.BackupStatus GetOptimizeStatus() {
+            return base.Channel.GetOptimizeStatus();
+        }
+
+        public System.Threading.Tasks.Task<VideoCatalogService.BackupStatus> GetOptimizeStatusAsync() {
+            return base.Channel.GetOptimizeStatusAsync();
+        }
+
+        public void CancelOptimize() {
+            base.Channel.CancelOptimize();
+        }
+
+        public System.Threading.Tasks.Task CancelOptimizeAsync() {
+            return base.Channel.CancelOptimizeAsync();
+        }
+
+        public bool StartRecover(string target_path) {
+            return base.Channel.StartRecover(target_path);
+        }
+
+        public System.Threading.Tasks.Task<bool> StartRecoverAsync(string target_path) {
+            return base.Channel.StartRecoverAsync(target_path);
+        }
+
+        public VideoCatalogService.RecoverStatus GetRecoverStatus() {
+            return base.Channel.GetRecoverStatus();
+        }
+
+        public System.Threading.Tasks.Task<VideoCatalogService.RecoverStatus> GetRecoverStatusAsync() {
+            return base.Channel.GetRecoverStatusAsync();
+        }
+
+        public void CancelRecover() {
+            base.Channel.CancelRecover();
+        }
+
+        public System.Threading.Tasks.Task CancelRecoverAsync() {
+            return base.Channel.CancelRecoverAsync();
+        }
     }
 }
