@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;

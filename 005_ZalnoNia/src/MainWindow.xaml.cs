@@ -22,7 +22,6 @@ using AvalonDock.Layout;
 using AvalonDock;
 using System.Windows.Threading;
 using System.Collections.Concurrent;
-using VideoCatalogService.TranscriptEmbeddings;
 
 using VideoExport;
 using MetadataExtractor;

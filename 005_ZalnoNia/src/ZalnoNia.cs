@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.ServiceModel.Web;
 
 namespace ZalnoNia
 {
