@@ -590,6 +590,8 @@ namespace Host
                     // StopAsync waits for in-flight requests; Wait blocks the main thread until
                     // the host has stopped.
                     m_WebApp?.StopAsync().Wait();
+                    // The indexer host the server started goes with it.
+                    m_WebApp?.Services.GetService<VideoIndexingService>()?.Stop();
                 }
                 catch (Exception)
                 {

@@ -48,7 +48,7 @@ namespace ZalnoNia
                         tagService = MainWindow.m_MainWindow.GetImageTaggingService();
                     }
                     // Push the selected packs to the tagging service.
-                    tagService?.SetActivePacks(captured_video.Settings.TagPacks ?? System.Array.Empty<string>());
+                    tagService?.SetActivePacks((System.Collections.Generic.IEnumerable<string>)captured_video.Settings.TagPacks ?? System.Array.Empty<string>());
                     // Load per-tag stats from the catalog once, keyed by the vocabulary hash.
                     if (tagService != null && tagService.IsInitialized && !m_TagStatisticsLoaded)
                     {

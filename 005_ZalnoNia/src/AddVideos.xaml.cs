@@ -507,7 +507,7 @@ namespace ZalnoNia
         /// <summary>
         /// the indexer server connection
         /// </summary>
-        private static ChannelFactory<IVideoIndexer> m_ChannelFactory = null;
+        private static ChannelFactory<RemoteVideoIndexer.IVideoIndexer> m_ChannelFactory = null;
 
     }
 }

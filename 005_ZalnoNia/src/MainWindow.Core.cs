@@ -101,7 +101,7 @@ namespace ZalnoNia
         UNCAccess m_UNC = null;
 
         // Local catalog server
-        WebApplication m_WebApp = null;
+        Microsoft.Extensions.Hosting.IHost m_WebApp = null;
         static volatile bool m_LocalServerIsRunning = false;
         static volatile bool m_ServerShuttingDown = false;
         volatile bool m_LocalServerStartInProgress = false;
@@ -144,12 +144,13 @@ namespace ZalnoNia
         LayoutDocument m_DocScenesWindow;
         Window m_KeywordManager = null;
         GettingStartedGuide m_GettingStarted = null;
-        InputEditor m_InputEditor = null;
+        DeviceInput.InputEditor m_InputEditor = null;
         DeviceInput.DeviceInputManager m_DeviceInputManager = null;
         DispatcherTimer m_DispatcherTimer = null;
         DispatcherTimer m_NotificationTimer = null;
         FileSystemWatcher m_FileSystemWatcher = null;
         ScriptConsole m_ScriptConsole = null;
+        internal ScriptConsole script_console => m_ScriptConsole;
         NamedPipeServerStream m_ActionPipe = null;
         Extensions m_Extensions = null;
         RemoteVideoIndexer.IVideoIndexerCallback m_IndexerCallbacks = null;
@@ -204,9 +205,26 @@ namespace ZalnoNia
 
         #region Settings
 
+        /// <summary>
+        /// Window state kept beside the application settings: recent catalogs, view type, theme,
+        /// onboarding and the one-time prompts.
+        /// </summary>
+        public class UiState
+        {
+            public List<string> RecentCatalogs { get; set; } = new List<string>();
+            public string VideoViewType { get; set; } = "grid";
+            public string Theme { get; set; } = "Dark";
+            public bool ShowWelcome { get; set; } = true;
+            public string OnboardingDone { get; set; } = "";
+            public bool HideGettingStarted { get; set; }
+            public bool HideReviewBar { get; set; }
+        }
+
+        UiState m_UiState = new UiState();
+
         static string GetSettingsFolder()
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FastZalnoNia");
+            string folder = ApplicationSettings.GetSettingsFolder();
             Directory.CreateDirectory(folder);
             return folder;
         }
@@ -241,7 +259,8 @@ namespace ZalnoNia
 
         void LoadFromStorage()
         {
-            m_ApplicationSettings = ReadXml<ApplicationSettings>(Path.Combine(GetSettingsFolder(), "settings.xml")) ?? new ApplicationSettings();
+            m_ApplicationSettings = ApplicationSettings.Load();
+            m_UiState = ReadXml<UiState>(Path.Combine(GetSettingsFolder(), "ui_state.xml")) ?? new UiState();
             m_IndexSettings = ReadXml<VideoScreen.IndexSettings>(Path.Combine(GetSettingsFolder(), "index_settings.xml")) ?? new VideoScreen.IndexSettings();
         }
 
@@ -250,13 +269,26 @@ namespace ZalnoNia
         /// </summary>
         public void SaveToStorage()
         {
-            WriteXml(Path.Combine(GetSettingsFolder(), "settings.xml"), m_ApplicationSettings);
+            try { m_ApplicationSettings.Save(); } catch (Exception ex) { Console.WriteLine("Failed to save settings: " + ex.Message); }
+            WriteXml(Path.Combine(GetSettingsFolder(), "ui_state.xml"), m_UiState);
             WriteXml(Path.Combine(GetSettingsFolder(), "index_settings.xml"), m_IndexSettings);
         }
 
         public ApplicationSettings GetApplicationSettings() { return m_ApplicationSettings; }
         public ApplicationSettings GetApplicationSettingsRef() { return m_ApplicationSettings; }
-        public VideoScreen.IndexSettings GetIndexSettings() { return m_IndexSettings; }
+        public static VideoScreen.IndexSettings GetIndexSettings() { return m_MainWindow?.m_IndexSettings; }
+
+        /// <summary>
+        /// The local server's settings file, or null when there is none.
+        /// </summary>
+        public static Host.ServerConfiguration LoadServerConfig()
+        {
+            try { return Host.ServerConfiguration.LoadConfig(Host.ServerConfiguration.GetConfigPath()); }
+            catch (Exception) { return null; }
+        }
+
+        /// <summary>The key encrypted (masked) video files are made and played with.</summary>
+        string EncryptionKey => m_ApplicationSettings.ComputerKey ?? "";
 
         #endregion
 
@@ -289,6 +321,9 @@ namespace ZalnoNia
         /// </summary>
         async Task<bool> CreateLocalProxies()
         {
+            // The catalog server only ever starts after StartupInit's licence check passed.
+            if (m_InitFailed)
+                return false;
             if (!m_LocalServerIsRunning)
                 StartCatalogServer();
             if (!await WaitForLocalServer())

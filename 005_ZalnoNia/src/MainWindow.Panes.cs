@@ -170,7 +170,7 @@ namespace ZalnoNia
 
         void UpdateVideoViewType()
         {
-            m_CurrentVideoViewType = string.IsNullOrEmpty(m_ApplicationSettings.VideoViewType) ? "grid" : m_ApplicationSettings.VideoViewType;
+            m_CurrentVideoViewType = string.IsNullOrEmpty(m_UiState.VideoViewType) ? "grid" : m_UiState.VideoViewType;
         }
 
         void UpdateVideoWallViewType() { }
@@ -178,7 +178,7 @@ namespace ZalnoNia
         void SetVideoViewType(string view_type)
         {
             m_CurrentVideoViewType = view_type;
-            m_ApplicationSettings.VideoViewType = view_type;
+            m_UiState.VideoViewType = view_type;
             bins_window.UpdateBinsViewType(view_type);
         }
 
@@ -297,7 +297,7 @@ namespace ZalnoNia
             menu_users.Visibility = admin ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        void CloseFileScreen()
+        public void CloseFileScreen()
         {
             new_project_dlg.Visibility = Visibility.Collapsed;
         }
@@ -310,19 +310,19 @@ namespace ZalnoNia
 
         public List<string> GetRecentCatalogs()
         {
-            return (m_ApplicationSettings.RecentCatalogs ?? new List<string>()).Where(File.Exists).ToList();
+            return (m_UiState.RecentCatalogs ?? new List<string>()).Where(File.Exists).ToList();
         }
 
         void SetRecentCatalog(string path)
         {
             if (string.IsNullOrEmpty(path))
                 return;
-            var recent = m_ApplicationSettings.RecentCatalogs ?? new List<string>();
+            var recent = m_UiState.RecentCatalogs ?? new List<string>();
             recent.Remove(path);
             recent.Insert(0, path);
             while (recent.Count > 10)
                 recent.RemoveAt(recent.Count - 1);
-            m_ApplicationSettings.RecentCatalogs = recent;
+            m_UiState.RecentCatalogs = recent;
         }
 
         void UpdateRecentCatalogMenu()
@@ -338,7 +338,7 @@ namespace ZalnoNia
 
         private void OnThemeChanged(object sender, EventArgs e)
         {
-            m_ApplicationSettings.Theme = ThemeManager.Instance.CurrentTheme.ToString();
+            m_UiState.Theme = ThemeManager.Instance.CurrentTheme.ToString();
         }
 
         private void OnThemeLight(object sender, RoutedEventArgs e) { ThemeManager.Instance.SetTheme(AppTheme.Light); }
@@ -706,7 +706,7 @@ namespace ZalnoNia
                 m_InputEditor.Activate();
                 return;
             }
-            m_InputEditor = new InputEditor(m_DeviceInputManager, m_ApplicationSettings) { Owner = this };
+            m_InputEditor = new DeviceInput.InputEditor(m_DeviceInputManager, m_ApplicationSettings) { Owner = this };
             m_InputEditor.Closed += (s, e) => m_InputEditor = null;
             m_InputEditor.Show();
         }
@@ -871,13 +871,21 @@ namespace ZalnoNia
 
         public void ShowHelpUrl(string help, string title, string header)
         {
-            NewBrowserTab(help.Contains("://") ? help : DocumentationServer.GetUrl(help));
+            NewBrowserTab(help.Contains("://") ? help : DocUrl(help));
+        }
+
+        /// <summary>
+        /// Address of a user-guide page on the local documentation server.
+        /// </summary>
+        static string DocUrl(string path)
+        {
+            return "http://127.0.0.1:8755/" + (path ?? "").TrimStart('/');
         }
 
         void LoadDocumentation()
         {
             var tab = new WebBrowserTab { Title = Application.Current.TryFindResource("Pane_Documentation") as string ?? "Documentation" };
-            tab.Browser = new BrowserControls(tab, DocumentationServer.GetUrl("index.html"));
+            tab.Browser = new BrowserControls(tab, DocUrl("index.html"));
             doc_help.Content = tab.Browser;
         }
 
@@ -893,7 +901,7 @@ namespace ZalnoNia
             return (browser_tabs.SelectedItem as WebBrowserTab)?.Browser?.GetBrowserControl();
         }
 
-        public bool HasMultipleTabsOpen() { return m_BrowserTabs.Count > 1; }
+        public static bool HasMultipleTabsOpen() { return m_MainWindow != null && m_MainWindow.m_BrowserTabs.Count > 1; }
 
         public void CloseBrowserTab()
         {
@@ -989,7 +997,7 @@ namespace ZalnoNia
             m_FileSystemWatcher = new FileSystemWatcher(folder) { IncludeSubdirectories = true, EnableRaisingEvents = true };
             m_FileSystemWatcher.Created += (s, e) =>
             {
-                if (m_IndexSettings.IsVideoFile(e.FullPath))
+                if (AddVideos.IsVideoFile(e.FullPath))
                     Service_AddVideoFile(e.FullPath, Path.GetFileNameWithoutExtension(e.FullPath), "", "", true);
             };
         }
@@ -1085,9 +1093,9 @@ namespace ZalnoNia
             if (m_VideoCatalog != null || m_UseLocalServer == false)
                 return;
             ShowFileScreen();
-            if (m_ApplicationSettings.ShowWelcome)
+            if (m_UiState.ShowWelcome)
             {
-                m_ApplicationSettings.ShowWelcome = false;
+                m_UiState.ShowWelcome = false;
                 var welcome = new Welcome(await m_LicenseHandler.IsReaderMode(), ProgramConfiguration.IsFVC()) { Owner = this };
                 welcome.SetVideo("welcome.mp4");
                 welcome.ShowDialog();
@@ -1134,7 +1142,7 @@ namespace ZalnoNia
 
         HashSet<string> OnboardingDone()
         {
-            return new HashSet<string>((m_ApplicationSettings.OnboardingDone ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+            return new HashSet<string>((m_UiState.OnboardingDone ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         static readonly Dictionary<string, OnboardingStep> s_OnboardingEvents = new Dictionary<string, OnboardingStep>
@@ -1156,7 +1164,7 @@ namespace ZalnoNia
                 var done = OnboardingDone();
                 if (done.Add(step.ToString()))
                 {
-                    m_ApplicationSettings.OnboardingDone = string.Join(",", done);
+                    m_UiState.OnboardingDone = string.Join(",", done);
                     getting_started_panel.Refresh();
                 }
             }));
@@ -1183,19 +1191,19 @@ namespace ZalnoNia
         }
 
         public void OnboardingLearnMore(string docs_path, string title) { ShowHelpUrl(docs_path, title, title); }
-        public void OnboardingWatch(string web_page, string title) { NewBrowserTab(DocumentationServer.GetUrl(web_page)); }
+        public void OnboardingWatch(string web_page, string title) { NewBrowserTab(DocUrl(web_page)); }
 
         public void HideGettingStartedPanel(bool forever)
         {
             pane_getting_started.Hide();
             if (forever)
-                m_ApplicationSettings.HideGettingStarted = true;
+                m_UiState.HideGettingStarted = true;
         }
 
         public void ReviewBarWriteReview() { review_bar.Visibility = Visibility.Collapsed; OpenUrlInBrowser(ProgramConfiguration.MakeBuyLink()); }
         public void ReviewBarGetHelp() { review_bar.Visibility = Visibility.Collapsed; ShowHelpUrl("index.html", "Help", "Help"); }
         public void ReviewBarLater() { review_bar.Visibility = Visibility.Collapsed; }
-        public void ReviewBarNoThanks() { review_bar.Visibility = Visibility.Collapsed; m_ApplicationSettings.HideReviewBar = true; }
+        public void ReviewBarNoThanks() { review_bar.Visibility = Visibility.Collapsed; m_UiState.HideReviewBar = true; }
 
         private void OnShowGettingStarted(object sender, RoutedEventArgs e) { TutorialProgress(TutorialAction.Start); }
 

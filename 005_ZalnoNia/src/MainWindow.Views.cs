@@ -334,7 +334,7 @@ namespace ZalnoNia
                 await m_SelectedVideo.Select(video_id);
                 VideoFileEntry entry = await m_VideoCatalog.GetVideoFileEntryAsync(video_id);
                 if (update_player && entry != null)
-                    video_player.SetSelectedVideo(video_id, entry.FilePath, entry.LengthSeconds, entry.Encrypted, entry.IV, null);
+                    video_player.SetSelectedVideo(video_id, entry.FilePath, entry.LengthSeconds, entry.Encrypted, entry.IV, EncryptionKey);
                 if (update_companions)
                     await m_SelectedVideo.UpdateWindowsFromSelection();
                 else
@@ -671,25 +671,25 @@ namespace ZalnoNia
             await OnboardingProgress("rated");
         }
 
-        public async Task SetColorToSelectedVideos(int color)
+        public async Task SetColorToSelectedVideos(uint color)
         {
             await SetColorToVideos(video_view.SelectedItems, color);
         }
 
-        public async Task SetColorToVideos(IList videos, int color)
+        public async Task SetColorToVideos(IList videos, uint color)
         {
             if (m_VideoCatalog == null || !CanEdit())
                 return;
             foreach (CVideoFileEntry v in videos.OfType<CVideoFileEntry>().ToList())
             {
                 await m_VideoCatalog.SetVideoPropertyAsync(v.ID, "Color", color.ToString());
-                v.Color = (uint)color;
+                v.Color = color;
             }
         }
 
         private async void OnColorSelected(object sender, RoutedEventArgs e)
         {
-            await SetColorToSelectedVideos(Convert.ToInt32(((MenuItem)sender).Tag));
+            await SetColorToSelectedVideos(Convert.ToUInt32(((MenuItem)sender).Tag));
         }
 
         /// <summary>
@@ -870,10 +870,25 @@ namespace ZalnoNia
             try
             {
                 video_player.SetNoVideo();
-                string key = m_ApplicationSettings.ComputerKey ?? "";
-                byte[] iv = encrypt ? EncryptUtils.NewIV() : entry.IV;
+                byte[] iv = encrypt ? System.Security.Cryptography.RandomNumberGenerator.GetBytes(16) : entry.IV;
                 string tmp = entry.FilePath + ".tmp";
-                await Task.Run(() => EncryptUtils.TransformFile(entry.FilePath, tmp, key, iv));
+                // AES-CTR: the same transform masks and unmasks (VirtualFileStream plays it).
+                await Task.Run(() =>
+                {
+                    using (var transform = new SecurityDriven.Inferno.Cipher.AesCtrCryptoTransform(EncryptUtils.sha256(EncryptionKey), new ArraySegment<byte>((byte[])iv.Clone())))
+                    using (var input = File.OpenRead(entry.FilePath))
+                    using (var output = File.Create(tmp))
+                    {
+                        byte[] buffer = new byte[1 << 20];
+                        byte[] result = new byte[buffer.Length];
+                        int read;
+                        while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            int n = transform.TransformBlock(buffer, 0, read, result, 0);
+                            output.Write(result, 0, n);
+                        }
+                    }
+                });
                 File.Delete(entry.FilePath);
                 File.Move(tmp, entry.FilePath);
                 await m_VideoCatalog.SetVideoPropertyAsync(video_id, "Encrypted", encrypt ? "1" : "");
@@ -1101,7 +1116,7 @@ namespace ZalnoNia
 
         #region Player
 
-        public VideoPlayer.IVideoPlayer GetVideoPlayer() { return video_player.GetWpfPlayer(); }
+        public IVideoPlayer GetVideoPlayer() { return video_player.GetWpfPlayer(); }
         public bool UseMPV() { return m_SelectedVideo != null && m_ApplicationSettings.UseMpvPlayerWhenALTForImages && AltMpvGestureFromKeyboard(); }
 
         void ShowPlayerWindow()

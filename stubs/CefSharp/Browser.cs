@@ -29,6 +29,7 @@ namespace CefSharp
         void AddWordToDictionary(string word);
         void ShowDevTools();
         void CloseDevTools();
+        void StartDownload(string url);
     }
 
     public interface IFrame

@@ -633,7 +633,7 @@ namespace Host.Services
                         string modelPath = _config.TranscriptionModelPath;
                         if (string.IsNullOrEmpty(modelPath))
                         {
-                            modelPath = @"WhisperModels\ggml-base.en.bin";
+                            modelPath = Path.Combine("WhisperModels", "ggml-base.en.bin");
                         }
                         
                         if (!Path.IsPathRooted(modelPath))
