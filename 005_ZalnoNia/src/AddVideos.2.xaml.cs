@@ -187,7 +187,7 @@ namespace ZalnoNia
                         if (RunSceneClassification)
                         {
                             var sceneResults = await Task.Run(() =>
-                                sceneService!.ClassifyImageBytes(imageData!, minConfidence));
+                                sceneService!.ClassifyScene(imageData!, minConfidence));
                             foreach (var sceneResult in sceneResults)
                             {
                                 await m_VideoCatalog.SaveSceneClassificationAsync(
@@ -221,7 +221,7 @@ namespace ZalnoNia
                             string objectModelName = System.IO.Path.GetFileNameWithoutExtension(
                                 sceneService!.LoadedObjectModelFile ?? "yolox_l.onnx");
                             var objectResults = await Task.Run(() =>
-                                sceneService!.ClassifyObjectsBytes(imageData!, minConfidence));
+                                sceneService!.DetectObjects(imageData!, minConfidence));
                             foreach (var objectResult in objectResults)
                             {
                                 await m_VideoCatalog.SaveSceneClassificationAsync(
@@ -244,7 +244,7 @@ namespace ZalnoNia
                         if (RunImageTagging)
                         {
                             var imageTagResults = await Task.Run(() =>
-                                tagService!.ClassifyImageBytes(imageData!));
+                                tagService!.TagImage(imageData!));
                             foreach (var imageTagResult in imageTagResults)
                             {
                                 await m_VideoCatalog.SaveSceneClassificationAsync(

@@ -449,6 +449,11 @@ namespace ZalnoNia
 			}
 		}
 
+		public Fullscreen GetFullscreenWindow ()
+		{
+			return m_Fullscreen;
+		}
+
 		public bool IsFullscreen ()
 		{
 			return m_Fullscreen != null;

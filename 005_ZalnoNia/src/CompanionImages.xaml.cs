@@ -1168,7 +1168,7 @@ namespace ZalnoNia
                     // Archive paths are lowercased so the same archive selected with differently
                     // cased paths counts once. Matching then covers every image of that archive,
                     // not only the selected ones.
-                    zipPaths.Add(parsed.ZipPath.ToLowerInvariant());
+                    zipPaths.Add(parsed.zipPath.ToLowerInvariant());
                 }
             }
 
@@ -1186,7 +1186,7 @@ namespace ZalnoNia
                 if (ZipImageHelper.IsZipEntryPath(image_info.Path))
                 {
                     var parsed = ZipImageHelper.ParseZipEntryPath(image_info.Path);
-                    if (zipPaths.Contains(parsed.ZipPath.ToLowerInvariant()))
+                    if (zipPaths.Contains(parsed.zipPath.ToLowerInvariant()))
                     {
                         idsToRemove.Add(image_info.ID);
                     }

@@ -897,7 +897,7 @@ namespace ZalnoNia.RemoteCatalogService {
         void SaveSceneClassification(long thumbnailId, string label, double confidence, string modelName, string classificationType, string boundingBox);
         
         [System.ServiceModel.OperationContractAttribute(IsOneWay=true, Action="http://catalog-service.example/2015/IVideoCatalogService/SaveSceneClassification")]
-        System.Threading.Tasks.Task SaveSceneClassificationAsync(long thumbnailId, string label, double confidence, string modelName, string classificationType, string boundingBox);
+        System.Threading.Tasks.Task SaveSceneClassificationAsync(long thumbnailId, string label, double confidence, string modelName, string classificationType, string boundingBox = null);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://catalog-service.example/2015/IVideoCatalogService/GetTagStatistics", ReplyAction="http://catalog-service.example/2015/IVideoCatalogService/GetTagStatisticsResponse")]
         byte[] GetTagStatistics(string vocabularyHash);

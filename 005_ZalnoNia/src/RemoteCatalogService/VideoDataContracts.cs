@@ -206,8 +206,15 @@ namespace ZalnoNia.RemoteCatalogService
 	}
 
 	[DataContract(Name = "Subtitle", Namespace = "http://schemas.datacontract.org/2004/07/VideoCatalogService")]
-	public class Subtitle
+	public class Subtitle : System.ComponentModel.INotifyPropertyChanged
 	{
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+		protected void RaisePropertyChanged(string propertyName)
+		{
+			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+		}
+
 		[DataMember]
 		public long ID { get; set; } = -1;
 
