@@ -62,13 +62,9 @@ namespace VideoCatalogService
                 status.Phase = "snapshot";
                 publish(true);
                 using (SqliteConnection src = OpenConnection(true))
-                using (SqliteConnection dst = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = target_path, Mode = SqliteOpenMode.ReadWriteCreate, Pooling = false }.ConnectionString))
+                using (SqliteConnection dst = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = target_path, Mode = SqliteOpenMode.ReadWriteCreate, Pooling = false, Password = m_CatalogPassword ?? "" }.ConnectionString))
+                using (SqliteTransaction snapshot = src.BeginTransaction(deferred: true))
                 {
-                    using (SqliteCommand cmd = src.CreateCommand())
-                    {
-                        cmd.CommandText = "BEGIN;";
-                        cmd.ExecuteNonQuery();
-                    }
                     List<(string Type, string Name, string Sql)> schema = new List<(string, string, string)>();
                     using (SqliteCommand cmd = src.CreateCommand())
                     {
@@ -77,13 +73,11 @@ namespace VideoCatalogService
                             while (rdr.Read()) schema.Add((rdr.GetString(0), rdr.GetString(1), rdr.IsDBNull(2) ? "" : rdr.GetString(2)));
                     }
 
-                    // The new file is keyed as BackupUsingOnlineApi keys its target.
+                    // The new file is keyed with the catalog password when it opens.
                     dst.Open();
                     targetCreated = true;
                     using (SqliteCommand cmd = dst.CreateCommand())
                     {
-                        cmd.CommandText = "PRAGMA key = '" + (m_CatalogPassword ?? "").Replace("'", "''") + "';";
-                        cmd.ExecuteNonQuery();
                         cmd.CommandText = $"PRAGMA page_size = {CatalogPageSize};";
                         cmd.ExecuteNonQuery();
                     }

@@ -114,7 +114,7 @@ namespace VideoCatalogService
 			}
 		}
 
-		/// <summary>Null arguments leave the field unchanged. A new password ends the user's sessions.</summary>
+		/// <summary>Null arguments leave the field unchanged.</summary>
 		public bool UpdateUser(long userId, string? newPassword, int? newRole, bool? isActive)
 		{
 			try
@@ -143,17 +143,7 @@ namespace VideoCatalogService
 					if (sets.Count == 0) return true;
 					cmd.CommandText = "UPDATE Users SET " + string.Join(", ", sets) + " WHERE ID = @id";
 					cmd.Parameters.AddWithValue("@id", userId);
-					bool updated = cmd.ExecuteNonQuery() > 0;
-					if (updated && (!string.IsNullOrEmpty(newPassword) || isActive == false))
-					{
-						using (var del = Db.CreateCommand())
-						{
-							del.CommandText = "DELETE FROM Sessions WHERE UserID = @id";
-							del.Parameters.AddWithValue("@id", userId);
-							del.ExecuteNonQuery();
-						}
-					}
-					return updated;
+					return cmd.ExecuteNonQuery() > 0;
 				}
 			}
 			catch (Exception e)

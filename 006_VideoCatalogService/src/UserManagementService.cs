@@ -62,9 +62,13 @@ namespace VideoCatalogService
 
         public bool UpdateUser(string sessionToken, long userId, string newPassword, int? newRole, bool? isActive)
         {
-            if (newRole.HasValue && !Enum.IsDefined(typeof(UserRole), newRole.Value))
+            var catalog = AdminCatalog(sessionToken);
+            if (catalog == null)
                 return false;
-            return AdminCatalog(sessionToken)?.UpdateUser(userId, newPassword, newRole, isActive) ?? false;
+            // Reactivating an account takes a licence slot like a new one.
+            if (isActive == true && catalog.GetUser(userId)?.IsActive == false && !ServerLicenseState.CanAddUser(catalog.CountActiveUsers()))
+                return false;
+            return catalog.UpdateUser(userId, newPassword, newRole, isActive);
         }
 
         public bool DeleteUser(string sessionToken, long userId)

@@ -42,6 +42,7 @@ public interface IAuthSoap
 public interface IUsersSoap
 {
     [OperationContract] long CreateUser(string sessionToken, string username, string password, UserRole role);
+    [OperationContract] bool UpdateUser(string sessionToken, long userId, string newPassword, int? newRole, bool? isActive);
     [OperationContract(IsOneWay = true)] void SetAuthenticationRequired(string sessionToken, bool required);
     [OperationContract] UserAllowance GetUserAllowance(string sessionToken);
 }
@@ -282,8 +283,14 @@ public class ServerHostTests
 
         // Unlicensed: admin + one more user, and two active API keys.
         var users = m_Host.Soap<IUsersSoap>("UserManagement");
-        Assert.True(users.CreateUser(m_Host.AdminToken, "viewer", "pw", UserRole.Viewer) > 0);
+        long viewerId = users.CreateUser(m_Host.AdminToken, "viewer", "pw", UserRole.Viewer);
+        Assert.True(viewerId > 0);
         Assert.Equal(CreateUserResult.LicenseLimitReached, users.CreateUser(m_Host.AdminToken, "third", "pw", UserRole.Viewer));
+        // A deactivated account's slot is reused; reactivating it past the cap is refused.
+        Assert.True(users.UpdateUser(m_Host.AdminToken, viewerId, null, null, false));
+        long third = users.CreateUser(m_Host.AdminToken, "third", "pw", UserRole.Viewer);
+        Assert.False(users.UpdateUser(m_Host.AdminToken, viewerId, null, null, true));
+        Assert.True(users.UpdateUser(m_Host.AdminToken, third, null, null, false) && users.UpdateUser(m_Host.AdminToken, viewerId, null, null, true));
         string viewer = m_Host.Login("viewer", "pw");
         Assert.Equal("Viewer", Json(Get("auth/session", viewer)).GetProperty("role").GetString());
         Assert.Equal(Forbidden, Post("actors", new { firstName = "No" }, viewer).StatusCode);

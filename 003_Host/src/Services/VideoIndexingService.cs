@@ -630,7 +630,7 @@ namespace Host.Services
                     try
                     {
                         // Resolve model path relative to install directory if it's not absolute
-                        string modelPath = _config.TranscriptionModelPath;
+                        string modelPath = _config.TranscriptionModelPath?.Replace('\\', Path.DirectorySeparatorChar);
                         if (string.IsNullOrEmpty(modelPath))
                         {
                             modelPath = Path.Combine("WhisperModels", "ggml-base.en.bin");
