@@ -1135,7 +1135,7 @@ namespace ZalnoNia
 
         void TutorialProgress(TutorialAction action)
         {
-            if (action == TutorialAction.Start)
+            if (action == TutorialAction.Start && !m_UiState.HideGettingStarted)
                 pane_getting_started.Show();
             getting_started_panel.Refresh();
         }
@@ -1166,6 +1166,8 @@ namespace ZalnoNia
                 {
                     m_UiState.OnboardingDone = string.Join(",", done);
                     getting_started_panel.Refresh();
+                    if (OnboardingStepsDoneCount() == OnboardingStepOrder.Length && !m_UiState.HideReviewBar)
+                        review_bar.Visibility = Visibility.Visible;
                 }
             }));
             return Task.CompletedTask;
@@ -1205,7 +1207,7 @@ namespace ZalnoNia
         public void ReviewBarLater() { review_bar.Visibility = Visibility.Collapsed; }
         public void ReviewBarNoThanks() { review_bar.Visibility = Visibility.Collapsed; m_UiState.HideReviewBar = true; }
 
-        private void OnShowGettingStarted(object sender, RoutedEventArgs e) { TutorialProgress(TutorialAction.Start); }
+        private void OnShowGettingStarted(object sender, RoutedEventArgs e) { m_UiState.HideGettingStarted = false; TutorialProgress(TutorialAction.Start); }
 
         #endregion
 

@@ -54,6 +54,7 @@ namespace ZalnoNia
                 if (!string.IsNullOrEmpty(search_text))
                     search_window.SetSearchText(search_text);
                 info_nof_videos.Text = string.Format(Application.Current.TryFindResource("Info_NofVideos") as string ?? "{0} videos", await m_VideoCatalog.GetNofVideosAsync());
+                UpdateDataView();
             }
             catch (Exception ex)
             {
@@ -301,6 +302,7 @@ namespace ZalnoNia
             image_preview.SetCurrentImage(null);
             await cast.SetSelectedVideo(m_VideoCatalog, new List<long>());
             await video_transcript.SetVideo(m_VideoCatalog, -1);
+            actions.SetActionInfo(m_VideoCatalog, m_ApplicationSettings, -1, "");
         }
 
         private async void OnVideoSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -341,6 +343,7 @@ namespace ZalnoNia
                     await video_details.SetVideoDetails(m_VideoCatalog, video_id);
                 await cast.SetSelectedVideo(m_VideoCatalog, GetSelectedVideoIDs());
                 await video_transcript.SetVideo(m_VideoCatalog, video_id);
+                actions.SetActionInfo(m_VideoCatalog, m_ApplicationSettings, video_id, entry?.FilePath ?? "");
                 UpdateThumbnailWindow(video_id, false, -1);
             }
             catch (Exception ex)
