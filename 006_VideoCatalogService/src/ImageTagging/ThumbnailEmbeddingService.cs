@@ -18,6 +18,7 @@ public sealed class ThumbnailEmbeddingService : IDisposable
 
     public int EmbeddingDim => _dim;
     public bool UsingDirectML => _encoder?.UsingDirectML == true;
+    internal SiglipEncoder? Encoder => _encoder;
 
     /// <summary>
     /// Returns true at once when already initialized. A poolSize of 0 or less means a pool of 1.

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using VideoCatalogService.ImageTagging;
 
 namespace VideoCatalogService.TrainedTags
@@ -35,9 +34,6 @@ namespace VideoCatalogService.TrainedTags
     /// </summary>
     public sealed class TrainedTagService : ITrainedTagService
     {
-        public const string VisionModelFile = "siglip2_vision.onnx";
-        public const string MetaFile = "preset_meta.json";
-
         /// <summary>Used for a tag that stores no cosine threshold.</summary>
         public const double DefaultCosineThreshold = 0.8;
 
@@ -49,18 +45,16 @@ namespace VideoCatalogService.TrainedTags
         }
 
         private readonly object _lock = new();
-        private SiglipEncoderRegistry.Lease? _encoderLease;
-        private SiglipEncoder? _encoder;
+        // The model folder is the thumbnail embeddings' one: same encoder, same model_id.
+        private readonly ThumbnailEmbeddingService _embedding = new();
         private ActiveTag[] _tags = Array.Empty<ActiveTag>();
         private string[] _mismatched = Array.Empty<string>();
-        private bool _isInitialized;
         private bool _disposed;
         private string? _lastError;
-        private string? _modelId;
 
-        public bool IsInitialized => _isInitialized;
-        public string? LastError => _lastError;
-        public string? ModelId => _modelId;
+        public bool IsInitialized => _embedding.IsInitialized;
+        public string? LastError => _lastError ?? _embedding.LastError;
+        public string? ModelId => _embedding.ModelId;
         public bool HasTags => _tags.Length > 0;
         public bool HasCropTags => _tags.Any(t => t.IsCrop);
 
@@ -71,51 +65,7 @@ namespace VideoCatalogService.TrainedTags
         /// Needs siglip2_vision.onnx and preset_meta.json with model_id (image_size optional, 512
         /// when absent) in <paramref name="modelPath"/>. Returns true at once when already initialized.
         /// </summary>
-        public bool Initialize(string modelPath, int poolSize = 0)
-        {
-            try
-            {
-                lock (_lock)
-                {
-                    if (_isInitialized) return true;
-
-                    if (string.IsNullOrEmpty(modelPath) || !Directory.Exists(modelPath))
-                    {
-                        _lastError = $"Model path does not exist: {modelPath}";
-                        return false;
-                    }
-
-                    var modelFile = Path.Combine(modelPath, VisionModelFile);
-                    if (!File.Exists(modelFile)) { _lastError = $"Missing model file: {VisionModelFile}"; return false; }
-                    var metaFile = Path.Combine(modelPath, MetaFile);
-                    if (!File.Exists(metaFile)) { _lastError = $"Missing model file: {MetaFile}"; return false; }
-
-                    int imgSize = 512;
-                    using (var doc = JsonDocument.Parse(File.ReadAllText(metaFile)))
-                    {
-                        if (doc.RootElement.TryGetProperty("image_size", out var iz) && iz.TryGetInt32(out var izv) && izv > 0) imgSize = izv;
-                        if (doc.RootElement.TryGetProperty("model_id", out var mi)) _modelId = mi.GetString();
-                    }
-                    // Examples are only comparable with embeddings of the model they were taught with.
-                    if (string.IsNullOrEmpty(_modelId))
-                    {
-                        _lastError = $"{MetaFile} is missing model_id";
-                        return false;
-                    }
-
-                    _encoderLease = SiglipEncoderRegistry.Acquire(modelFile, imgSize, poolSize > 0 ? poolSize : 1);
-                    _encoder = _encoderLease.Encoder;
-                    _isInitialized = true;
-                    return true;
-                }
-            }
-            catch (Exception ex)
-            {
-                _lastError = $"{ex.GetType().Name}: {ex.Message}";
-                AiDiagLog.Write($"TrainedTagService.Initialize({modelPath}): {_lastError}");
-                return false;
-            }
-        }
+        public bool Initialize(string modelPath, int poolSize = 0) => _embedding.Initialize(modelPath, poolSize);
 
         /// <summary>Decodes a stored example embedding (float16); null when unusable.</summary>
         public float[]? EmbeddingFromBytes(byte[] bytes) => EmbeddingCodec.FromHalf(bytes);
@@ -131,7 +81,7 @@ namespace VideoCatalogService.TrainedTags
             foreach (var def in definitions ?? Enumerable.Empty<TrainedTagDefinition>())
             {
                 if (def == null || !def.Enabled) continue;
-                if (!string.IsNullOrEmpty(def.ModelId) && !string.Equals(def.ModelId, _modelId, StringComparison.OrdinalIgnoreCase))
+                if (!string.IsNullOrEmpty(def.ModelId) && !string.Equals(def.ModelId, ModelId, StringComparison.OrdinalIgnoreCase))
                 {
                     // Disabled here, so the loader does not count it as loaded.
                     def.Enabled = false;
@@ -161,7 +111,7 @@ namespace VideoCatalogService.TrainedTags
         public TrainedTagMatch[] ProcessImage(byte[] imageData, IEnumerable<(string label, Rectangle rect)>? detections)
         {
             var tags = _tags;
-            if (!_isInitialized || tags.Length == 0 || imageData == null || imageData.Length == 0) return Array.Empty<TrainedTagMatch>();
+            if (!IsInitialized || tags.Length == 0 || imageData == null || imageData.Length == 0) return Array.Empty<TrainedTagMatch>();
             try
             {
                 if (_disposed) throw new ObjectDisposedException(nameof(TrainedTagService));
@@ -172,7 +122,7 @@ namespace VideoCatalogService.TrainedTags
 
                 var frameTags = detections == null ? tags : tags.Where(t => !t.IsCrop).ToArray();
                 if (frameTags.Length > 0)
-                    Score(_encoder!.Embed(bitmap), frameTags, null, best);
+                    Score(_embedding.Encoder!.Embed(bitmap), frameTags, null, best);
 
                 if (detections != null)
                 {
@@ -182,7 +132,7 @@ namespace VideoCatalogService.TrainedTags
                         var r = Rectangle.Intersect(rect, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
                         if (boxTags.Length == 0 || r.Width <= 0 || r.Height <= 0) continue;
                         using var crop = bitmap.Clone(r, PixelFormat.Format24bppRgb);
-                        Score(_encoder!.Embed(crop), boxTags, $"{{\"x\":{r.X},\"y\":{r.Y},\"w\":{r.Width},\"h\":{r.Height}}}", best);
+                        Score(_embedding.Encoder!.Embed(crop), boxTags, $"{{\"x\":{r.X},\"y\":{r.Y},\"w\":{r.Width},\"h\":{r.Height}}}", best);
                     }
                 }
 
@@ -260,11 +210,7 @@ namespace VideoCatalogService.TrainedTags
             {
                 if (_disposed) return;
                 _disposed = true;
-                _isInitialized = false;
-                // The shared encoder goes back to the registry, which closes it with its last holder.
-                _encoderLease?.Dispose();
-                _encoderLease = null;
-                _encoder = null;
+                _embedding.Dispose();
             }
         }
     }
