@@ -124,7 +124,7 @@ namespace Host
         /// Returns null when neither source carries a token; an empty token query value returns an
         /// empty string, which the caller treats the same as null.
         /// </summary>
-        private string ExtractToken(HttpContext context)
+        internal static string ExtractToken(HttpContext context)
         {
             // Accept the token from the query string (media-element friendly) ...
             if (context.Request.Query.TryGetValue("token", out var queryToken))

@@ -15,6 +15,7 @@ namespace VideoCatalogService
         public CoverImage GetCoverImagesForVideo(long video_id)
         {
             CoverImage cover_image = new CoverImage();
+            cover_image.VideoID = video_id;
             // -1 marks no cover; it is kept when no row or more than one row is found.
             cover_image.FrontCoverCompanionID = -1;
             cover_image.BackCoverCompanionID = -1;

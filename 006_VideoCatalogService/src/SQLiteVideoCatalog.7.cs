@@ -407,6 +407,9 @@ namespace VideoCatalogService
             video_files = this.SearchVideos(video_query);
             if (video_files == null)
               return result;
+            // A query for one video (Properties.ID) keeps that video's scenes only.
+            if (video_query.Properties != null && video_query.Properties.ID > 0)
+              video_files = Array.FindAll(video_files, v => v.ID == video_query.Properties.ID);
             Array.Sort(video_files, (x, y) => x.ID.CompareTo(y.ID));
           }
           Collection<VideoFileEntry> intersection = new Collection<VideoFileEntry>();

@@ -891,6 +891,7 @@ namespace VideoCatalogService
                         adp.Fill(ds);
                         DataRow row = ds.Tables[0].Rows[0];
                         archive = new Archive();
+                        archive.ID = Convert.ToInt32(row["ID"]);
                         archive.Title = (string)row["Title"];
                         archive.DeviceID = (string)row["DeviceID"];
                         archive.Description = (string)row["Description"];

@@ -252,6 +252,42 @@ public class ServerHostTests
     }
 
     [Fact]
+    public void RestWritesLandWhereTheyAreReadBack()
+    {
+        long a = NewVideo("slips-a.mp4"), b = NewVideo("slips-b.mp4");
+        long clip = Data(Post("clips", new { videoId = a, startMs = 1000, endMs = 3000 })).GetInt64();
+        Assert.Equal(a, Data(Get($"clips/{clip}")).GetProperty("videoFileID").GetInt64());
+
+        long playlist = Data(Post("playlists", new { name = "slips" })).GetInt64();
+        long second = Data(Post("clips", new { videoId = b, startMs = 0, endMs = 500 })).GetInt64();
+        Assert.True(Post($"playlists/{playlist}/clips", new { clipId = clip }).IsSuccessStatusCode);
+        Assert.True(Post($"playlists/{playlist}/clips", new { clipId = second, index = 5 }).IsSuccessStatusCode);
+        Assert.Equal(second, Data(Get($"playlists/{playlist}/clips/5")).GetProperty("id").GetInt64());
+        Assert.True(m_Host.Send(HttpMethod.Delete, $"playlists/{playlist}/clips/5", m_Host.AdminToken).IsSuccessStatusCode);
+        Assert.Equal(new[] { clip }, Data(Get($"playlists/{playlist}/clips")).EnumerateArray().Select(e => e.GetInt64()));
+
+        long archive = Data(Post("archives", new { name = "shelf" })).GetInt64();
+        Assert.Equal(archive, Data(Get($"archives/{archive}")).GetProperty("id").GetInt64());
+
+        long actor = Data(Post("actors", new { firstName = "Tagged" })).GetProperty("id").GetInt64();
+        Assert.True(Post($"actors/{actor}/tags", new { tags = "lead" }).IsSuccessStatusCode);
+        long instance = Data(Get($"actors/{actor}/tags"))[0].GetProperty("id").GetInt64();
+        Assert.True(m_Host.Send(HttpMethod.Delete, $"actors/{actor}/tags/{instance}", m_Host.AdminToken).IsSuccessStatusCode);
+        Assert.Empty(Data(Get($"actors/{actor}/tags")).EnumerateArray());
+
+        // Two scenes of one video stay two; a search narrowed to a video returns only its scenes.
+        long Scene(long video, int ms) => Data(Post("thumbnails", new { videoId = video, timeMs = ms, imageData = new byte[] { 1 } })).GetInt64();
+        var scenes = new[] { Scene(a, 500), Scene(a, 1500), Scene(b, 500) };
+        Assert.Equal(2, Data(Get($"videos/{a}/thumbnails")).GetArrayLength());
+        foreach (long scene in scenes)
+            Assert.True(Post($"thumbnails/{scene}/tags", new { tags = "sunset" }).IsSuccessStatusCode);
+        var found = Data(Get($"thumbnails/search?search=sunset&videoId={b}")).GetProperty("sceneThumbnails");
+        Assert.Equal(new[] { b }, found.EnumerateArray().Select(t => t.GetProperty("videoFileID").GetInt64()));
+
+        Assert.Equal(a, Data(Get($"videos/{a}/covers")).GetProperty("videoID").GetInt64());
+    }
+
+    [Fact]
     public void RestUploadAddsVideoAndImage()
     {
         var form = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 0, 0, 0, 24 }), "file", "holiday.mp4" } };
@@ -279,10 +315,20 @@ public class ServerHostTests
     [Fact]
     public void AuthRolesKeysAndCaps()
     {
-        Assert.Equal(Forbidden, Post("actors", new { firstName = "No" }, "").StatusCode);
+        // Authentication on: /api refuses anonymous and unknown callers, except the auth routes
+        // an anonymous caller needs; off, anonymous reads pass.
+        Assert.Equal(Unauthorized, Get("videos", "").StatusCode);
+        Assert.Equal(Unauthorized, Get("videos", "not-a-token").StatusCode);
+        Assert.True(Json(Get("auth/required", "")).GetProperty("authenticationRequired").GetBoolean());
+        Assert.False(SignedIn(""));
+        var users = m_Host.Soap<IUsersSoap>("UserManagement");
+        users.SetAuthenticationRequired(m_Host.AdminToken, false);
+        try { Assert.Equal(OK, Get("videos", "").StatusCode); }
+        finally { users.SetAuthenticationRequired(m_Host.AdminToken, true); }
+        Assert.Equal(Unauthorized, Post("actors", new { firstName = "No" }, "").StatusCode);
+
 
         // Unlicensed: admin + one more user, and two active API keys.
-        var users = m_Host.Soap<IUsersSoap>("UserManagement");
         long viewerId = users.CreateUser(m_Host.AdminToken, "viewer", "pw", UserRole.Viewer);
         Assert.True(viewerId > 0);
         Assert.Equal(CreateUserResult.LicenseLimitReached, users.CreateUser(m_Host.AdminToken, "third", "pw", UserRole.Viewer));
@@ -303,7 +349,7 @@ public class ServerHostTests
         Assert.Equal(Forbidden, Post("apikeys", new { name = "over cap" }).StatusCode);
 
         Assert.True(m_Host.Send(HttpMethod.Delete, "apikeys/" + key.GetProperty("id").GetInt64(), m_Host.AdminToken).IsSuccessStatusCode);
-        Assert.Equal(Forbidden, Post("actors", new { firstName = "Revoked" }, secret).StatusCode);
+        Assert.Equal(Unauthorized, Post("actors", new { firstName = "Revoked" }, secret).StatusCode);
         var catalog = (SQLiteVideoCatalog)VideoCatalogInstanceManager.GetVideoCatalog(VideoCatalogInstanceManager.GetOrCreateDefaultInstance());
         string expired = catalog.CreateApiKey(1, "old", UserRole.Admin, DateTime.UtcNow.AddMinutes(-1)).Key;
         Assert.False(SignedIn(expired));

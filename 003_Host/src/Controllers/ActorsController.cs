@@ -306,9 +306,9 @@ namespace Host.Controllers
 
             try
             {
-                // Only tagInstanceId identifies the tag to remove. The actor id from the route is
-                // not passed to the catalog.
-                catalog.DeleteActorTag(tagInstanceId);
+                // Only tagInstanceId (the actor's TaggedActors row) identifies the tag to remove. The
+                // actor id from the route is not passed to the catalog.
+                catalog.DeleteTaggedActors(tagInstanceId);
                 return Ok(Models.ApiResult.Ok("Tag removed from actor"));
             }
             catch (Exception)

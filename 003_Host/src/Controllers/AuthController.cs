@@ -56,6 +56,7 @@ public class AuthController : ControllerBase
             var result = catalog.AuthenticateUser(request.Username, request.Password ?? "");
             if (result.Success)
             {
+                Host.Middleware.MediaSessionCookie.Set(HttpContext, result.SessionToken, result.ExpiresAt);
                 return Ok(new LoginResponse
                 {
                     Success = true,
@@ -99,6 +100,7 @@ public class AuthController : ControllerBase
         try
         {
             catalog.InvalidateSession(token);
+            Host.Middleware.MediaSessionCookie.Clear(HttpContext);
             return Ok(ApiResult.Ok("Logged out successfully"));
         }
         catch (Exception ex)

@@ -33,10 +33,11 @@ namespace Host.Controllers
 
             try
             {
-                // The new clip's ID is left unset so the catalog assigns one, which SetVideoClip
-                // returns.
+                // An ID of -1 makes SetVideoClip insert a new clip, and it returns the ID the
+                // catalog assigned.
                 var clip = new VideoClip
                 {
+                    ID          = -1,
                     VideoFileID = request.VideoId,
                     StartTime   = request.StartMs,
                     EndTime     = request.EndMs

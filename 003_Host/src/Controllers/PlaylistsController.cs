@@ -134,7 +134,7 @@ public class PlaylistsController : BaseApiController
         {
             // The cast narrows ClipId to int, matching the int ids that GetPlaylistClipIDs
             // returns. An omitted Index is sent to the catalog as -1.
-            catalog.SetClipToPlaylist(id, (int)request.ClipId, request.Index ?? -1);
+            catalog.SetClipToPlaylist(id, request.Index ?? -1, (int)request.ClipId);
             return Ok(ApiResult.Ok("Clip added to playlist"));
         }
         catch (Exception)
@@ -185,7 +185,11 @@ public class PlaylistsController : BaseApiController
 
         try
         {
-            catalog.RemovePlaylistClip(id, index);
+            // The catalog removes by clip id, so the clip at the index is looked up first.
+            var clip = catalog.GetPlaylistClip(id, index);
+            if (clip == null)
+                return NotFound(ApiResult.Fail("Clip not found at index"));
+            catalog.RemovePlaylistClip(id, clip.ID);
             return Ok(ApiResult.Ok("Clip removed from playlist"));
         }
         catch (Exception)

@@ -153,9 +153,17 @@ namespace Host.Controllers
 
             try
             {
+                // The frame number is the frame at that time, as the indexer numbers frames (time
+                // times frame rate); a file that can't be read keeps thumbnails apart by the time in
+                // milliseconds. Frames are unique per video, so a number of 0 would replace frame 0.
+                var video = catalog.GetVideoFileEntry(request.VideoId);
+                var path = video == null ? null : VideosController.ResolveVideoFilePath(video, catalog);
+                double fps = 0;
+                try { if (path != null) fps = FFMpegCore.FFProbe.Analyse(path).PrimaryVideoStream?.AverageFrameRate ?? 0; } catch (Exception) { }
                 var thumb = new ThumbnailEntry
                 {
                     VideoFileID = request.VideoId,
+                    FrameNo = fps > 0 ? (long)Math.Round(request.TimeMs / 1000.0 * fps) : request.TimeMs,
                     FrameTimeS = request.TimeMs / 1000.0,
                     Image = request.ImageData
                 };

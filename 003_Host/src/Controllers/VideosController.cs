@@ -25,7 +25,7 @@ public class VideosController : BaseApiController
     /// then ServerPath; each has any "[LOCAL]" placeholder expanded against the directory of
     /// the catalog file and is only returned if the file exists on disk.
     /// </summary>
-    private static string? ResolveVideoFilePath(VideoFileEntry video, SQLiteVideoCatalog catalog)
+    internal static string? ResolveVideoFilePath(VideoFileEntry video, SQLiteVideoCatalog catalog)
     {
         if (video is null) return null;
 

@@ -9,8 +9,9 @@ namespace Host.Middleware
     /// Middleware that resolves the caller of a REST request under /api/.
     /// It places the shared catalog in HttpContext.Items["Catalog"] and, when a valid session token
     /// or API key is sent (query string or Authorization: Bearer header), the matching session in
-    /// HttpContext.Items["UserSession"]. It refuses nothing itself: the controllers decide from
-    /// these items (CanWrite, IsAdmin).
+    /// HttpContext.Items["UserSession"]. When the catalog requires authentication, a request without
+    /// a valid token gets 401, as FileAuthMiddleware answers on /files; only the auth routes an
+    /// anonymous caller must reach stay open. The controllers decide the rest (CanWrite, IsAdmin).
     /// </summary>
     public class RestApiAuthMiddleware
     {
@@ -47,14 +48,19 @@ namespace Host.Middleware
             {
                 context.Items["Catalog"] = catalog;
 
-                string token = ExtractToken(context);
+                string token = FileAuthMiddleware.ExtractToken(context);
+                // A browser's media element sends no header: on the media routes the session cookie
+                // that login sets serves as the token.
+                if (string.IsNullOrEmpty(token) && MediaSessionCookie.IsMediaRequest(context.Request))
+                    token = context.Request.Cookies[MediaSessionCookie.Name(context.Request)];
+                UserSession session = null;
                 if (!string.IsNullOrEmpty(token))
                 {
                     try
                     {
                         // A session token is tried first; only when it yields null is the same
-                        // string tried as an API key. An unknown token leaves the caller anonymous.
-                        var session = catalog.ValidateSession(token) ?? catalog.ValidateApiKey(token);
+                        // string tried as an API key.
+                        session = catalog.ValidateSession(token) ?? catalog.ValidateApiKey(token);
                         if (session != null)
                             context.Items["UserSession"] = session;
                     }
@@ -63,29 +69,39 @@ namespace Host.Middleware
                         _ = ex;
                     }
                 }
+
+                bool required;
+                try
+                {
+                    required = catalog.IsAuthenticationRequired();
+                }
+                catch (Exception)
+                {
+                    // Require a token when the flag cannot be read, as on /files.
+                    required = true;
+                }
+
+                if (required && session == null && !IsAnonymousRoute(context.Request.Path))
+                {
+                    context.Response.StatusCode = 401;
+                    context.Response.Headers["WWW-Authenticate"] = string.IsNullOrEmpty(token) ? "Bearer" : "Bearer error=\"invalid_token\"";
+                    await context.Response.WriteAsync(string.IsNullOrEmpty(token) ? "Authentication required" : "Invalid or expired token");
+                    return;
+                }
             }
 
             await _next(context);
         }
 
         /// <summary>
-        /// Returns null when neither source carries a token; the query string wins over the header.
+        /// The routes a caller must reach before it has a token: whether login is needed, login
+        /// itself, and the session check that tells an anonymous caller so.
         /// </summary>
-        private string ExtractToken(HttpContext context)
+        private static bool IsAnonymousRoute(PathString path)
         {
-            if (context.Request.Query.TryGetValue("token", out var queryToken))
-            {
-                return queryToken.ToString();
-            }
-
-            var authHeader = context.Request.Headers["Authorization"].ToString();
-            if (!string.IsNullOrEmpty(authHeader) &&
-                authHeader.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
-            {
-                return authHeader.Substring("Bearer ".Length).Trim();
-            }
-
-            return null;
+            return path.StartsWithSegments("/api/v1/auth/required", StringComparison.OrdinalIgnoreCase)
+                || path.StartsWithSegments("/api/v1/auth/login", StringComparison.OrdinalIgnoreCase)
+                || path.StartsWithSegments("/api/v1/auth/session", StringComparison.OrdinalIgnoreCase);
         }
     }
 }
