@@ -61,11 +61,11 @@ namespace ZalnoNia
                 }
             }
 
-            // We start with unknown status so that we will know to hide
+            // We start disconnected so that we will know to hide
             // admin UI when we don't have an endpoint
             VideoCatalogService.ConnectionStatus connectionStatus = VideoCatalogService.ConnectionStatus.DISCONNECTED;
             // An empty RemoteServer means no connection attempt is made, and the status stays
-            // Unknown.
+            // DISCONNECTED.
             if (m_ApplicationSettings.RemoteServer != "")
             {
                 m_LoadScreen.SetStatus((string)Application.Current.TryFindResource("Status_Connecting") ?? "Connecting...");
@@ -74,8 +74,8 @@ namespace ZalnoNia
                 // This will always try to connect but if connection fails we won't have a connection 
                 // for administration and also for videos as it is the same endpoint.
                 await ConnectToRemoteServer(m_ApplicationSettings.RemoteServer, m_ApplicationSettings.RemotePort);
-                // Connected is set only when ConnectToRemoteServer left an upload object. A failed
-                // connection leaves the status Unknown.
+                // CONNECTED is set only when ConnectToRemoteServer left an upload object. A failed
+                // connection leaves the status DISCONNECTED.
                 if (m_VideoCatalogUpload != null)
                     connectionStatus = VideoCatalogService.ConnectionStatus.CONNECTED;
 

@@ -603,9 +603,10 @@ namespace VideoCatalogService
         /// <summary>
         /// Returns true only when a copy was written and then passed verification. Every step is
         /// added to diag, and the finally block always writes diag to the log, whether the backup
-        /// succeeds or fails.
+        /// succeeds or fails. progress, when given, hears each phase as it starts: "copy",
+        /// "copy_pages" (the page-by-page fallback) and "verify".
         /// </summary>
-        public bool Backup(string target_path)
+        private bool Backup(string target_path, Action<string, int, int> progress)
         {
             m_LastError = "";
             StringBuilder diag = new StringBuilder();
@@ -631,7 +632,8 @@ namespace VideoCatalogService
                 // 3. Record source diagnostics.
                 diag.AppendLine(DescribeBackupSource());
 
-                // 3b. Quick integrity check on the source; the result is only logged.
+                // 3b. Quick integrity check on the source; a failure is logged and kept as the
+                // backup's warning.
                 string quickCheckErr;
                 {
                     // A failed source check does not stop the backup. The check at the end on the
@@ -671,6 +673,7 @@ namespace VideoCatalogService
                 }
 
                 // 5. Primary path: VACUUM INTO.
+                progress?.Invoke("copy", -1, -1);
                 bool vacuumOk = false;
                 string vacuumErr = null;
 
@@ -708,6 +711,7 @@ namespace VideoCatalogService
                     try { if (File.Exists(target_path)) File.Delete(target_path); } catch { /* best effort */ }
 
                     diag.AppendLine("[online_api] falling back to SQLite online backup API");
+                    progress?.Invoke("copy_pages", -1, -1);
                     Stopwatch swB = Stopwatch.StartNew();
 
                     string stepErr;
@@ -723,6 +727,7 @@ namespace VideoCatalogService
                 }
 
                 // 7. Always verify the destination file - for both paths.
+                progress?.Invoke("verify", -1, -1);
                 {
                     Stopwatch swV = Stopwatch.StartNew();
                     string verifyErr;

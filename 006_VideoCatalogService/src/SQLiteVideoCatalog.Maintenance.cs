@@ -98,6 +98,11 @@ namespace VideoCatalogService
             return m_LastBackupWarning;
         }
 
+        public bool Backup(string target_path)
+        {
+            return Backup(target_path, null);
+        }
+
         /// <summary>
         /// Backup with cancellation before the copy starts and phase progress (phase, percent,
         /// eta seconds; -1 = unknown).
@@ -110,14 +115,14 @@ namespace VideoCatalogService
                 m_LastError = "cancelled";
                 return false;
             }
-            progress?.Invoke("copy", -1, -1);
-            bool ok = Backup(target_path);
-            if (ok) progress?.Invoke("verify", 100, 0);
-            return ok;
+            return Backup(target_path, progress);
         }
 
         /// <summary>
-        /// Optimize: a full VACUUM, or with indexes_only a REINDEX after the same integrity gate.
+        /// Optimize in the phases its progress window reads: "check" (the integrity gate), "index"
+        /// (REINDEX, and the subtitle search index built again from the Subtitle rows, as
+        /// SetSubtitle fills it) and "compact" (VACUUM). Index-only runs skip the check and the
+        /// compaction.
         /// </summary>
         public bool Vacuum(bool indexes_only, CancellationToken token, Action<string, int, int> progress)
         {
@@ -126,36 +131,58 @@ namespace VideoCatalogService
                 m_LastError = "cancelled";
                 return false;
             }
+            m_LastError = "";
             if (!indexes_only)
             {
-                progress?.Invoke("vacuum", -1, -1);
-                return Vacuum();
-            }
-
-            m_LastError = "";
-            progress?.Invoke("check", -1, -1);
-            if (!BackupSourceQuickCheck(out string qcReason))
-            {
-                m_LastError = "[source_check] FAILED - " + qcReason;
-                return false;
+                progress?.Invoke("check", -1, -1);
+                if (!BackupSourceQuickCheck(out string qcReason))
+                {
+                    m_LastError = "[source_check] FAILED - " + qcReason;
+                    return false;
+                }
             }
             try
             {
-                progress?.Invoke("reindex", -1, -1);
+                progress?.Invoke("index", -1, -1);
                 Stopwatch sw = Stopwatch.StartNew();
                 using (SqliteCommand cmd = m_SqlCon.CreateCommand())
                 {
                     cmd.CommandText = "REINDEX;";
                     cmd.ExecuteNonQuery();
                 }
+                try
+                {
+                    using (SqliteTransaction tx = m_SqlCon.BeginTransaction())
+                    using (SqliteCommand cmd = m_SqlCon.CreateCommand())
+                    {
+                        cmd.Transaction = tx;
+                        cmd.CommandText = "DELETE FROM SubtitleSearch; INSERT INTO SubtitleSearch(docid, text) SELECT ID, Text FROM Subtitle;";
+                        cmd.ExecuteNonQuery();
+                        tx.Commit();
+                    }
+                }
+                catch (SqliteException ex)
+                {
+                    // A catalog made without full-text search has no SubtitleSearch; as when the
+                    // schema is created, that is only logged.
+                    LogString("Subtitle search index not rebuilt: " + ex.Message);
+                }
                 LogString($"REINDEX OK ({sw.ElapsedMilliseconds}ms)");
-                return true;
             }
             catch (Exception ex)
             {
                 m_LastError = ex.Message;
                 return false;
             }
+            if (indexes_only)
+                return true;
+            if (token.IsCancellationRequested)
+            {
+                m_LastError = "cancelled";
+                return false;
+            }
+            progress?.Invoke("compact", -1, -1);
+            return Vacuum();
         }
 
         public string RecoverCatalog(string target_path)

@@ -1,3 +1,4 @@
+using Microsoft.Data.Sqlite;
 using VideoCatalogService;
 using Xunit;
 
@@ -54,5 +55,37 @@ public class CatalogTests
         Assert.True(withKey.Connect(path, "s3cret"), withKey.GetLastError());
         Assert.Single(withKey.SearchVideosFromString("Secret"));
         withKey.Disconnect();
+    }
+
+    [Fact]
+    public void MaintenanceReportsThePhasesItsWindowsRead()
+    {
+        string path = NewCatalogPath();
+        var catalog = new SQLiteVideoCatalog();
+        Assert.True(catalog.Connect(path, ""));
+        long video = catalog.AddVideo("/videos/coast.mp4", "Coast", 5, "", 0, 0, "", null, 1, "", null);
+        catalog.SetSubtitle(new Subtitle { VideoFileID = video, StartTime = 0, EndTime = 1, Text = "lighthouse" });
+        // With the subtitle search index emptied, the index phase builds it again from the subtitles.
+        using (var con = new SqliteConnection($"Data Source={path};Pooling=False"))
+        {
+            con.Open();
+            using var cmd = con.CreateCommand();
+            cmd.CommandText = "DELETE FROM SubtitleSearch";
+            cmd.ExecuteNonQuery();
+        }
+        Assert.Null(catalog.SearchSubtitlesFromString("lighthouse", -1));
+
+        var phases = new List<string>();
+        Action<string, int, int> record = (phase, _, _) => phases.Add(phase);
+        Assert.True(catalog.Vacuum(true, CancellationToken.None, record), catalog.GetLastError());
+        Assert.Equal(new[] { "index" }, phases);
+        Assert.Single(catalog.SearchSubtitlesFromString("lighthouse", -1));
+        phases.Clear();
+        Assert.True(catalog.Vacuum(false, CancellationToken.None, record), catalog.GetLastError());
+        Assert.Equal(new[] { "check", "index", "compact" }, phases);
+        phases.Clear();
+        Assert.True(catalog.Backup(path + ".bak", CancellationToken.None, record), catalog.GetLastError());
+        Assert.Equal(new[] { "copy", "verify" }, phases);
+        catalog.Disconnect();
     }
 }

@@ -75,7 +75,7 @@ namespace ZalnoNia.Tests
         {
             m_Server.StandardInput.WriteLine("quit");
             if (!m_Server.WaitForExit(20000)) m_Server.Kill(true);
-            // The server leaves the indexer host it started running; it logged its id.
+            // The server stops the indexer host it started; one it could not stop is killed by the id it logged.
             foreach (Match started in Regex.Matches(Output, @"ImgCapHost process started, PID: (\d+)"))
                 try { Process.GetProcessById(int.Parse(started.Groups[1].Value)).Kill(); } catch (ArgumentException) { }
             try { Directory.Delete(Root, true); } catch (IOException) { }

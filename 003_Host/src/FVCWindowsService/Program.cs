@@ -53,10 +53,12 @@ namespace FVCWindowsService
                 // The event log source name matches the service name so entries are grouped under
                 // the service.
                 if (OperatingSystem.IsWindows())
-                logging.AddEventLog(settings =>
                 {
-                    settings.SourceName = "FastZalnoNiaService";
-                });
+                    logging.AddEventLog(settings =>
+                    {
+                        settings.SourceName = "FastZalnoNiaService";
+                    });
+                }
             });
     }
 }
