@@ -312,7 +312,7 @@ public partial class Connect : UserControl, IComponentConnector
 		}
 	}
 
-	private async void TryToConnect()
+	public async Task TryToConnect()
 	{
 		string remoteServerName = GetRemoteServerName();
 		if (remoteServerName.Length < 2)

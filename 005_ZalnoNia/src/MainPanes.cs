@@ -177,8 +177,10 @@ namespace ZalnoNia
             if (catalog == null)
                 return;
             Actor actor = actor_id >= 0 ? await catalog.GetActorAsync(actor_id) : new Actor { ID = -1, FirstName = first_name, LastName = last_name, Link = link, Image = portrait };
-            m_Dialog = new ActorDialog(actor, m_CanEdit) { Owner = Window.GetWindow(this) };
+            TagInstance[] keywords = (actor_id >= 0 ? await catalog.GetActorTagsAsync(actor_id) : null) ?? new TagInstance[0];
+            m_Dialog = new ActorDialog(actor, string.Join(", ", keywords.Select(k => k.Name)), m_CanEdit) { Owner = Window.GetWindow(this) };
             bool ok = m_Dialog.ShowDialog() == true;
+            string keyword_text = m_Dialog.Keywords;
             m_Dialog = null;
             if (!ok || !m_CanEdit)
                 return;
@@ -186,6 +188,12 @@ namespace ZalnoNia
                 actor.ID = await catalog.AddActorToDBAsync(actor);
             else
                 await catalog.UpdateActorAsync(actor);
+            // The Keywords field is a comma separated list: dropped keywords are untagged, new ones tagged.
+            var entered = keyword_text.Split(',').Select(k => k.Trim()).Where(k => k != "").ToList();
+            foreach (TagInstance k in keywords.Where(k => !entered.Contains(k.Name)))
+                await catalog.DeleteTaggedActorsAsync(k.ID);
+            foreach (string k in entered.Where(k => !keywords.Any(t => t.Name == k)))
+                await catalog.TagActorAsync(actor.ID, k);
             await Search(m_Filter.Text);
         }
 
@@ -213,7 +221,9 @@ namespace ZalnoNia
             readonly Dictionary<string, TextBox> m_Fields = new Dictionary<string, TextBox>();
             readonly Actor m_Actor;
 
-            public ActorDialog(Actor actor, bool can_edit)
+            public string Keywords { get; private set; } = "";
+
+            public ActorDialog(Actor actor, string keywords, bool can_edit)
             {
                 m_Actor = actor;
                 Title = PaneUi.S("Actor_Title", "Actor");
@@ -222,7 +232,7 @@ namespace ZalnoNia
                 var panel = new StackPanel { Margin = new Thickness(8) };
                 foreach (var (key, label, value) in new[] {
                     ("FirstName", "First name", actor.FirstName), ("LastName", "Last name", actor.LastName),
-                    ("Bio", "Bio", actor.Bio), ("Link", "Link", actor.Link), ("Keywords", "Keywords", "") })
+                    ("Bio", "Bio", actor.Bio), ("Link", "Link", actor.Link), ("Keywords", "Keywords", keywords) })
                 {
                     panel.Children.Add(new TextBlock { Text = PaneUi.S("Actor_" + key, label) });
                     var box = new TextBox { Text = value ?? "", IsReadOnly = !can_edit, Margin = new Thickness(0, 0, 0, 4), AcceptsReturn = key == "Bio" };
@@ -246,6 +256,7 @@ namespace ZalnoNia
                 m_Actor.LastName = m_Fields["LastName"].Text;
                 m_Actor.Bio = m_Fields["Bio"].Text;
                 m_Actor.Link = m_Fields["Link"].Text;
+                Keywords = m_Fields["Keywords"].Text;
             }
         }
     }
@@ -262,7 +273,7 @@ namespace ZalnoNia
         {
             m_List.MouseDoubleClick += async (s, e) =>
             {
-                if (m_List.SelectedItem is Actor actor)
+                if ((m_List.SelectedItem as ListBoxItem)?.Tag is Actor actor)
                     await MainWindow.m_MainWindow.ShowActorDialog(actor.ID, null, "", "", "");
             };
             Content = m_List;
@@ -283,27 +294,44 @@ namespace ZalnoNia
     }
 
     /// <summary>
-    /// Subtitles/transcript of the selected video, read from the catalog.
+    /// Subtitles/transcript of the selected video, read from the catalog: one box per subtitle;
+    /// an edited box is written back to the catalog when it loses focus.
     /// </summary>
     public class VideoTranscript : UserControl
     {
-        readonly TextBox m_Text = new TextBox { IsReadOnly = true, TextWrapping = TextWrapping.Wrap, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        readonly StackPanel m_Lines = new StackPanel();
+        bool m_CanEdit = true;
 
         public VideoTranscript()
         {
-            Content = m_Text;
+            Content = new ScrollViewer { Content = m_Lines, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         }
 
         public async Task SetVideo(RemoteCatalogService.IVideoCatalogService catalog, long video_id)
         {
-            m_Text.Text = "";
+            m_Lines.Children.Clear();
             if (catalog == null || video_id < 0)
                 return;
-            Subtitle[] subs = await catalog.GetAllSubtitlesAsync(video_id);
-            m_Text.Text = subs == null ? "" : string.Join("\n", subs.Select(s => s.Text));
+            foreach (Subtitle sub in await catalog.GetAllSubtitlesAsync(video_id) ?? new Subtitle[0])
+            {
+                var box = new TextBox { Text = sub.Text, IsReadOnly = !m_CanEdit, TextWrapping = TextWrapping.Wrap, AcceptsReturn = true, BorderThickness = new Thickness(0) };
+                box.LostFocus += async (s, e) =>
+                {
+                    if (box.IsReadOnly || box.Text == sub.Text)
+                        return;
+                    sub.Text = box.Text;
+                    await catalog.SetSubtitleAsync(sub);
+                };
+                m_Lines.Children.Add(box);
+            }
         }
 
-        public void SetEditingEnabled(bool enabled) { }
+        public void SetEditingEnabled(bool enabled)
+        {
+            m_CanEdit = enabled;
+            foreach (TextBox box in m_Lines.Children)
+                box.IsReadOnly = !enabled;
+        }
     }
 
     /// <summary>
@@ -347,9 +375,99 @@ namespace ZalnoNia
             Content = new ListBox();
         }
 
+        /// <summary>
+        /// Fills the pane with the front covers of the catalog's videos (at most
+        /// MainWindow.AttractViewSize), read from the local or the server path of each cover.
+        /// </summary>
+        public async Task Refresh()
+        {
+            var list = (ListBox)Content;
+            var catalog = MainWindow.m_MainWindow?.GetVideoCatalog();
+            list.ItemsSource = null;
+            if (catalog == null)
+                return;
+            var images = new List<Image>();
+            foreach (CoverImage cover in (await catalog.GetAllCoverImagesAsync() ?? new CoverImage[0]).Take(MainWindow.AttractViewSize))
+            {
+                var front = (await catalog.GetVideoCompanionImagesAsync(cover.VideoID))?.FirstOrDefault(c => c.ImageID == cover.FrontCoverCompanionID);
+                string path = front == null ? null : s_UseLocalServer || string.IsNullOrEmpty(front.ServerPath) ? front.Path : front.ServerPath;
+                if (string.IsNullOrEmpty(path))
+                    continue;
+                var image = await CVideoSelection.LoadPathToSourceAsync(CloudStorage.m_GlobalCloudStorage.ConvertFromCloudPathIncludeWebHosted(path));
+                if (image != null)
+                    images.Add(new Image { Source = image, Height = 240 });
+            }
+            list.ItemsSource = images;
+        }
+
         public void Close()
         {
             ((ListBox)Content).ItemsSource = null;
+        }
+    }
+
+    /// <summary>
+    /// The keyword manager (File > Keywords): the catalog's keywords, to add, rename and remove.
+    /// Removing a keyword takes it off every video, then drops it from the catalog (the catalog
+    /// keeps it while scene thumbnails still carry it).
+    /// </summary>
+    public class KeywordManager : Window
+    {
+        readonly RemoteCatalogService.IVideoCatalogService m_VideoCatalog;
+        readonly ListBox m_List = new ListBox { DisplayMemberPath = "Name" };
+
+        public KeywordManager(RemoteCatalogService.IVideoCatalogService catalog, bool can_edit)
+        {
+            m_VideoCatalog = catalog;
+            Title = PaneUi.S("Menu_Keywords", "Keywords");
+            Width = 360;
+            Height = 480;
+            var buttons = new StackPanel { Orientation = Orientation.Horizontal, IsEnabled = can_edit };
+            buttons.Children.Add(PaneUi.Button(PaneUi.S("Keywords_Add", "Add..."), async (s, e) => await Add()));
+            buttons.Children.Add(PaneUi.Button(PaneUi.S("Keywords_Rename", "Rename..."), async (s, e) => await Rename()));
+            buttons.Children.Add(PaneUi.Button(PaneUi.S("Keywords_Remove", "Remove"), async (s, e) => await Remove()));
+            var panel = new DockPanel();
+            DockPanel.SetDock(buttons, Dock.Bottom);
+            panel.Children.Add(buttons);
+            panel.Children.Add(m_List);
+            Content = panel;
+            Loaded += async (s, e) => await Refresh();
+        }
+
+        async Task Refresh()
+        {
+            m_List.ItemsSource = await m_VideoCatalog.GetAllVideoTagsAsync();
+            await MainWindow.m_MainWindow.keywording.UpdateTagsSuggestions();
+        }
+
+        async Task Add()
+        {
+            string name = MainWindow.m_MainWindow.AskText(PaneUi.S("Keywords_Add", "Add..."), "");
+            if (string.IsNullOrEmpty(name))
+                return;
+            await m_VideoCatalog.CreateVideoTagAsync(new Tag { Name = name, TagParentID = -1 });
+            await Refresh();
+        }
+
+        async Task Rename()
+        {
+            if (!(m_List.SelectedItem is Tag tag))
+                return;
+            string name = MainWindow.m_MainWindow.AskText(PaneUi.S("Keywords_Rename", "Rename..."), tag.Name);
+            if (string.IsNullOrEmpty(name) || name == tag.Name)
+                return;
+            await m_VideoCatalog.SetVideoTagPropertyAsync(tag.TagID, "Name", name);
+            await Refresh();
+        }
+
+        async Task Remove()
+        {
+            if (!(m_List.SelectedItem is Tag tag))
+                return;
+            await m_VideoCatalog.RemoveTagFromAllVideosAsync(tag.TagID);
+            await m_VideoCatalog.DeleteVideoTagFromCatalogAsync(tag.TagID);
+            await Refresh();
+            await MainWindow.m_MainWindow.UpdateDetailsView(false, false);
         }
     }
 

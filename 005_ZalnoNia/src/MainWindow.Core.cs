@@ -128,6 +128,7 @@ namespace ZalnoNia
         ObservableCollection<ExtendedVideoClip> m_PlaylistClips = new ObservableCollection<ExtendedVideoClip>();
         ObservableCollection<WebBrowserTab> m_BrowserTabs = new ObservableCollection<WebBrowserTab>();
         bool m_PlaylistPlaying = false;
+        bool m_PlaylistPaused = false;
 
         // Worker threads that refresh the views
         Thread m_UpdateDataViewThread = null;
@@ -150,7 +151,6 @@ namespace ZalnoNia
         DispatcherTimer m_NotificationTimer = null;
         FileSystemWatcher m_FileSystemWatcher = null;
         ScriptConsole m_ScriptConsole = null;
-        internal ScriptConsole script_console => m_ScriptConsole;
         NamedPipeServerStream m_ActionPipe = null;
         Extensions m_Extensions = null;
         RemoteVideoIndexer.IVideoIndexerCallback m_IndexerCallbacks = null;
@@ -197,7 +197,7 @@ namespace ZalnoNia
             scene_view.ItemsSource = m_ThumbnailCollection;
             browser_tabs.ItemsSource = m_BrowserTabs;
 
-            m_ScriptConsole = new ScriptConsole();
+            m_ScriptConsole = script_console;
             Scripting.Init(this);
             BindCommands();
             StartUpdateThreads();
@@ -424,15 +424,19 @@ namespace ZalnoNia
         }
 
         /// <summary>
-        /// Startup connection to the remote server saved in the settings; the Connect pane is
-        /// shown filled in, and SetConnectedToRemoteServer finishes once it has connected.
+        /// Startup connection to the remote server saved in the settings, through the Connect
+        /// pane (which calls SetConnectedToRemoteServer once connected). When that fails, e.g.
+        /// because a password is needed, the pane stays shown with its message.
         /// </summary>
         async Task ConnectToRemoteServer(string server, string port)
         {
             connect.Init(server, port, m_ConnectedTo, null);
-            pane_connect.Show();
-            pane_connect.IsActive = true;
-            await Task.CompletedTask;
+            await connect.TryToConnect();
+            if (m_VideoCatalogUpload == null)
+            {
+                pane_connect.Show();
+                pane_connect.IsActive = true;
+            }
         }
 
         /// <summary>

@@ -388,7 +388,7 @@ namespace ZalnoNia
             Bind(CustomCommands.Filter, () => TogglePane(pane_search));
             Bind(CustomCommands.Keywording, () => TogglePane(pane_keywording));
             Bind(CustomCommands.ToggleSceneKeywording, () => TogglePane(pane_keywording));
-            Bind(CustomCommands.OpenKeywordManager, () => TogglePane(pane_keywording));
+            Bind(CustomCommands.OpenKeywordManager, () => OpenKeywordManager());
             Bind(CustomCommands.Play, () => video_player.Play());
             Bind(CustomCommands.Stop, () => { StopPlaylist(); video_player.Stop(); });
             Bind(CustomCommands.Pause, () => video_player.PauseMovie());
@@ -452,9 +452,9 @@ namespace ZalnoNia
             Bind(CustomCommands.ToggleFilesPane, () => TogglePane(pane_folder));
             Bind(CustomCommands.TogglePreviewImage, () => TogglePane(pane_preview));
             Bind(CustomCommands.TogglePlaylistPane, () => TogglePane(pane_playlist));
-            Bind(CustomCommands.ToggleAttractWallPane, () => TogglePane(pane_attract_wall));
+            Bind(CustomCommands.ToggleAttractWallPane, async () => { TogglePane(pane_attract_wall); if (IsAttractWallWindowVisible()) await FillAttractWall(); });
             Bind(CustomCommands.ToggleAttractPane, () => TogglePane(pane_attract));
-            Bind(CustomCommands.ToggleAttractCoverPane, () => TogglePane(pane_attract_cover));
+            Bind(CustomCommands.ToggleAttractCoverPane, async () => { TogglePane(pane_attract_cover); if (IsAttractCoverWindowVisible()) await attract_covers.Refresh(); });
             Bind(CustomCommands.ToggleHelpDoc, () => TogglePane(doc_help));
             Bind(CustomCommands.ToggleVideoDoc, () => TogglePane(doc_videos));
             Bind(CustomCommands.ToggleScenesDoc, () => TogglePane(doc_scenes));
@@ -499,7 +499,15 @@ namespace ZalnoNia
                 notification_bar.Visibility = Visibility.Collapsed;
         }
 
-        private void OnWindowKeyUp(object sender, KeyEventArgs e) { }
+        /// <summary>
+        /// With Alt as the gesture for the image player, releasing Alt must not move the keyboard to
+        /// the menu bar (WPF's access keys), or browsing the images would go on in the menu.
+        /// </summary>
+        private void OnWindowKeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.System && (e.SystemKey == Key.LeftAlt || e.SystemKey == Key.RightAlt) && m_ApplicationSettings.UseMpvPlayerWhenALTForImages)
+                e.Handled = true;
+        }
 
         private void OnExit(object sender, RoutedEventArgs e) { Close(); }
 
@@ -653,7 +661,9 @@ namespace ZalnoNia
             {
                 try { port = Host.ServerConfiguration.LoadConfig(Host.ServerConfiguration.GetConfigPath()).NetworkPort; } catch (Exception) { }
             }
-            new UserManagement(host, port, m_SessionToken) { Owner = this }.ShowDialog();
+            var dlg = new UserManagement(host, port, m_SessionToken) { Owner = this };
+            dlg.Loaded += async (s, a) => await dlg.InitializeAsync();
+            dlg.ShowDialog();
         }
 
         private void OnFaceRecognitionBatch(object sender, RoutedEventArgs e)
@@ -699,6 +709,20 @@ namespace ZalnoNia
             await ExtendedThumbnailPropertiesUpdated();
         }
 
+        void OpenKeywordManager()
+        {
+            if (m_KeywordManager != null)
+            {
+                m_KeywordManager.Activate();
+                return;
+            }
+            if (m_VideoCatalog == null)
+                return;
+            m_KeywordManager = new KeywordManager(m_VideoCatalog, CanEdit()) { Owner = this };
+            m_KeywordManager.Closed += (s, e) => m_KeywordManager = null;
+            m_KeywordManager.Show();
+        }
+
         void OpenInputEditor()
         {
             if (m_InputEditor != null)
@@ -741,35 +765,49 @@ namespace ZalnoNia
             m_GettingStarted.Show();
         }
 
+        /// <summary>Preferences page with the image settings (the image browser opens it).</summary>
+        public const int PreferencesPageImages = 12;
+        /// <summary>Preferences page with the index settings: capture and AI switches.</summary>
+        public const int PreferencesPageIndex = 13;
+
+        static readonly string[] s_ImagePreferences = { "MaxPhotoZoom", "ShowCompanionSlideshow", "ShowRandomOrderSlideshow", "SlideshowTime",
+            "SkipCompanionThumbnails", "UseMpvPlayerForImages", "UseMpvPlayerWhenALTForImages", "MpvNewInstanceForNewImages" };
+
         /// <summary>
-        /// Preferences: every plain setting (text, number, yes/no) as a row; page picks the
-        /// group shown first.
+        /// Preferences: every plain setting (text, number, yes/no) as a row. page chooses what is
+        /// shown: PreferencesPageImages the image settings, PreferencesPageIndex the index
+        /// settings, any other page the application settings followed by the index settings.
         /// </summary>
         public Task ShowPreferences(int page)
         {
-            var props = typeof(ApplicationSettings).GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.CanRead && p.CanWrite && (p.PropertyType == typeof(string) || p.PropertyType == typeof(bool) || p.PropertyType == typeof(int) || p.PropertyType == typeof(double)))
-                .ToList();
+            var sources = new List<object>();
+            if (page != PreferencesPageIndex)
+                sources.Add(m_ApplicationSettings);
+            if (page != PreferencesPageImages)
+                sources.Add(m_IndexSettings);
             var editors = new List<Action>();
             var list = new StackPanel { Margin = new Thickness(8) };
             list.Children.Add(new PreferencesTitle());
-            foreach (PropertyInfo p in props)
+            foreach (object settings in sources)
+            foreach (PropertyInfo p in settings.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.CanRead && p.CanWrite && (p.PropertyType == typeof(string) || p.PropertyType == typeof(bool) || p.PropertyType == typeof(int) || p.PropertyType == typeof(double) || p.PropertyType == typeof(float)))
+                .Where(p => page != PreferencesPageImages || s_ImagePreferences.Contains(p.Name)))
             {
                 var row = new DockPanel { Margin = new Thickness(0, 1, 0, 1) };
                 row.Children.Add(new TextBlock { Text = p.Name, Width = 260 });
                 if (p.PropertyType == typeof(bool))
                 {
-                    var box = new CheckBox { IsChecked = (bool)p.GetValue(m_ApplicationSettings) };
+                    var box = new CheckBox { IsChecked = (bool)p.GetValue(settings) };
                     row.Children.Add(box);
-                    editors.Add(() => p.SetValue(m_ApplicationSettings, box.IsChecked == true));
+                    editors.Add(() => p.SetValue(settings, box.IsChecked == true));
                 }
                 else
                 {
-                    var box = new TextBox { Text = Convert.ToString(p.GetValue(m_ApplicationSettings), System.Globalization.CultureInfo.InvariantCulture) };
+                    var box = new TextBox { Text = Convert.ToString(p.GetValue(settings), System.Globalization.CultureInfo.InvariantCulture) };
                     row.Children.Add(box);
                     editors.Add(() =>
                     {
-                        try { p.SetValue(m_ApplicationSettings, Convert.ChangeType(box.Text, p.PropertyType, System.Globalization.CultureInfo.InvariantCulture)); }
+                        try { p.SetValue(settings, Convert.ChangeType(box.Text, p.PropertyType, System.Globalization.CultureInfo.InvariantCulture)); }
                         catch (Exception) { }
                     });
                 }
@@ -786,6 +824,7 @@ namespace ZalnoNia
             {
                 SaveToStorage();
                 video_player.Init(ref m_ApplicationSettings);
+                GetMaxPhotoZoom.SetMaxZoom(m_ApplicationSettings.MaxPhotoZoom);
             }
             return Task.CompletedTask;
         }
@@ -927,7 +966,17 @@ namespace ZalnoNia
             }
         }
 
-        private void OnBrowserTabChanged(object sender, SelectionChangedEventArgs e) { }
+        /// <summary>
+        /// The browser document shows the selected tab's title and address.
+        /// </summary>
+        private void OnBrowserTabChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.Source == browser_tabs && browser_tabs.SelectedItem is WebBrowserTab tab)
+            {
+                doc_browser.Title = tab.Title;
+                doc_browser.ToolTip = tab.ToolTip;
+            }
+        }
 
         private void OnShowBrowser(object sender, RoutedEventArgs e)
         {
@@ -938,6 +987,7 @@ namespace ZalnoNia
 
         async Task DisplayNews(long last_news_item, bool only_new)
         {
+            // News come from the maker's news service, which this build has no client for, so there is nothing to show.
             await Task.CompletedTask;
         }
 
@@ -1070,7 +1120,15 @@ namespace ZalnoNia
                 m_TrainedTagService = service;
         }
 
-        void CloseTrainedTagManager() { }
+        /// <summary>
+        /// Lets go of the trained-tag service (the open catalog's trained tags and their model); it
+        /// is opened again on demand (TryInitializeTrainedTagsOnDemand) and given the tags then.
+        /// </summary>
+        void CloseTrainedTagManager()
+        {
+            m_TrainedTagService?.Dispose();
+            m_TrainedTagService = null;
+        }
 
         #endregion
 
@@ -1188,7 +1246,7 @@ namespace ZalnoNia
                 case OnboardingStep.Keywords: TogglePane(pane_keywording); break;
                 case OnboardingStep.Details: TogglePane(pane_details); break;
                 case OnboardingStep.Workspace: TogglePane(pane_bins); break;
-                case OnboardingStep.Ai: await ShowPreferences(12); break;
+                case OnboardingStep.Ai: await ShowPreferences(PreferencesPageIndex); break;
             }
         }
 

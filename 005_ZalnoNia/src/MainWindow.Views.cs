@@ -54,6 +54,10 @@ namespace ZalnoNia
                 if (!string.IsNullOrEmpty(search_text))
                     search_window.SetSearchText(search_text);
                 info_nof_videos.Text = string.Format(Application.Current.TryFindResource("Info_NofVideos") as string ?? "{0} videos", await m_VideoCatalog.GetNofVideosAsync());
+                if (IsAttractWallWindowVisible())
+                    await FillAttractWall();
+                if (IsAttractCoverWindowVisible())
+                    await attract_covers.Refresh();
                 UpdateDataView();
             }
             catch (Exception ex)
@@ -114,6 +118,26 @@ namespace ZalnoNia
                 {
                     Console.WriteLine("UpdateDataView: " + ex.Message);
                 }
+            }
+        }
+
+        /// <summary>Videos on the attract wall; the attract covers pane takes as many covers.</summary>
+        internal const int AttractViewSize = 50;
+
+        /// <summary>
+        /// Fills the attract wall with videos picked at random from the catalog.
+        /// </summary>
+        async Task FillAttractWall()
+        {
+            m_AttractVideoCollection.Clear();
+            if (m_VideoCatalog == null)
+                return;
+            var entries = await m_VideoCatalog.GetRandomVideoFileEntriesAsync(AttractViewSize);
+            foreach (VideoFileEntry e in entries?.Values ?? Enumerable.Empty<VideoFileEntry>())
+            {
+                var entry = new CVideoFileEntry();
+                entry.CopyFrom(e);
+                m_AttractVideoCollection.Add(entry);
             }
         }
 
@@ -183,6 +207,7 @@ namespace ZalnoNia
                 return;
             SceneQueryResult result = await m_VideoCatalog.SearchThumbnailsAsync(m_CurrentVideoSearchQuery, m_CurrentSceneSearchQuery);
             m_ThumbnailCollection.Clear();
+            scene_view.ItemsSource = m_ThumbnailCollection;
             if (result?.SceneThumbnails != null)
                 foreach (ThumbnailEntry t in result.SceneThumbnails)
                 {
@@ -337,6 +362,8 @@ namespace ZalnoNia
                 VideoFileEntry entry = await m_VideoCatalog.GetVideoFileEntryAsync(video_id);
                 if (update_player && entry != null)
                     video_player.SetSelectedVideo(video_id, entry.FilePath, entry.LengthSeconds, entry.Encrypted, entry.IV, EncryptionKey);
+                if (entry != null)
+                    await video_details.UpdateDetails(entry);
                 if (update_companions)
                     await m_SelectedVideo.UpdateWindowsFromSelection();
                 else
@@ -436,6 +463,7 @@ namespace ZalnoNia
                     Dispatcher.Invoke(() =>
                     {
                         m_ThumbnailCollection.Clear();
+                        scene_view.ItemsSource = m_ThumbnailCollection;
                         foreach (ThumbnailEntry t in thumbs.Values.OrderBy(t => t.FrameTimeS))
                         {
                             var entry = new CThumbnailEntry();
@@ -955,6 +983,7 @@ namespace ZalnoNia
         async Task PopulatePlaylistItems(long playlist_id, int select_index)
         {
             m_PlaylistClips.Clear();
+            playlist_view.ItemsSource = m_PlaylistClips;
             int[] ids = await m_VideoCatalog.GetPlaylistClipIDsAsync(playlist_id);
             for (int i = 0; i < ids.Length; i++)
                 m_PlaylistClips.Add(new ExtendedVideoClip(await m_VideoCatalog.GetPlaylistClipAsync(playlist_id, i)));
@@ -1010,6 +1039,7 @@ namespace ZalnoNia
         void StopPlaylist()
         {
             m_PlaylistPlaying = false;
+            m_PlaylistPaused = false;
             foreach (var c in m_PlaylistClips)
                 c.Playing = false;
         }
@@ -1020,6 +1050,7 @@ namespace ZalnoNia
         async Task PlayPlaylistAsync()
         {
             m_PlaylistPlaying = true;
+            m_PlaylistPaused = false;
             ShowPlayerWindow();
             foreach (var clip in m_PlaylistClips.ToList())
             {
@@ -1029,7 +1060,7 @@ namespace ZalnoNia
                 clip.Playing = true;
                 await SelectVideoID(clip.VideoFileID, true);
                 await video_player.PlayFromTimeMS(clip.StartTime);
-                while (m_PlaylistPlaying && video_player.IsVideoPlaying() && await video_player.GetCurrentTimeMS() < clip.EndTime)
+                while (m_PlaylistPlaying && (m_PlaylistPaused || video_player.IsVideoPlaying()) && await video_player.GetCurrentTimeMS() < clip.EndTime)
                 {
                     clip.SetProgress(await video_player.GetCurrentTimeMS());
                     await Task.Delay(200);
@@ -1102,7 +1133,7 @@ namespace ZalnoNia
                 await m_VideoCatalog.SetClipToPlaylistAsync(playlist.ID, i, m_PlaylistClips[i].ID);
         }
 
-        string AskText(string title, string text)
+        internal string AskText(string title, string text)
         {
             var box = new TextBox { Text = text, Margin = new Thickness(8), MinWidth = 300 };
             var ok = new Button { Content = "OK", IsDefault = true, Margin = new Thickness(8), Padding = new Thickness(16, 2, 16, 2), HorizontalAlignment = HorizontalAlignment.Right };
@@ -1148,8 +1179,9 @@ namespace ZalnoNia
 
         public void CloseFullscreen() { video_player.CloseFullscreen(); }
 
-        public void NotifyVideoPlayerPlayClicked() { m_PlaylistPlaying = m_PlaylistPlaying && IsPlaylistClipSelected(); }
-        public void NotifyVideoPlayerPauseClicked() { }
+        public void NotifyVideoPlayerPlayClicked() { m_PlaylistPaused = false; m_PlaylistPlaying = m_PlaylistPlaying && IsPlaylistClipSelected(); }
+        // Pause toggles; while paused, a running playlist stays on its clip instead of moving on.
+        public void NotifyVideoPlayerPauseClicked() { m_PlaylistPaused = video_player.IsVideoPaused(); }
         public void NotifyVideoPlayerStoppedClicked() { StopPlaylist(); }
 
         private async void OnVideoDoubleClick(object sender, MouseButtonEventArgs e)
@@ -1230,7 +1262,6 @@ namespace ZalnoNia
 
         public void WriteToConsole(string text)
         {
-            Dispatcher.BeginInvoke(new Action(() => console_output.AppendText(text + Environment.NewLine)));
             m_ScriptConsole?.WriteLine(text);
         }
 

@@ -82,12 +82,13 @@ namespace ZalnoNia
             // (0.5, 0.5).
             preview_image.RenderTransformOrigin = new Point(p.X / preview_image.ActualWidth, p.Y / preview_image.ActualHeight);
 
-            // Each wheel notch changes the scale by 0.1, clamped between 0.1 and 4.0. For example,
-            // 1.0 becomes 1.1 after one notch up.
+            // Each wheel notch changes the scale by 0.1, clamped between 0.1 and the preferences'
+            // maximum photo zoom (GetMaxPhotoZoom, 4.0 by default). For example, 1.0 becomes 1.1
+            // after one notch up.
             double zoom = e.Delta > 0 ? .1 : -.1;   //Mouse ScrollWheel up or down movement. changing the zoom value.     
             double zoom_value = tx.ScaleX + zoom;     //actual zoom for transform
             if (zoom_value < 0.1) zoom_value = 0.1;
-            if (zoom_value > 4.0) zoom_value = 4.0;
+            if (zoom_value > GetMaxPhotoZoom.MaxZoom) zoom_value = GetMaxPhotoZoom.MaxZoom;
 
             tx.ScaleX = zoom_value;
             tx.ScaleY = zoom_value;

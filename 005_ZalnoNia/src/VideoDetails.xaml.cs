@@ -56,6 +56,7 @@ namespace ZalnoNia
             this.thumbnail_note.IsEnabled = enabled;
             this.video_title_rename.IsEnabled = enabled;
             this.rating_stars.IsEnabled = enabled;
+            this.id_tag_remove.IsEnabled = enabled;
 
             this.edit_video_properties_btn.IsEnabled = enabled;
             this.edit_thumbnail_properties_btn.IsEnabled = enabled;
@@ -256,6 +257,24 @@ namespace ZalnoNia
                 m_InUpdateDetails = false;
             }
 
+            await UpdateTags();
+        }
+
+        /// <summary>
+        /// Lists the selected video's keywords; empty when no video is selected.
+        /// </summary>
+        async Task UpdateTags()
+        {
+            video_tags.ItemsSource = m_VideoCatalog != null && m_SelectedVideoID >= 0 ? await m_VideoCatalog.GetTagsForVideosAsync(new[] { m_SelectedVideoID }) : null;
+        }
+
+        private async void OnRemoveTags(object sender, RoutedEventArgs e)
+        {
+            if (m_VideoCatalog == null || !MainWindow.m_MainWindow.CanEdit())
+                return;
+            foreach (TagInstance tag in video_tags.SelectedItems.OfType<TagInstance>().ToList())
+                await m_VideoCatalog.RemoveTagsFromVideoAsync(tag.ID);
+            await UpdateTags();
         }
 
         public CVideoFileEntry GetCurrentEntry()
