@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -309,6 +310,8 @@ namespace ZalnoNia
         async Task IndexQueue(CancellationToken cancel)
         {
             m_VideoCatalog = MainWindow.m_MainWindow.GetVideoCatalog();
+            if (MainWindow.m_MainWindow.IsConnectedToRemoteServer())
+                m_ServiceUploader = new ServerUploader(MainWindow.m_MainWindow.GetVideoCatalogUpload(), new AddVideoUploadCallback(upload_status, Dispatcher));
             try
             {
                 while (m_Queue.Count > 0 && !cancel.IsCancellationRequested)
@@ -338,6 +341,7 @@ namespace ZalnoNia
             }
             finally
             {
+                m_ServiceUploader = null;
                 m_IsIndexing = false;
                 m_Indexing = false;
                 UpdateButtons();
@@ -372,7 +376,7 @@ namespace ZalnoNia
 
             if (entry.m_CaptureTo == VideoEntry.VE_CAPTURETO.ECaptureToFile)
             {
-                var image = updates.FirstOrDefault(u => u.Type == UpdateType.Thumbnail && u.ImageData != null);
+                var image = updates.FirstOrDefault(u => u.Type == UpdateType.NewImage && u.ImageData != null);
                 if (image != null)
                     File.WriteAllBytes(entry.OutFile, image.ImageData);
                 return;
@@ -382,13 +386,15 @@ namespace ZalnoNia
             if (video_id < 0)
             {
                 long file_size = File.Exists(entry.FullvideoPath) ? new FileInfo(entry.FullvideoPath).Length : 0;
-                byte[] preview = updates.FirstOrDefault(u => u.Type == UpdateType.Thumbnail && u.ImageData != null)?.ImageData;
+                byte[] preview = updates.FirstOrDefault(u => u.Type == UpdateType.NewImage && u.ImageData != null)?.ImageData;
                 video_id = await m_VideoCatalog.AddVideoAsync(entry.FullvideoPath, entry.Title, length, entry.Description ?? "", 0,
                     entry.Rating < 0 ? 0 : entry.Rating, entry.Link ?? "", preview, file_size, entry.Encrypted, entry.IV);
                 if (entry.TagList != null)
                     foreach (string tag in entry.TagList)
                         await m_VideoCatalog.TagVideoAsync(video_id, tag);
                 entry.VideoID = video_id;
+                if (m_ServiceUploader != null)
+                    await UploadVideoFile(entry.FullvideoPath, video_id);
             }
 
             int count = 0;
@@ -400,7 +406,7 @@ namespace ZalnoNia
                     MainWindow.m_MainWindow.WriteToConsole(update.ErrorMessage);
                     continue;
                 }
-                if (update.Type != UpdateType.Thumbnail || update.ImageData == null)
+                if (update.Type != UpdateType.NewImage || update.ImageData == null)
                     continue;
                 var thumb = new RemoteCatalogService.ThumbnailEntry
                 {
@@ -415,6 +421,28 @@ namespace ZalnoNia
             }
 
             await SaveMetadataWithDetectionAsync(entry, video_id);
+        }
+
+        /// <summary>
+        /// Streams the file to the server, which stores it under its video root as the video's
+        /// ServerPath.
+        /// </summary>
+        async Task UploadVideoFile(string path, long video_id)
+        {
+            var worker = new BackgroundWorker { WorkerReportsProgress = true };
+            worker.ProgressChanged += (s, e) => UpdateProgress(e.ProgressPercentage, 1000, Path.GetFileName(path));
+            m_IsUploading = true;
+            try
+            {
+                int upload_handle = await Task.Run(() => m_ServiceUploader.BeginUploadVideo(path, worker));
+                if (upload_handle < 0)
+                    throw new IOException("Upload failed: " + path);
+                await m_ServiceUploader.EndUploadVideo(upload_handle, video_id, path);
+            }
+            finally
+            {
+                m_IsUploading = false;
+            }
         }
 
         /// <summary>

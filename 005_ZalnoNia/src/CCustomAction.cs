@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml.Serialization;
+using ZalnoNia.RemoteCatalogService;
 
 namespace ZalnoNia
 {
@@ -14,13 +15,11 @@ namespace ZalnoNia
     /// A user-defined action: a program, document, web page, script or web service run from a
     /// button in the Actions pane. Stored with the application settings.
     /// </summary>
-    public class CCustomAction
+    public partial class CCustomAction
     {
         public enum action_context { NONE, Misc, SelectedVideo, Actor, FileExtension }
         public enum ActionType { ExecuteProgram, ShellExecute, ExecuteUrl, ExecuteScript, ExecuteProgramWithResult, ExecuteWebService }
         public enum button_type { Normal, Small, Link, ColorButton }
-
-        static int s_NextShortcutID = 0;
 
         public CCustomAction()
         {
@@ -35,17 +34,17 @@ namespace ZalnoNia
             ButtonColor = Colors.SteelBlue;
             ButtonTextColor = Colors.White;
             m_ServiceArguments = new ObservableCollection<ServiceArgument>();
-            ShortcutID = s_NextShortcutID++;
         }
 
-        /// <summary>Restarts the shortcut numbering; called once when the Actions pane is built.</summary>
+        /// <summary>Restarts the shortcut numbering just past the stored actions; called once when the Actions pane is built.</summary>
         public static void Init()
         {
             s_NextShortcutID = 0;
+            foreach (CCustomAction action in MainWindow.m_MainWindow.GetApplicationSettings().CustomActions)
+                s_NextShortcutID = Math.Max(s_NextShortcutID, action.ShortcutID + 1);
         }
 
         public string Title { get; set; }
-        public int ShortcutID { get; set; }
         public action_context Context { get; set; }
         public ActionType Type { get; set; }
         public button_type ButtonType { get; set; }
@@ -86,18 +85,21 @@ namespace ZalnoNia
         }
 
         /// <summary>
-        /// Replaces the command tags that refer to the selected video file; the others are passed on
-        /// as they are.
+        /// Replaces the command tags with the selected video, thumbnail, image and actor.
         /// </summary>
         string ExpandArguments(string text, string output_file)
         {
             if (String.IsNullOrEmpty(text))
                 return "";
-            string video_file = MainWindow.m_MainWindow?.actions?.GetSelectedVideoPath() ?? "";
-            text = text.Replace("{video_file}", video_file);
-            text = text.Replace("{video_folder}", video_file.Length > 0 ? Path.GetDirectoryName(video_file) : "");
-            if (output_file != null)
-                text = text.Replace("{output_file}", output_file);
+            MainWindow main = MainWindow.m_MainWindow;
+            text = main.Dispatcher.Invoke(() =>
+            {
+                var video = main.video_view.SelectedItem as CVideoFileEntry;
+                var thumb = main.scene_view.SelectedItem as CThumbnailEntry;
+                Actor actor = main.actors.GetSelectedActor();
+                return ExpandTags(text, main.actions.GetSelectedVideoPath(), video?.Title, video?.Link, thumb != null ? thumb.FrameTimeS : -1,
+                    main.GetSelectedVideo()?.GetSelectedCompanion()?.Path, actor?.FirstName, actor?.LastName, output_file);
+            });
             if (text.Contains("{pick_file}"))
             {
                 Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();

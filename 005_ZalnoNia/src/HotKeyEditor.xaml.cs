@@ -40,11 +40,12 @@ namespace ZalnoNia
             return (entry.command is RoutedCommand routed) ? routed.Name : entry.Name;
         }
 
-        /// <summary>Rebuilds the table from the commands, with no shortcuts set.</summary>
+        /// <summary>Rebuilds the table from the commands (CustomCommands and the playlist's Cut, Copy and Paste), with no shortcuts set.</summary>
         public static void InitBindings()
         {
             ObservableCollection<HotKeyEntry> entries = new ObservableCollection<HotKeyEntry>();
-            foreach (FieldInfo field in typeof(CustomCommands).GetFields(BindingFlags.Public | BindingFlags.Static))
+            foreach (Type owner in new[] { typeof(CustomCommands), typeof(PlaylistCommands) })
+            foreach (FieldInfo field in owner.GetFields(BindingFlags.Public | BindingFlags.Static))
             {
                 if (!(field.GetValue(null) is RoutedCommand command))
                     continue;

@@ -121,6 +121,12 @@ namespace ZalnoNia
             m_TagButton.IsEnabled = enabled;
         }
 
+        /// <summary>Keyword slot 1-5 (AssignKeyword1-5): tags the selected videos with the slot'th keyword of the list.</summary>
+        public Task AssignKeyword(int slot)
+        {
+            return slot >= 1 && slot <= m_Suggestions.Items.Count ? TagSelected(m_Suggestions.Items[slot - 1] as string) : Task.CompletedTask;
+        }
+
         async Task TagSelected(string keyword)
         {
             keyword = keyword?.Trim();

@@ -129,6 +129,9 @@ namespace ZalnoNia
         ObservableCollection<WebBrowserTab> m_BrowserTabs = new ObservableCollection<WebBrowserTab>();
         bool m_PlaylistPlaying = false;
         bool m_PlaylistPaused = false;
+        // Clip held by the playlist's Copy/Cut for Paste; the playlist it was cut from, -1 after a Copy.
+        ExtendedVideoClip m_PlaylistClipboard = null;
+        long m_PlaylistCutFrom = -1;
 
         // Worker threads that refresh the views
         Thread m_UpdateDataViewThread = null;
@@ -297,6 +300,7 @@ namespace ZalnoNia
         public RemoteCatalogService.IVideoCatalogService GetVideoCatalog() { return m_VideoCatalog; }
         public string GetSessionToken() { return m_SessionToken; }
         public bool IsConnectedToRemoteServer() { return !m_UseLocalServer; }
+        public IVideoCatalogUploadService GetVideoCatalogUpload() { return m_VideoCatalogUpload; }
         public bool CanEdit() { return m_UseLocalServer || m_UserRole != RemoteUserAuthService.UserRole.Viewer; }
 
         public bool IsPasswordRequired()

@@ -186,7 +186,7 @@ namespace ZalnoNia
 
 
         public static RoutedCommand ScrubbedThumbToVideoThumb = new RoutedCommand("ScrubbedThumbToVideoThumb ", typeof(CustomCommands));
-        public static RoutedCommand ScrubbedThumbRemove = new RoutedCommand("ScrubbedThumbToVideoThumb ", typeof(CustomCommands));
+        public static RoutedCommand ScrubbedThumbRemove = new RoutedCommand("ScrubbedThumbRemove", typeof(CustomCommands));
         public static RoutedCommand OpenKeywordManager = new RoutedCommand("OpenKeywordManager", typeof(CustomCommands));
 
         public static RoutedCommand DeleteFile = new RoutedCommand("DeleteFile", typeof(CustomCommands));

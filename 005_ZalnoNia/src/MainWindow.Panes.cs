@@ -183,10 +183,10 @@ namespace ZalnoNia
         }
 
         public void OnGridView() { SetVideoViewType("grid"); }
-        public void OnIconSmallView() { SetVideoViewType("small"); }
-        public void OnIconMediumView() { SetVideoViewType("medium"); }
-        public void OnIconLargeView() { SetVideoViewType("large"); }
-        public void OnIconHugeView() { SetVideoViewType("huge"); }
+        public void OnIconSmallView() { SetVideoViewType("icon_small"); }
+        public void OnIconMediumView() { SetVideoViewType("icon_medium"); }
+        public void OnIconLargeView() { SetVideoViewType("icon_large"); }
+        public void OnIconHugeView() { SetVideoViewType("icon_huge"); }
 
         public Collection<VideoColumn> GetBinsLayoutColumns()
         {
@@ -253,7 +253,7 @@ namespace ZalnoNia
                 return;
             for (int i = 0; i < custom.Count; i++)
             {
-                int id = i;
+                int id = custom[i].ShortcutID;
                 var item = new MenuItem { Header = custom[i].Title };
                 item.Click += (s, e) => actions.RunCustomAction(id);
                 menu.Items.Add(item);
@@ -271,6 +271,7 @@ namespace ZalnoNia
         /// </summary>
         public void LoadExtensions()
         {
+            Extensions.LoadExtensions(m_ApplicationSettings.m_PluginsFolder);
             actions.UpdateCustomActions();
         }
 
@@ -396,6 +397,7 @@ namespace ZalnoNia
             Bind(CustomCommands.ToggleFullscreen, () => video_player.ToggleFullscreen());
             Bind(CustomCommands.CloseFullscreen, () => video_player.CloseFullscreen());
             Bind(CustomCommands.PastePreviewImage, () => UpdateScreenClipboardThumbnail());
+            Bind(CustomCommands.CopyPreviewImage, () => { if (image_preview.preview_image.Source is System.Windows.Media.Imaging.BitmapSource image) Clipboard.SetImage(image); });
             Bind(CustomCommands.PlayFaster, () => video_player.PlayFaster());
             Bind(CustomCommands.PlaySlower, () => video_player.PlaySlower());
             var layouts = new[] { CustomCommands.UserLayout1, CustomCommands.UserLayout2, CustomCommands.UserLayout3, CustomCommands.UserLayout4, CustomCommands.UserLayout5,
@@ -429,6 +431,7 @@ namespace ZalnoNia
                     UpdateDataView();
                 }
             });
+            Bind(CustomCommands.ScrubbedThumbRemove, () => CustomCommands.RemoveThumbnail.Execute(null, this));
             Bind(CustomCommands.ScrollToSelection, () => { if (video_view.SelectedItem != null) video_view.ScrollIntoView(video_view.SelectedItem); });
             var custom = new[] { CustomCommands.CustomAction1, CustomCommands.CustomAction2, CustomCommands.CustomAction3, CustomCommands.CustomAction4, CustomCommands.CustomAction5,
                 CustomCommands.CustomAction6, CustomCommands.CustomAction7, CustomCommands.CustomAction8, CustomCommands.CustomAction9, CustomCommands.CustomAction10 };
@@ -442,6 +445,12 @@ namespace ZalnoNia
             {
                 int rating = i + 1;
                 Bind(ratings[i], async () => { foreach (long id in GetSelectedVideoIDs()) await SetRating(rating, id); });
+            }
+            var keywords = new[] { CustomCommands.AssignKeyword1, CustomCommands.AssignKeyword2, CustomCommands.AssignKeyword3, CustomCommands.AssignKeyword4, CustomCommands.AssignKeyword5 };
+            for (int i = 0; i < keywords.Length; i++)
+            {
+                int slot = i + 1;
+                Bind(keywords[i], () => keywording.AssignKeyword(slot));
             }
             Bind(CustomCommands.ToggleSearchPane, () => TogglePane(pane_search));
             Bind(CustomCommands.ToggleAddVideosPane, () => TogglePane(pane_addvideos));
@@ -474,6 +483,46 @@ namespace ZalnoNia
             Bind(CustomCommands.ChangeClipStart, () => video_player.SetAsPlaylistClipStartCmd());
             Bind(CustomCommands.ChangeClipEnd, () => video_player.SetAsPlaylistClipEndCmd());
             Bind(CustomCommands.DeleteFile, () => DeleteVideoFiles(video_view.SelectedItems));
+            Bind(CustomCommands.BinPicker, () => bins_window.OnShowBinsPicker(null, null));
+            Bind(CustomCommands.SetToPickedBin, () => OnAddSelectedToBin(null, null));
+            // Scale steps through the bins view's icon sizes (binsview.cs UpdateBinsViewType).
+            var scales = new[] { "icon_small", "icon_medium", "icon_large", "icon_huge" };
+            Bind(CustomCommands.ScaleUp, () => SetVideoViewType(scales[Math.Min(scales.Length - 1, Array.IndexOf(scales, m_CurrentVideoViewType) + 1)]));
+            Bind(CustomCommands.ScaleDown, () => SetVideoViewType(scales[Math.Max(0, Array.IndexOf(scales, m_CurrentVideoViewType) - 1)]));
+            // A query's keywords match any instead of all; a plain text search has no such option.
+            Bind(CustomCommands.MatchAnySearch, () =>
+            {
+                if (m_CurrentVideoSearchQuery != null)
+                {
+                    m_CurrentVideoSearchQuery.IsIncludeKeywordsAND = false;
+                    SetQuery(m_CurrentVideoSearchQuery, m_CurrentSceneSearchQuery);
+                }
+            });
+            // The playlist's Copy and Cut hold the selected clip; Paste adds it to the selected
+            // playlist, and a cut clip then leaves the playlist it was cut from.
+            Bind(PlaylistCommands.Copy, () => { m_PlaylistClipboard?.SetMarkedForCut(false); m_PlaylistClipboard = GetSelectedPlaylistClip(); m_PlaylistCutFrom = -1; });
+            Bind(PlaylistCommands.Cut, () =>
+            {
+                m_PlaylistClipboard?.SetMarkedForCut(false);
+                m_PlaylistClipboard = GetSelectedPlaylistClip();
+                m_PlaylistCutFrom = (playlist_combo.SelectedItem as RemoteCatalogService.VideoPlaylist)?.ID ?? -1;
+                m_PlaylistClipboard?.SetMarkedForCut(true);
+            });
+            Bind(PlaylistCommands.Paste, async () =>
+            {
+                ExtendedVideoClip clip = m_PlaylistClipboard;
+                if (clip == null || !IsPlaylistSelected())
+                    return;
+                await AddToPlaylist(clip.VideoFileID, clip.StartTime, clip.EndTime);
+                if (m_PlaylistCutFrom >= 0)
+                {
+                    await m_VideoCatalog.RemovePlaylistClipAsync(m_PlaylistCutFrom, clip.ID);
+                    m_PlaylistClipboard = null;
+                    m_PlaylistCutFrom = -1;
+                    if (playlist_combo.SelectedItem is RemoteCatalogService.VideoPlaylist playlist)
+                        await PopulatePlaylistItems(playlist.ID, -1);
+                }
+            });
         }
 
         void MoveVideoSelection(int step)
@@ -731,7 +780,16 @@ namespace ZalnoNia
                 return;
             }
             m_InputEditor = new DeviceInput.InputEditor(m_DeviceInputManager, m_ApplicationSettings) { Owner = this };
-            m_InputEditor.Closed += (s, e) => m_InputEditor = null;
+            m_InputEditor.Closed += (s, e) =>
+            {
+                m_InputEditor = null;
+                // OK saved the mappings and device toggles: restart the devices the way start-up does.
+                if (((DeviceInput.InputEditor)s).ApplyRequested)
+                {
+                    ShutdownDeviceInput();
+                    StartupDeviceInput();
+                }
+            };
             m_InputEditor.Show();
         }
 
@@ -840,9 +898,7 @@ namespace ZalnoNia
 
         public async Task OnActivate()
         {
-            var dlg = new FvcActivationDialog(new FvcLicenseApiClient(), new FvcMachineFingerprint()) { Owner = this };
-            dlg.ShowCurrentLicense(FvcLicenseState.FromStore());
-            dlg.ShowDialog();
+            m_LicenseHandler.ShowActivation(this);
             await Task.CompletedTask;
         }
 
@@ -855,9 +911,15 @@ namespace ZalnoNia
 
         private void OnOrderClick(object sender, RoutedEventArgs e) { OnOrder(); }
 
-        private void OnReleaseLicense(object sender, RoutedEventArgs e)
+        private async void OnReleaseLicense(object sender, RoutedEventArgs e)
         {
-            _ = OnActivate();
+            var dlg = new FvcYesNoDialog(Application.Current.TryFindResource("Menu_Release") as string ?? "Release licence",
+                Application.Current.TryFindResource("Dialog_ReleaseLicense_Message") as string ?? "Remove the licence from this computer? Its seat is then freed on your account page.") { Owner = this };
+            dlg.ShowDialog();
+            if (!dlg.m_WasYes)
+                return;
+            m_LicenseHandler.ReleaseLicense();
+            OpenUrlInBrowser(await m_LicenseHandler.GetPortalUrlAsync(m_ApplicationSettings));
         }
 
         private void OnUpgrade(object sender, RoutedEventArgs e)
@@ -1116,7 +1178,7 @@ namespace ZalnoNia
             if (m_TrainedTagService != null)
                 return;
             var service = new VideoCatalogService.TrainedTags.TrainedTagService();
-            if (service.Initialize(ModelFolder(m_IndexSettings.ImageTaggingModelPath)))
+            if (service.Initialize(ModelFolder("TrainedTagModels")))
                 m_TrainedTagService = service;
         }
 

@@ -984,9 +984,9 @@ namespace ZalnoNia
         {
             m_PlaylistClips.Clear();
             playlist_view.ItemsSource = m_PlaylistClips;
-            int[] ids = await m_VideoCatalog.GetPlaylistClipIDsAsync(playlist_id);
-            for (int i = 0; i < ids.Length; i++)
-                m_PlaylistClips.Add(new ExtendedVideoClip(await m_VideoCatalog.GetPlaylistClipAsync(playlist_id, i)));
+            int[] ids = await m_VideoCatalog.GetPlaylistClipIDsAsync(playlist_id) ?? new int[0];
+            foreach (int clip_id in ids)
+                m_PlaylistClips.Add(new ExtendedVideoClip(await m_VideoCatalog.GetVideoClipAsync(clip_id)));
             if (select_index >= 0 && select_index < m_PlaylistClips.Count)
                 playlist_view.SelectedIndex = select_index;
         }

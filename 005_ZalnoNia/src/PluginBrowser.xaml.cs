@@ -123,6 +123,7 @@ namespace ZalnoNia
                         }
                     }
                     MainWindow.m_MainWindow.LoadExtensions();
+                    Init( null );
                 }
                 catch ( Exception err )
                 {

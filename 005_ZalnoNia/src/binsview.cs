@@ -999,7 +999,7 @@ namespace ZalnoNia
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private async void OnShowBinsPicker(object sender, RoutedEventArgs e)
+        internal async void OnShowBinsPicker(object sender, RoutedEventArgs e)
         {
             if (m_VideoCatalog == null)
             {

@@ -41,4 +41,19 @@ public class ClientLogicTests
             File.Delete(path);
         }
     }
+
+    // Custom actions: each tag the action wizard offers expands from the selection, empty when
+    // nothing is selected, and an action made after the settings load never reuses a stored ID.
+    [Fact]
+    public void CustomActions_ExpandTheWizardsTagsAndNumberPastStoredActions()
+    {
+        string video = Path.Combine("videos", "Summer Trip.mp4");
+        string line = "\"{video_file}\" {video_folder} {video_title} [{video_title_trimmed}] {video_link} {thumb_time} {thumb_time_seconds} {preview_image} {actor_firstname} {actor_lastname} {output_file} {pick_file}";
+        Assert.Equal($"\"{video}\" videos Summer Trip 2019 HD [Summer Trip] http://v/1 01:02:05 3725.5 p.jpg Ann Lee out.txt {{pick_file}}",
+            CCustomAction.ExpandTags(line, video, "Summer Trip 2019 HD", "http://v/1", 3725.5, "p.jpg", "Ann", "Lee", "out.txt"));
+        Assert.Equal("[Beach Day 3] [] []", CCustomAction.ExpandTags("[{video_title_trimmed}] [{thumb_time}] [{actor_lastname}]", "", "Beach Day 3 - Cut", null, -1, null, null, null, null));
+
+        var stored = new CCustomAction { ShortcutID = 40 }; // as the settings file reads one back
+        Assert.Equal(41, new CCustomAction().ShortcutID);
+    }
 }

@@ -31,8 +31,7 @@ namespace ImgCapService
         Transcription = 5,
 
         /// <summary>
-        /// A sampled frame, encoded in the output format (ImageData), at Width x Height. The
-        /// client copy of this enum has no NewImage; the server reads it.
+        /// A sampled frame, encoded in the output format (ImageData), at Width x Height.
         /// </summary>
         [EnumMember]
         NewImage = 6,

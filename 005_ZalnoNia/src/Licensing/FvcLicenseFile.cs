@@ -32,5 +32,10 @@ namespace ZalnoNia.Licensing
             Directory.CreateDirectory(Path.GetDirectoryName(StorePath));
             File.WriteAllText(StorePath, licenseFile);
         }
+
+        public static void Delete()
+        {
+            File.Delete(StorePath);
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace ZalnoNia.Licensing
         bool IsLicensed => m_State.Status == FvcLicenseStatus.Valid || m_State.Status == FvcLicenseStatus.Trial;
 
         /// <summary>Shows the activation dialog; a licence it brings back is used only if the server signed it.</summary>
-        bool ShowActivation(Window owner)
+        public bool ShowActivation(Window owner)
         {
             FvcActivationDialog dlg = new FvcActivationDialog(m_Api, m_Machine);
             if (owner != null && owner.IsVisible)
@@ -29,6 +29,12 @@ namespace ZalnoNia.Licensing
                 m_State = FvcLicenseState.FromStore();
             }
             return IsLicensed;
+        }
+
+        public void ReleaseLicense()
+        {
+            FvcLicenseStore.Delete();
+            m_State = FvcLicenseState.FromStore();
         }
 
         public Task<bool> StartupCheck(ProgramConfiguration program_configuration, ApplicationSettings application_settings)

@@ -14,5 +14,9 @@ namespace ZalnoNia
         Task<bool> IsReaderMode();
         Task<string> GetPortalUrlAsync(ApplicationSettings application_settings);
         string GetOrderURL(ProgramConfiguration program_configuration);
+        /// <summary>Shows the activation dialog and keeps the licence it brings back; true when licensed.</summary>
+        bool ShowActivation(Window owner);
+        /// <summary>Removes this computer's licence; its seat is freed on the account page.</summary>
+        void ReleaseLicense();
     }
 }

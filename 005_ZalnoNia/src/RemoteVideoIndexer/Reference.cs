@@ -156,5 +156,8 @@ namespace ZalnoNia.RemoteVideoIndexer {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Transcription = 5,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        NewImage = 6,
     }
 }
