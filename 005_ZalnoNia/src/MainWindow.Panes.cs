@@ -500,14 +500,15 @@ namespace ZalnoNia
             });
             // The playlist's Copy and Cut hold the selected clip; Paste adds it to the selected
             // playlist, and a cut clip then leaves the playlist it was cut from.
-            Bind(PlaylistCommands.Copy, () => { m_PlaylistClipboard?.SetMarkedForCut(false); m_PlaylistClipboard = GetSelectedPlaylistClip(); m_PlaylistCutFrom = -1; });
-            Bind(PlaylistCommands.Cut, () =>
+            Action<bool> hold_clip = cut =>
             {
                 m_PlaylistClipboard?.SetMarkedForCut(false);
                 m_PlaylistClipboard = GetSelectedPlaylistClip();
-                m_PlaylistCutFrom = (playlist_combo.SelectedItem as RemoteCatalogService.VideoPlaylist)?.ID ?? -1;
-                m_PlaylistClipboard?.SetMarkedForCut(true);
-            });
+                m_PlaylistCutFrom = cut ? (playlist_combo.SelectedItem as RemoteCatalogService.VideoPlaylist)?.ID ?? -1 : -1;
+                m_PlaylistClipboard?.SetMarkedForCut(cut);
+            };
+            Bind(PlaylistCommands.Copy, () => hold_clip(false));
+            Bind(PlaylistCommands.Cut, () => hold_clip(true));
             Bind(PlaylistCommands.Paste, async () =>
             {
                 ExtendedVideoClip clip = m_PlaylistClipboard;
