@@ -24,9 +24,9 @@ namespace Host.Controllers
         }
 
         /// <summary>
-        /// Ids start at 1 and live only in process memory, so a restart sets them back to 1. A new
-        /// upload can then land in a folder left over from before the restart, and
-        /// CompleteVideoUpload would choose from every file in that folder.
+        /// Ids start at 1 and live only in process memory, so a restart sets them back to 1. An
+        /// id whose folder already exists is skipped, so a new upload never lands in a folder left
+        /// over from before the restart.
         /// </summary>
         private static long _nextUploadId = 1;
         private static readonly object _uploadLock = new object();
@@ -95,6 +95,8 @@ namespace Host.Controllers
                     // The increment happens before the folder is created, so an id is used up even
                     // when the upload later fails.
                     uploadId = _nextUploadId++;
+                    while (Directory.Exists(System.IO.Path.Combine(uploadFolder, uploadId.ToString())))
+                        uploadId = _nextUploadId++;
                 }
 
                 string uploadDir = System.IO.Path.Combine(uploadFolder, uploadId.ToString());
