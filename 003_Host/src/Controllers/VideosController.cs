@@ -152,6 +152,13 @@ public class VideosController : BaseApiController
                 }
 
                 videos = catalog.SearchVideos(query);
+
+                // The query holds a single rating comparison, so MaxRating is applied to the results.
+                if (videos is not null && request?.MaxRating.HasValue == true)
+                {
+                    var maxRating = request.MaxRating.Value;
+                    videos = videos.Where(v => v.Rating <= maxRating).ToArray();
+                }
             }
 
             if (videos is not null)
