@@ -180,9 +180,8 @@ namespace Host.Services
                         System.Threading.Thread.Sleep(1000);
                     }
                     
-                    // _indexerClient is the success signal. A failed connect can leave a channel
-                    // that never answered, so the caller relies on ConnectToService's return value
-                    // in the loop, not on this field being null.
+                    // _indexerClient is the success signal. A failed connect clears it, so it is
+                    // set only when the last attempt answered.
                     if (_indexerClient == null)
                     {
                         Log("Failed to connect to ImgCapHost after retries");
@@ -244,6 +243,7 @@ namespace Host.Services
             catch (Exception ex)
             {
                 Log($"Failed to connect to indexing service: {ex.Message}");
+                _indexerClient = null;
                 return false;
             }
         }
