@@ -67,18 +67,26 @@ namespace ZalnoNia
 
         private async void OnOK(object sender, RoutedEventArgs e)
         {
-            if (this.m_VideoCatalog != null)
+            try
             {
-                if (this.m_SelectedArchiveID >= 0)
+                if (this.m_VideoCatalog != null)
                 {
-                    // Argument order is title, description, identifier, root, which differs from
-                    // the order of the fields on screen.
-                    await this.m_VideoCatalog.UpdateArchiveMediaAsync(this.m_SelectedArchiveID, archive_title.Text, archive_description.Text, archive_identifier.Text, archive_root.Text);
+                    if (this.m_SelectedArchiveID >= 0)
+                    {
+                        // Argument order is title, description, identifier, root, which differs from
+                        // the order of the fields on screen.
+                        await this.m_VideoCatalog.UpdateArchiveMediaAsync(this.m_SelectedArchiveID, archive_title.Text, archive_description.Text, archive_identifier.Text, archive_root.Text);
+                    }
+                    else
+                    {
+                        await this.m_VideoCatalog.CreateArchiveMediaAsync(archive_title.Text, archive_description.Text, archive_identifier.Text, archive_root.Text);
+                    }
                 }
-                else
-                {
-                    await this.m_VideoCatalog.CreateArchiveMediaAsync(archive_title.Text, archive_description.Text, archive_identifier.Text, archive_root.Text);
-                }
+            }
+            catch (System.Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
             // The dialog closes only after the save call completes.
             this.Close();
