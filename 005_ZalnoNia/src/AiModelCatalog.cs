@@ -323,6 +323,7 @@ namespace ZalnoNia
 
             long totalBytes = entry.TotalSizeBytes;
             long doneBytes  = 0;
+            var staged = new List<(string Temp, string Target)>();
 
             foreach (var file in entry.Files)
             {
@@ -365,15 +366,22 @@ namespace ZalnoNia
                         throw new InvalidDataException("Checksum mismatch for " + file.Name);
                     }
 
-                    // Replace the previous copy.
-                    if (File.Exists(target)) File.Delete(target);
-                    File.Move(temp, target);
+                    // Keep the verified copy staged until every file is ready.
+                    staged.Add((temp, target));
                 }
                 catch
                 {
                     TryDelete(temp);
+                    foreach (var s in staged) TryDelete(s.Temp);
                     throw;
                 }
+            }
+
+            // Replace the previous copies once every file is verified.
+            foreach (var s in staged)
+            {
+                if (File.Exists(s.Target)) File.Delete(s.Target);
+                File.Move(s.Temp, s.Target);
             }
 
             // Stamp the current version so later status checks know the
