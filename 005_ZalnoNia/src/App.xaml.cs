@@ -323,6 +323,7 @@ namespace ZalnoNia
                 }
             }
 
+            List<string> passedCatalogs = new List<string>();
             lock (m_NewInstanceLock)
             {
                 if (ZalnoNia.MainWindow.m_MainWindow != null)
@@ -351,13 +352,15 @@ namespace ZalnoNia
                                 if (s[0] == '-')
                                     AddArgument(s);
                                 else
-                                    SetStartCatalog(s);
+                                    passedCatalogs.Add(s);
                             }
                         }
                         sc.Write("\n");
                     }
                 }
             }
+            foreach (string passedCatalog in passedCatalogs)
+                await SetStartCatalog(passedCatalog);
             if (ZalnoNia.MainWindow.m_MainWindow != null)
                 await ZalnoNia.MainWindow.m_MainWindow.ProcessCmdArguments();
         }
@@ -424,6 +427,7 @@ namespace ZalnoNia
                 string installErrorTitle = TryFindResource("Title_InstallationFailed") as string
                     ?? "Installation Failed";
                 MessageBox.Show(installErrorMessage, installErrorTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+                Current.Shutdown(-1);
                 return;
             }
 
@@ -464,10 +468,10 @@ namespace ZalnoNia
                         "SHA256", "SHA256CryptoServiceProvider",
                         "System.Security.Cryptography.SHA256CryptoServiceProvider",
                         "System.Security.Cryptography.SHA256");
-                    CryptoConfig.AddAlgorithm(typeof(SHA256CryptoServiceProvider),
+                    CryptoConfig.AddAlgorithm(typeof(SHA512CryptoServiceProvider),
                         "SHA512", "SHA512CryptoServiceProvider",
                         "System.Security.Cryptography.SHA512CryptoServiceProvider",
-                        "System.Security.Cryptography.SHA256");
+                        "System.Security.Cryptography.SHA512");
                 }
             }
             catch (Exception exFips)
@@ -612,11 +616,11 @@ namespace ZalnoNia
                                                 // it touches the window. The listener waits until
                                                 // the handler returns. If there is no main window
                                                 // yet, the passed arguments are dropped.
-                                                ZalnoNia.MainWindow.m_MainWindow.Dispatcher.Invoke(() =>
+                                                ZalnoNia.MainWindow.m_MainWindow.Dispatcher.Invoke(async () =>
                                                 {
                                                     try
                                                     {
-                                                        ProcessPassedCmdLine(argsSplit);
+                                                        await ProcessPassedCmdLine(argsSplit);
                                                     }
                                                     catch (Exception sdErr)
                                                     {
