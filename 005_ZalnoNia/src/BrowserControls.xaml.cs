@@ -546,6 +546,7 @@ namespace ZalnoNia
                         m_DownloadQueue.Remove(download);
                     }
                     cleared = true;
+                    TryToDownload();
                 }
 
                 if (item.IsValid == false)
@@ -668,21 +669,21 @@ namespace ZalnoNia
             if (m_Browser == null)
                 return;
 
-            // A zoom level of 0 is taken to mean 100 % and is first treated as 1.0 before
-            // stepping.
-            if (m_Browser.ZoomLevel == 0.0)
-                m_Browser.ZoomLevel = 1.0;
+            // A zoom level of 0 means 100 %; the level is the logarithm of the scale in base 1.2,
+            // so stepping is done on the scale.
+            double scale = Math.Pow(1.2, m_Browser.ZoomLevel);
 
             // The step is 0.5 at or above 2.0 and 0.1 below it. Nothing changes below 0.2, so the
-            // lowest level reached is about 0.1.
-            if (m_Browser.ZoomLevel >= 2.0)
-                m_Browser.ZoomLevel -= 0.5;
-            else if (m_Browser.ZoomLevel >= 0.2)
-                m_Browser.ZoomLevel -= 0.1;
+            // lowest scale reached is about 0.1.
+            if (scale >= 2.0)
+                scale -= 0.5;
+            else if (scale >= 0.2)
+                scale -= 0.1;
+            m_Browser.ZoomLevel = Math.Log(scale, 1.2);
 
             // The label truncates, so a level of 1.2 from float drift such as 1.1999 may read "119
             // %".
-            zoom_value.Text = ((int)(100 * m_Browser.ZoomLevel)).ToString() + " %";
+            zoom_value.Text = ((int)(100 * scale)).ToString() + " %";
         }
 
         void OnZoomMore(object sender, RoutedEventArgs e)
@@ -690,17 +691,17 @@ namespace ZalnoNia
             if (m_Browser == null)
                 return;
 
-            if (m_Browser.ZoomLevel == 0.0)
-                m_Browser.ZoomLevel = 1.0;
+            double scale = Math.Pow(1.2, m_Browser.ZoomLevel);
 
-            // The step is 0.1 below 2.0 and 0.5 up to 5.0, so the highest level is about 5.0;
+            // The step is 0.1 below 2.0 and 0.5 up to 5.0, so the highest scale is about 5.0;
             // nothing changes above that.
-            if (m_Browser.ZoomLevel < 2.0)
-                m_Browser.ZoomLevel += 0.1;
-            else if (m_Browser.ZoomLevel < 5.0)
-                m_Browser.ZoomLevel += 0.5;
+            if (scale < 2.0)
+                scale += 0.1;
+            else if (scale < 5.0)
+                scale += 0.5;
+            m_Browser.ZoomLevel = Math.Log(scale, 1.2);
 
-            zoom_value.Text = ((int)(100 * m_Browser.ZoomLevel)).ToString() + " %";
+            zoom_value.Text = ((int)(100 * scale)).ToString() + " %";
         }
 
         void OnLoaded(object sender, RoutedEventArgs e)
