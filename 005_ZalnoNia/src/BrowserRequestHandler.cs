@@ -44,7 +44,12 @@ namespace ZalnoNia
                 String username = "";
                 String password = "";
 
-                if (!GetCredential(host, realm, out username, out password))
+                bool bCancelled = false;
+                if (GetCredential(host, realm, out username, out password))
+                {
+                    m_AllCredentials.Remove(FindCredential(host, realm));
+                }
+                else
                 {
                     MainWindow.m_MainWindow.Dispatcher.Invoke(() =>
                     {
@@ -55,10 +60,20 @@ namespace ZalnoNia
                         loginDlg.Activate();
 
                         bool? bResult = loginDlg.ShowDialog();
+                        if (bResult != true)
+                        {
+                            bCancelled = true;
+                            return;
+                        }
 
                         username = loginDlg.user_login.Text;
                         password = loginDlg.user_pw.Password;
                     });
+
+                    if (bCancelled)
+                    {
+                        return false;
+                    }
 
                     SetCredential(host, realm, username, password);
                 }
