@@ -24,8 +24,8 @@ namespace ZalnoNia
         private MemoryStream m_ImageStream = null;
 
         /// <summary>
-        /// The finalizer releases a stream that was never replaced; a stream handed to another
-        /// entry through CopyFrom is disposed by whichever entry drops it first.
+        /// The finalizer releases a stream that was never replaced; CopyFrom gives each entry its
+        /// own copy of the stream.
         /// </summary>
         ~CThumbnailEntry()
         {
@@ -163,8 +163,8 @@ namespace ZalnoNia
             }
         }
         /// <summary>
-        /// Copies another record, including IsVisible. After this both entries hold the same stream
-        /// object, so disposing either one affects the other.
+        /// Copies another record, including IsVisible. The stream is copied, so each entry can
+        /// dispose its own stream without affecting the other.
         /// </summary>
         public void CopyFrom(CThumbnailEntry src)
         {
@@ -177,7 +177,7 @@ namespace ZalnoNia
                 {
                     m_ImageStream.Dispose();
                 }
-                ImageStream = src.ImageStream;
+                ImageStream = CloneStream(src.ImageStream);
                 ID = src.ID;
             }
             if (VideoFileID != src.VideoFileID)
@@ -204,6 +204,16 @@ namespace ZalnoNia
             {
                 this.Height = src.Height;
             }
+        }
+
+        private static MemoryStream CloneStream(MemoryStream s)
+        {
+            if (s == null) return null;
+            byte[] data = s.ToArray();
+            MemoryStream copy = new MemoryStream();
+            copy.Write(data, 0, data.Length);
+            copy.Position = s.Position;
+            return copy;
         }
     }
 }
