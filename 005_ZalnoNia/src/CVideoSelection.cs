@@ -158,13 +158,13 @@ namespace ZalnoNia
     public async Task Select(long video_id)
     {
       m_FrontCoverImage = null;
-      FrontCoverPath = "";
       m_BackCoverImage = null;
-      BackCoverPath = "";
       // Lists reload only for a different video; reselecting the same one keeps them. Cover images
       // are always reloaded.
       if (VideoID != video_id)
       {
+        FrontCoverPath = "";
+        BackCoverPath = "";
         SetCompanionsDirty();
       }
       VideoID = video_id;
@@ -209,6 +209,7 @@ namespace ZalnoNia
       // InitCompanions sets m_KeepSelected when the selected companion's ID is still listed, and
       // m_HasOrdinaryCompanions when any non-cover image remains. Both were reset just above.
       await Task.Run(() => { InitCompanions(); });
+      m_AllActorImages = new List<SImageInfo>();
       try
       {
         ApplicationSettings settings = MainWindow.m_MainWindow.GetApplicationSettings();
@@ -792,6 +793,7 @@ namespace ZalnoNia
         if (showMpvImage)
         {
           LoadMPVImage(fullpath);
+          m_LoadedCompanionPath = "";
         }
         else
         {
