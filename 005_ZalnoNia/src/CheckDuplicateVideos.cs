@@ -348,10 +348,18 @@ namespace ZalnoNia
             // Retrieve all video files which are not deleted
             var query = new RemoteCatalogService.VideoQuery();
 
-            var local_videos = await m_VideoCatalog.SearchVideosAsync(query);
+            RemoteCatalogService.VideoFileEntry[] local_videos = null;
+            try
+            {
+                local_videos = await m_VideoCatalog.SearchVideosAsync(query);
+            }
+            catch (Exception exc)
+            {
+                MessageBox.Show(exc.Message);
+            }
 
-            // If the search returns nothing, the page is unlocked so the user can move on without
-            // a scan.
+            // If the search fails or returns nothing, the page is unlocked so the user can move on
+            // without a scan.
             if(local_videos == null)
             {
                 check_dupe_busy.IsBusy = false;
@@ -802,6 +810,19 @@ namespace ZalnoNia
         {
             video_dupe_progress.Value = video_dupe_progress.Maximum;
 
+            if (e.Error != null || e.Cancelled)
+            {
+                m_AllDupeVideoFiles.Clear();
+                check_dupe_busy.IsBusy = false;
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.GetBaseException().Message);
+                }
+                Page1.FinishButtonVisibility = WizardPageButtonVisibility.Visible;
+                Page1.CanFinish = true;
+                return;
+            }
+
             video_dupe_view.ItemsSource = m_AllDupeVideoFiles;
 
             check_dupe_busy.IsBusy = false;
@@ -824,6 +845,15 @@ namespace ZalnoNia
                 {
                     if (dupe_keep_file.Selected)
                     {
+                        long keep_id = dupe_keep_file.VideoFileID;
+                        foreach (VideoDupeFileInfo.CDupeEntry keep_entry in dupe_keep_file.m_DupeEntries)
+                        {
+                            if (keep_entry.Path == dupe_keep_file.Path)
+                            {
+                                keep_id = keep_entry.Id;
+                                break;
+                            }
+                        }
                         foreach (VideoDupeFileInfo.CDupeEntry entry in dupe_keep_file.m_DupeEntries)
                         {
                             // Entries are compared by path, so the kept file is never merged into
@@ -834,7 +864,7 @@ namespace ZalnoNia
                                 // Merges run one at a time. If one fails, the catch stops the
                                 // loop, and the files already queued are still listed and
                                 // processed on the next page.
-                                await m_VideoCatalog.MergeVideoAsync(id, dupe_keep_file.VideoFileID);
+                                await m_VideoCatalog.MergeVideoAsync(id, keep_id);
                                 m_FileToBeRemoved.Add(entry.Path);
                             }
                         }
