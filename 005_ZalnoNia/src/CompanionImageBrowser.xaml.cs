@@ -991,9 +991,16 @@ namespace ZalnoNia
                 }
             }
 
-            foreach (int id in imagesToRemove)
+            try
             {
-                await m_VideoCatalog.RemoveVideoCompanionImageAsync(id);
+                foreach (int id in imagesToRemove)
+                {
+                    await m_VideoCatalog.RemoveVideoCompanionImageAsync(id);
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Failed to remove zip companion images:" + ex.Message);
             }
 
             m_SelectedVideo.SetCompanionsDirty();
@@ -1256,6 +1263,7 @@ namespace ZalnoNia
                         // the catalog entry is kept and the next path is tried.
                         Alphaleonis.Win32.Filesystem.File.Delete(path);
                         await m_VideoCatalog.DeleteImageCompanionFileAsync(path);
+                        await m_VideoCatalog.DeleteImageCompanionFileAsync(CloudStorage.m_GlobalCloudStorage.ConvertToCloudPath(path));
                     }
                     catch (Exception Ex)
                     {
