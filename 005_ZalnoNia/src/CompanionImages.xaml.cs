@@ -204,8 +204,18 @@ namespace ZalnoNia
                 return;
             }
             m_IsExecutingDispatcher = true;
-            await SetImage();
-            m_IsExecutingDispatcher = false;
+            try
+            {
+                await SetImage();
+            }
+            catch (Exception ex)
+            {
+                System.Console.WriteLine("Failed to advance slideshow:" + ex.Message);
+            }
+            finally
+            {
+                m_IsExecutingDispatcher = false;
+            }
         }
 
         private async Task SetImage()
@@ -309,6 +319,8 @@ namespace ZalnoNia
             }
 
             m_IsUpdatingImageList = true;
+            try
+            {
             // Covers are loaded before the image list so the cover row is shown or collapsed
             // before the slideshow starts.
             await UpdateCoverWindow();
@@ -345,9 +357,12 @@ namespace ZalnoNia
                     new Action(() => m_ScrollViewer?.ScrollToHorizontalOffset(saved_offset)));
             }
 
-            // The flag is reset only on normal completion. An exception from the awaited calls
-            // above leaves it set.
-            m_IsUpdatingImageList = false;
+            }
+            finally
+            {
+                // The flag is reset on normal completion and also when an awaited call above throws.
+                m_IsUpdatingImageList = false;
+            }
         }
 
         /// <summary>
@@ -822,12 +837,19 @@ namespace ZalnoNia
             {
                 return;
             }
-            // The ID is cleared locally before saving. The other cover's current ID is sent
-            // unchanged, because SetCoverImagesAsync writes both covers.
-            m_SelectedVideo.FrontCoverID = -1;
-            await m_VideoCatalog.SetCoverImagesAsync(m_SelectedVideo.VideoID, (int)m_SelectedVideo.FrontCoverID, (int)m_SelectedVideo.BackCoverID);
-            await UpdateCoverWindow();
-            await MainWindow.m_MainWindow.RefreshCompanionWindow();
+            // The ID is cleared locally only after the save succeeds. The other cover's current ID
+            // is sent unchanged, because SetCoverImagesAsync writes both covers.
+            try
+            {
+                await m_VideoCatalog.SetCoverImagesAsync(m_SelectedVideo.VideoID, -1, (int)m_SelectedVideo.BackCoverID);
+                m_SelectedVideo.FrontCoverID = -1;
+                await UpdateCoverWindow();
+                await MainWindow.m_MainWindow.RefreshCompanionWindow();
+            }
+            catch (Exception ex)
+            {
+                System.Console.WriteLine(ex.Message);
+            }
         }
 
         private async void OnSetFrontCoverAsVideoThumbnail(object sender, RoutedEventArgs e)
