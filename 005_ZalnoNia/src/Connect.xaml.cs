@@ -229,10 +229,14 @@ public partial class Connect : UserControl, IComponentConnector
 		catch (EndpointNotFoundException)
 		{
 			message = Application.Current.TryFindResource("Error_FailedConnectRemote") as string ?? "Failed to connect to remote server.\nMake sure the server is running and that the client and server are allowed through the firewall";
+			m_VideoCatalog = null;
+			m_VideoCatalogUpload = null;
 		}
 		catch (Exception ex4)
 		{
 			message = ex4.Message;
+			m_VideoCatalog = null;
+			m_VideoCatalogUpload = null;
 		}
 		error_message.Text = message;
 		busy_conecting.IsBusy = false;
