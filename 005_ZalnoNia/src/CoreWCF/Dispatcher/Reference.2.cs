@@ -159,8 +159,8 @@ namespace CoreWCF.Dispatcher {
             // The parameter type in this key is written with its full namespace, unlike the
             // primitive type names in the other keys. Both forms must match character for
             // character.
-            DispatchOperationRuntimeHelpers.RegisterOperationInvoker("ZalnoNia.RemoteCatalogUploadService.IVideoCatalogUploadService.UploadFile(V" +
-                    "ideoCataloger.RemoteCatalogUploadService.ResponseFile)", new UploadFileInvoker());
+            DispatchOperationRuntimeHelpers.RegisterOperationInvoker("ZalnoNia.RemoteCatalogUploadService.IVideoCatalogUploadService.UploadFile(Z" +
+                    "alnoNia.RemoteCatalogUploadService.ResponseFile)", new UploadFileInvoker());
         }
     }
 
