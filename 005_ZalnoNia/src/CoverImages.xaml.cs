@@ -289,11 +289,18 @@ namespace ZalnoNia
         {
             if (!MainWindow.m_MainWindow.CanEdit())
                 return;
-            // -1 means no cover. It is set locally before the call, so if the call throws, local
-            // state and catalog no longer match and the exception is not caught in this handler.
-            m_SelectedVideo.FrontCoverID = -1;
-            await m_VideoCatalog.SetCoverImagesAsync(m_SelectedVideo.VideoID, (int)m_SelectedVideo.FrontCoverID, (int)m_SelectedVideo.BackCoverID);
-            await MainWindow.m_MainWindow.RefreshCompanionWindow();
+            // -1 means no cover. It is set locally only after the call succeeds, so local state
+            // keeps matching the catalog if the call throws.
+            try
+            {
+                await m_VideoCatalog.SetCoverImagesAsync(m_SelectedVideo.VideoID, -1, (int)m_SelectedVideo.BackCoverID);
+                m_SelectedVideo.FrontCoverID = -1;
+                await MainWindow.m_MainWindow.RefreshCompanionWindow();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
         }
 
 
