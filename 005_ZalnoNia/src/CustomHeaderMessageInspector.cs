@@ -23,15 +23,18 @@ namespace ZalnoNia
 
         public void BeforeSendReply(ref Message reply, object correlationState)
         {
-            // Only add headers to HTTP responses
-            if (reply.Properties["httpResponse"] is HttpResponseMessageProperty httpResponse)
+            // Add headers through the HTTP response property, creating it when absent
+            var httpResponse = reply.Properties["httpResponse"] as HttpResponseMessageProperty;
+            if (httpResponse == null)
             {
-                foreach (var header in requiredHeaders)
-                {
-                    // Headers.Add appends rather than replaces, so a header already on the
-                    // response may end up sent twice.
-                    httpResponse.Headers.Add(header.Key, header.Value);
-                }
+                httpResponse = new HttpResponseMessageProperty();
+                reply.Properties["httpResponse"] = httpResponse;
+            }
+            foreach (var header in requiredHeaders)
+            {
+                // Headers.Add appends rather than replaces, so a header already on the
+                // response may end up sent twice.
+                httpResponse.Headers.Add(header.Key, header.Value);
             }
         }
     }
