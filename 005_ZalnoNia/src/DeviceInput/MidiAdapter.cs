@@ -91,8 +91,14 @@ namespace ZalnoNia.DeviceInput
 
     private void OnReconnectTimer(object state)
     {
-      if (!m_Started || m_Connected)
+      if (!m_Started)
         return;
+      if (m_Connected)
+      {
+        if (FindPort() < 0)
+          Disconnect(); // Port went away -- return to searching.
+        return;
+      }
       TryConnect();
     }
 
