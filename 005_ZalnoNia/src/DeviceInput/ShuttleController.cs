@@ -88,6 +88,7 @@ namespace ZalnoNia.DeviceInput
       int index = NearestRateIndex(m_Target.GetPlaybackRate());
       index = Math.Max(0, Math.Min(RateTable.Length - 1, index + Math.Sign(ticks)));
       m_Target.SetPlaybackRate(RateTable[index]);
+      m_CurrentRate = m_Target.GetPlaybackRate();
     }
 
     private void EngageForward(float rate)
