@@ -190,6 +190,7 @@ namespace ZalnoNia.DeviceInput
                            IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly,
                            null, null))
                 {
+                    store.CreateDirectory(Path.GetDirectoryName(FileName));
                     // Create truncates any existing file, so the stored set is replaced rather
                     // than appended to.
                     using (IsolatedStorageFileStream file = new IsolatedStorageFileStream(FileName, FileMode.Create, store))
