@@ -127,6 +127,7 @@ namespace ZalnoNia
 
                 fullScreenWindow = new Window();
                 fullScreenWindow.KeyDown += new KeyEventHandler(OnFSKeyDown);
+                fullScreenWindow.Closed += new EventHandler(OnFSClosed);
 
                 fullScreenWindow.BorderThickness = new System.Windows.Thickness(0.0);
                 fullScreenWindow.WindowStyle = System.Windows.WindowStyle.None;
@@ -140,9 +141,22 @@ namespace ZalnoNia
                 fullScreenWindow.Activate();
             }
         }
+        static private void OnFSClosed(object sender, EventArgs e)
+        {
+            if (fullScreenWindow != sender)
+                return;
+            fullScreenWindow = null;
+            Window closedWindow = (Window)sender;
+            if (closedWindow.Content != null)
+            {
+                ChromiumWebBrowser chromiumWebBrowser = (ChromiumWebBrowser)closedWindow.Content;
+                closedWindow.Content = null;
+                m_BrowserOwner.Child = chromiumWebBrowser;
+            }
+        }
         static public void RestoreFromFullscreen()
         {
-            if(fullScreenWindow.Content != null)
+            if(fullScreenWindow != null && fullScreenWindow.Content != null)
             {
                 // Free chromium from its parent window...
                 ChromiumWebBrowser chromiumWebBrowser = (ChromiumWebBrowser)fullScreenWindow.Content;
