@@ -109,6 +109,14 @@ namespace ZalnoNia
                     type_script.IsChecked = true;
                     ActionPage.NextPage = ScriptPage;
                     break;
+
+                case CCustomAction.ActionType.ExecuteProgramWithResult:
+                    OnOptionRunWithResult(this, null);
+                    break;
+
+                case CCustomAction.ActionType.ExecuteWebService:
+                    OnOptionRunWebService(this, null);
+                    break;
             }
 
             // Each SetButtonX call collapses the other previews and writes the same ButtonType
