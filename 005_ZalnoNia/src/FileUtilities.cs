@@ -460,7 +460,8 @@ namespace ZalnoNia
                 }
                 else
                 {
-                    uri.Append(String.Format("%{0:X2}", (int)v));
+                    foreach (byte b in Encoding.UTF8.GetBytes(v.ToString()))
+                        uri.Append(String.Format("%{0:X2}", b));
                 }
             }
             // A UNC path "\\srv\x" has already become "//srv/x" here, so only "file:" is added.
