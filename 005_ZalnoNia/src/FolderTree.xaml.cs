@@ -464,7 +464,7 @@ namespace ZalnoNia
 
                         List<CVideoFileEntry> more_rows = await GetEntriesForFiles(fullpaths, current_root);
 
-                        foreach (CVideoFileEntry row in more_rows)
+                        foreach (CVideoFileEntry row in more_rows ?? new List<CVideoFileEntry>())
                         {
                             row_list.Add(row);
                         }
@@ -724,6 +724,7 @@ namespace ZalnoNia
 
                         // remeber the video move opertaion but delay doing it until were we have
                         // a complete list of companion files and folders to create
+                        m_FilesToBeMoved.RemoveAll(BySource(video_file_path));
                         m_FilesToBeMoved.Add(new CFileMoveOperation((int)video_entry.ID, video_file_path, video_target_path, false));
                     }
 
@@ -1778,9 +1779,9 @@ namespace ZalnoNia
                         MpvPlayAudio(full_path);
                     });
                 }
-                // This check runs right after the worker is started, before m_IsMpvRunning can be
-                // set, so a second MpvPlayAudio may start here on the UI thread.
-                if (!MpvIsPlaying(full_path))
+                // This check applies only when mpv was already running, so no second MpvPlayAudio
+                // starts here on the UI thread after the worker is started.
+                if (MpvIsRunning() && !MpvIsPlaying(full_path))
                 {
                     MpvPlayAudio(full_path);
                 }
