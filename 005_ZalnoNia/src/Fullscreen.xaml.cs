@@ -268,8 +268,10 @@ namespace ZalnoNia
                 m_VideoPlayer.SetIsClicked(m_MouseClicked);
             }
 
-            // Records the slider value at the moment of the press, before the slider reacts to it.
-            m_SliderBarAtClick = player_slider_bar.Value;
+            // Records the slider value under the pointer at the moment of the press.
+            Point click_pos = e.GetPosition(player_slider_bar);
+            double click_ratio = Math.Max(0.0, Math.Min(1.0, click_pos.X / player_slider_bar.ActualWidth));
+            m_SliderBarAtClick = player_slider_bar.Minimum + click_ratio * (player_slider_bar.Maximum - player_slider_bar.Minimum);
         }
 
         private void OnSliderMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
