@@ -469,6 +469,7 @@ namespace ZalnoNia
                                 status_update.StatusUpdate(string.Format(upload_status, source_video.FilePath));
                                 m_VideoBeingUploaded = source_video;
                                 m_UploadVideoHandle = 0;
+                                m_VideoUploadCanceled = false;
                                 BackgroundVideoUploader.RunWorkerAsync(m_VideoBeingUploaded.FilePath);
                             }
                             byte[]? video_thumbnail = await m_SourceVideoCatalog.GetVideoFileImageAsync(source_video.ID);
