@@ -69,7 +69,7 @@ namespace ZalnoNia
                 return;
             }
             // Otherwise it contains both a key and the pressedModifiers.
-            ToolTip = "";
+            Error = "";
             // A lone modifier press is recorded as well, e.g. holding Ctrl gives "Ctrl +
             // LeftCtrl".
             Hotkey = new Hotkey(pressedKey, pressedModifiers);
