@@ -182,10 +182,10 @@ namespace ZalnoNia
             encoder.Save(memoryStream);
             memoryStream.Position = 0;
 
-            // The stream is a PNG copy that the Bitmap keeps reading from, yet the using disposes
-            // it on return; GDI+ image operations on the result may therefore fail, so callers
-            // should take what they need from it at once.
-            return new System.Drawing.Bitmap(memoryStream);
+            // The stream is a PNG copy that the decoded Bitmap keeps reading from, so an
+            // independent copy is returned before the using disposes the stream.
+            using System.Drawing.Bitmap streamBitmap = new System.Drawing.Bitmap(memoryStream);
+            return new System.Drawing.Bitmap(streamBitmap);
         }
 
         async private Task UpdateScreenClipboardThumbnail()
