@@ -428,7 +428,7 @@ namespace ZalnoNia
         {
             try
             {
-                if (m_ApplicationSettings.ShutdownActionID >= 0)
+                if (m_ApplicationSettings.ShutdownActionID >= 0 && addvideos.GetUploadsLeft() == 0)
                     await actions.RunCustomActionAndWait(m_ApplicationSettings.ShutdownActionID);
             }
             catch (Exception exp)
