@@ -31,6 +31,7 @@ namespace ZalnoNia
             base.OnSourceInitialized(e);
             System.Windows.Interop.ComponentDispatcher.ThreadPreprocessMessage += OnThreadPreprocessMessage;
             EventManager.RegisterClassHandler(typeof(AvalonDock.Controls.LayoutFloatingWindowControl), Keyboard.KeyDownEvent, new KeyEventHandler(OnFloatingWindowKeyDown));
+            Closed += OnMainWindowClosed;
         }
 
         /// <summary>
@@ -931,10 +932,9 @@ namespace ZalnoNia
         }
 
         /// <summary>
-        /// Runs as a finalizer on the finalizer thread, at an unpredictable time after the window
-        /// becomes unreachable.
+        /// Runs on the UI thread when the main window is closed.
         /// </summary>
-        ~MainWindow()
+        private void OnMainWindowClosed(object? sender, EventArgs e)
         {
             m_UNC?.NetUseDelete();
             m_ApplicationSettings.ClosedOk = true;
