@@ -227,7 +227,7 @@ namespace ZalnoNia
             Extension item = GetExtension((System.Windows.DependencyObject)e.OriginalSource);
             try
             {
-                if ( item != null && !string.IsNullOrEmpty( item.Help ) )
+                if ( item != null && item.Settings != null )
                 {
                     PluginSettingsDlg dlg = new PluginSettingsDlg(item.Settings);
                     dlg.Owner = MainWindow.m_MainWindow;
