@@ -199,7 +199,7 @@ namespace ZalnoNia
                             root_file_name = "";
                             break;
                         }
-                        root_file_name = file_names[0].Substring(0, i);
+                        root_file_name = file_names[0].Substring(0, file_names[0].LastIndexOf('\\', i - 1) + 1);
                         break;
                     }
                 }
@@ -1170,13 +1170,11 @@ namespace ZalnoNia
                 FileSecurity dSecurity = dInfo.GetAccessControl();
                 SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
 
-                // On a file, ListDirectory and CreateFiles carry the same bits as ReadData and
-                // WriteData. This grants Everyone reading, writing and appending the content, the
-                // attributes and reading the ACL. Delete and permission changes are not included.
+                // This grants Everyone reading the attributes and the ACL only. The content,
+                // writing, delete and permission changes are not included.
                 dSecurity.AddAccessRule(new FileSystemAccessRule(everyone, 
-                   FileSystemRights.ListDirectory | FileSystemRights.CreateFiles | FileSystemRights.AppendData 
-                    | FileSystemRights.ReadExtendedAttributes | FileSystemRights.WriteExtendedAttributes
-                    | FileSystemRights.ReadAttributes | FileSystemRights.WriteAttributes
+                   FileSystemRights.ReadExtendedAttributes
+                    | FileSystemRights.ReadAttributes
                     | FileSystemRights.ReadPermissions,
                     InheritanceFlags.None,
                     PropagationFlags.None, AccessControlType.Allow));
