@@ -446,10 +446,8 @@ namespace ZalnoNia
 
             if (match.Index > 0)
             {
-                // Digit runs too long for int make Parse throw here.
-                int value = int.Parse(match.Value);
-
-                if (value > 1900 && value < 2020)
+                // Digit runs too long for int fail to parse and keep the title.
+                if (int.TryParse(match.Value, out int value) && value > 1900 && value < 2020)
                 {
                     title = title.Substring(0, match.Index - 1);
                 }
