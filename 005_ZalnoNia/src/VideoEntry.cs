@@ -171,7 +171,7 @@ public class VideoEntry : INotifyPropertyChanged
     public List< string > TagList { get; set; }
 
     /// <summary>
-    /// Joins TagList with ", ", e.g. ["a","b"] gives "a, b". Throws if TagList is null, which it is
+    /// Joins TagList with ", ", e.g. ["a","b"] gives "a, b". Gives "" if TagList is null, which it is
     /// after every constructor except copying. Empty tag strings add no separator, since the check
     /// tests the text built so far.
     /// </summary>
@@ -180,7 +180,7 @@ public class VideoEntry : INotifyPropertyChanged
         get
         {
             string tags = "";
-            foreach (string tag in this.TagList)
+            foreach (string tag in this.TagList ?? new List<string>())
             {
                 if (tags != "")
                 {
