@@ -240,7 +240,7 @@ namespace ZalnoNia
 
 		/// <summary>
 		/// This handler is registered with handledEventsToo set to true, so it also runs when the
-		/// slider has already handled the press. It stores the value at the moment of the click.
+		/// slider has already handled the press. It stores the value under the pointer at the click.
 		/// </summary>
 		private void OnSliderMouseDown( object sender, MouseButtonEventArgs e )
 		{
@@ -249,7 +249,9 @@ namespace ZalnoNia
 			{
 				m_VideoPlayer.SetIsClicked( m_MouseClicked );
 			}
-			m_SliderBarAtClick = player_slider_bar.Value;
+			Point click_pos = e.GetPosition( player_slider_bar );
+			double click_ratio = Math.Max( 0.0, Math.Min( 1.0, click_pos.X / player_slider_bar.ActualWidth ) );
+			m_SliderBarAtClick = player_slider_bar.Minimum + click_ratio * ( player_slider_bar.Maximum - player_slider_bar.Minimum );
 		}
 
 		private void OnSliderMouseUp( object sender, MouseButtonEventArgs e )
@@ -257,8 +259,7 @@ namespace ZalnoNia
 			if ( m_MouseClicked )
 			{
 				m_MouseClicked = false;
-				// This seeks back to the value stored at mouse-down, not to where the slider ended
-				// up after the press.
+				// This seeks to the value under the pointer stored at mouse-down.
 				m_VideoPlayer.Seek( m_SliderBarAtClick );
 				if ( m_VideoPlayer != null )
 				{
