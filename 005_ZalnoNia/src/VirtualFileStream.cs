@@ -83,8 +83,16 @@ namespace ZalnoNia
         {
             int BytesReturnedSum = 0;
 
+            // The file is opened first so that _Length is known; the current position is kept.
+            lock (_Lock)
+            {
+                long requestedPosition = m_FilePosition;
+                Init();
+                m_FilePosition = requestedPosition;
+            }
+
             // Positions outside 0.._Length return zero bytes instead of reading.
-            if (m_FilePosition >= 0 && m_FilePosition <= _Length)
+            if (_EncryptedVideoFile != null && m_FilePosition >= 0 && m_FilePosition <= _Length)
             {
                 Init();
 
@@ -98,11 +106,11 @@ namespace ZalnoNia
                     if (_EncryptedVideoFile.Position != prefix)
                     {
                         _EncryptedVideoFile.Seek(prefix, SeekOrigin.Begin);
-                        // Moving the position back to prefix here is undone by the extra shift
-                        // bytes read below, so the position ends shift bytes past the requested
-                        // end, aligned with the underlying file.
-                        m_FilePosition = prefix;
                     }
+                    // Moving the position back to prefix here is made up by the extra shift
+                    // bytes read below, so the position ends at the requested end, aligned with
+                    // the underlying file.
+                    m_FilePosition = prefix;
 
                     // The counter is rebuilt from the base IV and the block-aligned byte offset,
                     // so any block can be decrypted without reading the bytes before it. The
@@ -177,7 +185,7 @@ namespace ZalnoNia
                     Console.WriteLine("Requested {0} bytes but got {1} bytes", cb, BytesReturnedSum);
 
 
-                Marshal.WriteIntPtr(pcbRead, new IntPtr(BytesReturnedSum));
+                Marshal.WriteInt32(pcbRead, BytesReturnedSum);
             }
         }
 
