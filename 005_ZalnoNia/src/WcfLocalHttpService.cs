@@ -19,7 +19,7 @@ public interface ILocalHttpService  // this should conform to WCF best standards
                RequestFormat = WebMessageFormat.Json,
                BodyStyle = WebMessageBodyStyle.Bare,
                ResponseFormat = WebMessageFormat.Json,
-               UriTemplate = "/addvideo/?video_file={video_file}&amp;title={title}&amp;url={url}&amp;desc={desc}")] // you use this line to set the name of the function on the URL as well as how it gets parameters
+               UriTemplate = "/addvideo/?video_file={video_file}&title={title}&url={url}&desc={desc}")] // you use this line to set the name of the function on the URL as well as how it gets parameters
     string AddVideo(string video_file, string title, string url, string desc);
 
     [OperationContract]
@@ -27,7 +27,7 @@ public interface ILocalHttpService  // this should conform to WCF best standards
                RequestFormat = WebMessageFormat.Json,
                BodyStyle = WebMessageBodyStyle.Bare,
                ResponseFormat = WebMessageFormat.Json,
-               UriTemplate = "/addencryptedvideo/?video_file={video_file}&amp;title={title}&amp;url={url}&amp;desc={desc}")] // you use this line to set the name of the function on the URL as well as how it gets parameters
+               UriTemplate = "/addencryptedvideo/?video_file={video_file}&title={title}&url={url}&desc={desc}")] // you use this line to set the name of the function on the URL as well as how it gets parameters
     string AddEncryptedVideo(string video_file, string title, string url, string desc);
 
     [OperationContract]
