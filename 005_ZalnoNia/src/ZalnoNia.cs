@@ -5,6 +5,9 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.IO;
+using System.Text;
+using System.Xml;
+using System.Runtime.Serialization.Json;
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
@@ -176,7 +179,14 @@ namespace ZalnoNia
             {
                 HttpResponseMessage result = await UploadRequest;
                 string resultContent = await result.Content.ReadAsStringAsync();
-                VideoID = -1;
+                VideoID = null;
+                using (var reader = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(resultContent), XmlDictionaryReaderQuotas.Max))
+                {
+                    var doc = new XmlDocument();
+                    doc.Load(reader);
+                    var idNode = doc.DocumentElement["id"];
+                    VideoID = idNode != null ? idNode.InnerText : null;
+                }
             }
             catch (Exception ex)
             {
