@@ -1129,12 +1129,13 @@ namespace ZalnoNia
                         }
                     }
 
-                    // Children are sorted by label in descending order and then each is inserted
-                    // at its parent's index + 1. Every later insert at the same slot pushes the
+                    // Children are sorted by insert index and then by label, both in descending
+                    // order, and then each is inserted at its parent's index + 1, so an insert
+                    // never shifts a slot still to be used. Every later insert at the same slot pushes the
                     // earlier ones down, so siblings end up in ascending order under their parent.
                     // For example, children "B" and "A" of the parent at index 0 are inserted as B
                     // at 1, then A at 1, which gives parent, A, B.
-                    child_insert_list.Sort((x,y) => y.Value.Label.CompareTo(x.Value.Label));
+                    child_insert_list.Sort((x,y) => x.Key != y.Key ? y.Key.CompareTo(x.Key) : y.Value.Label.CompareTo(x.Value.Label));
                     foreach (var pair in child_insert_list)
                     {
                         pair.Value.Label = indentation + pair.Value.Label;
