@@ -247,7 +247,7 @@ internal sealed class DlibFaceEngine : IDisposable
         int remaining = upsampleNumTimes;
         while (remaining-- > 0) ModelDlib.PyramidUp<PyramidDown>(tmpMatrix, 2);
 
-        OutputLabels<IEnumerable<MModRect>> rets = _cnnFaceDetector.Operator(tmpMatrix, 128);
+        using OutputLabels<IEnumerable<MModRect>> rets = _cnnFaceDetector.Operator(tmpMatrix, 128);
         // Only one image is passed in, so the first output holds all of its detections.
         foreach (MModRect rect in rets.First())
         {
