@@ -194,6 +194,8 @@ public sealed class SiglipEncoder : IDisposable
             _disposed = true;
 
             try { _shutdownCts.Cancel(); } catch (ObjectDisposedException) { }
+            // Take every slot so in-flight runs finish before their sessions are disposed.
+            for (int i = 0; i < _poolSize; i++) _poolSemaphore.Wait();
             foreach (var s in _sessionPool)
             {
                 try { s?.Dispose(); } catch (Exception) { }
