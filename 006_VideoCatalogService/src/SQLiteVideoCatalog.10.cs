@@ -470,7 +470,7 @@ namespace VideoCatalogService
                         }
 
                         comm.CommandText = "UPDATE Bin SET Query = @query WHERE ID ='" + bin_id.ToString() + "'";
-                        comm.Parameters.AddWithValue("@query", data);
+                        comm.Parameters.AddWithValue("@query", (object)data ?? System.DBNull.Value);
 
                         comm.ExecuteNonQuery();
                     }
