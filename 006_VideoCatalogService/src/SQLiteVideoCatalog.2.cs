@@ -333,6 +333,7 @@ namespace VideoCatalogService
               // insert.
               using (var transaction = m_SqlCon.BeginTransaction())
               {
+                  cmd.Transaction = transaction;
                   foreach (var genreverte in genrearray)
                   {
                       // Titles are pasted into the SQL text, so a title containing a single quote
@@ -341,6 +342,7 @@ namespace VideoCatalogService
                       cmd.ExecuteNonQuery();
                   }
                   transaction.Commit();
+                  cmd.Transaction = null;
               }
 
                // This is cleared only after the genres commit. A failure there leaves the
@@ -356,43 +358,29 @@ namespace VideoCatalogService
           // Alter exsting tables for version 4.5
           try
           {
-              cmd.CommandText = "ALTER TABLE ActorTags ADD Link varchar(256)";
-              cmd.ExecuteNonQuery();
-              cmd.CommandText = "ALTER TABLE ActorTags ADD Description varchar(256)";
-              cmd.ExecuteNonQuery();
-              cmd.CommandText = "ALTER TABLE ActorTags ADD Image blob";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Link varchar(256)");
+              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Description varchar(256)");
+              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Image blob");
 
-              cmd.CommandText = "ALTER TABLE Tags ADD Link varchar(256)";
-              cmd.ExecuteNonQuery();
-              cmd.CommandText = "ALTER TABLE Tags ADD Description varchar(256)";
-              cmd.ExecuteNonQuery();
-              cmd.CommandText = "ALTER TABLE Tags ADD Image blob";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Link varchar(256)");
+              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Description varchar(256)");
+              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Image blob");
 
-              cmd.CommandText = "ALTER TABLE Bin ADD Query blob";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE Bin ADD Query blob");
 
-              cmd.CommandText = "ALTER TABLE VideoFile ADD Color integer";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE VideoFile ADD Color integer");
 
-              cmd.CommandText = "ALTER TABLE ActorTags ADD TagParentID integer";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD TagParentID integer");
 
-              cmd.CommandText = "ALTER TABLE ActorTags ADD Color integer";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Color integer");
 
-              cmd.CommandText = "ALTER TABLE Tags ADD TagParentID integer";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD TagParentID integer");
 
-              cmd.CommandText = "ALTER TABLE Tags ADD Color integer";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Color integer");
 
-              cmd.CommandText = "ALTER TABLE Actor ADD Link varchar(256)";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE Actor ADD Link varchar(256)");
 
-              cmd.CommandText = "ALTER TABLE Actor ADD GUID varchar(64)";
-              cmd.ExecuteNonQuery();
+              ExecuteAlterLogged(cmd, "ALTER TABLE Actor ADD GUID varchar(64)");
           }
           catch (Exception e)
           {
@@ -908,6 +896,19 @@ namespace VideoCatalogService
           // The version is written after every step has run, even if some were only logged as
           // errors. The next open will then return early.
           SetSetting("db_version", "9.36");
+      }
+
+      private void ExecuteAlterLogged(SqliteCommand cmd, string sql)
+      {
+          try
+          {
+              cmd.CommandText = sql;
+              cmd.ExecuteNonQuery();
+          }
+          catch (Exception e)
+          {
+              LogString("Probably already up to date: " + e.Message);
+          }
       }
   }
 }
