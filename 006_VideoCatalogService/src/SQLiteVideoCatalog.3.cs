@@ -21,7 +21,7 @@ namespace VideoCatalogService
       try
       {
         String pw = GetSetting("pw");
-        if (pw == "") SetSetting("pw", "CHANGE_ME_DEFAULT_PASSWORD");
+        if (pw == "") SetSetting("pw", Guid.NewGuid().ToString("N"));
       }
       catch (Exception ex)
       {
