@@ -332,6 +332,8 @@ namespace VideoCatalogService
 						foreach (string a_keyword in keywords)
 						{
 							string tag_name = EscapeQuotes(a_keyword.Trim());
+							if (tag_name.Length == 0)
+								continue;
 
 							DbCom.CommandText = "SELECT ID FROM Tags WHERE Name ='" + tag_name + "'";
 							object? tagid = DbCom.ExecuteScalar();
@@ -795,6 +797,8 @@ namespace VideoCatalogService
 						foreach (string a_keyword in keywords)
 						{
 							string tag_name = EscapeQuotes(a_keyword.Trim());
+							if (tag_name.Length == 0)
+								continue;
 
 							DbCom.CommandText = "SELECT ID FROM Tags WHERE Name ='" + tag_name + "'";
 							object? tagid = DbCom.ExecuteScalar();
