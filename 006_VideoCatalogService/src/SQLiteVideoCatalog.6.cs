@@ -536,8 +536,8 @@ namespace VideoCatalogService
                     if (!string.IsNullOrEmpty(video_query.Properties.Description))
                     {
                         // The text fields are joined with OR while Genre and Rating are joined
-                        // with AND, with no brackets. SQL binds AND tighter, so the genre and
-                        // rating tests only attach to the last text clause.
+                        // with AND; the text clauses are bracketed so the genre and rating tests
+                        // apply to all of them.
                         if (where_string != "")
                             where_string += "OR ";
                         where_string += BuildVideoPropertySearchString("Description", video_query.Properties.Description);
@@ -554,6 +554,9 @@ namespace VideoCatalogService
                             where_string += "OR ";
                         where_string += BuildVideoPropertySearchString("FilePath", video_query.Properties.FilePath);
                     }
+
+                    if (where_string != "")
+                        where_string = "(" + where_string + ") ";
 
                     if (video_query.Properties.Genre > 0)
                     {
@@ -1047,7 +1050,15 @@ namespace VideoCatalogService
                     else
                     {
                         where_line += "ThumbnailProperty.Property='" + EscapeQuotes(include_item.Property) + "' ";
-                        where_line += " AND ThumbnailProperty.Value" + MakeLikeSubstring(include_item.Value);
+                        where_line += " AND ThumbnailProperty.Value ";
+                        if (include_item.QueryOperator == QueryType.BETWEEN)
+                        {
+                            where_line += " BETWEEN '" + EscapeQuotes(include_item.Value) + "' AND '" + EscapeQuotes(include_item.Value2) + "'";
+                        }
+                        else
+                        {
+                            where_line += MakeLikeSubstring(include_item.Value);
+                        }
                     }
                     and_string = " OR ";
                 }
