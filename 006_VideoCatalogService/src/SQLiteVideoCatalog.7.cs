@@ -367,7 +367,7 @@ namespace VideoCatalogService
                   }
                   files = narrow_down_results;
                 }
-                if (!found_at_least_one)
+                if (!found_at_least_one || files.Count == 0)
                 {
                   files.Clear();
                   return files.ToArray();
