@@ -451,6 +451,7 @@ namespace VideoCatalogService
           // Search for each word in the search phrase
           // and then INTERSECT (keep what is in common)
           // with other search results to build compound match
+          bool first_keyword = true;
           foreach (string search_keyword in search)
           {
             ActorQuery sbq = new ActorQuery();
@@ -463,11 +464,12 @@ namespace VideoCatalogService
             sbq.IsIncludeCategoriesAND = false; // This is UNION (OR)
             sbq.IsIncludeKeywordsAND = false; 
             Actor[] search_actors = SearchActors(sbq, false);
-            if (search_actors.Length != 0)
+            if (search_actors != null)
             {
-              if(actors.Count == 0)
+              if(first_keyword)
               {
                 actors = search_actors.ToList();
+                first_keyword = false;
               } 
               else // Intersect 
               {
