@@ -164,6 +164,7 @@ namespace VideoCatalogService
             catch (Exception e)
             {
                 LogString("Change password failed:" + e.Message);
+                throw new FaultException("Change password failed:" + e.Message);
             }
         }
 
@@ -316,7 +317,7 @@ namespace VideoCatalogService
         {
             lock( m_VideoCatalog )
             {
-                string connectedPath = VideoCatalogInstanceManager.CatalogFilePath;
+                string connectedPath = CatalogFilePathOfInstance();
                 if( String.IsNullOrEmpty(connectedPath) )
                 {
                     LogString("No database connected");
@@ -380,7 +381,7 @@ namespace VideoCatalogService
         // The jobs lock the catalog themselves while they run, so starting one takes no lock here.
         public bool StartBackup()
         {
-            string connectedPath = VideoCatalogInstanceManager.CatalogFilePath;
+            string connectedPath = CatalogFilePathOfInstance();
             if( String.IsNullOrEmpty(connectedPath) )
             {
                 LogString("No database connected");
@@ -390,6 +391,14 @@ namespace VideoCatalogService
         }
 
         public BackupStatus GetBackupStatus() { return BackupJob.Status(); }
+
+        // The default instance's file is the one Connect recorded; another instance backs up its own file.
+        private string CatalogFilePathOfInstance()
+        {
+            if (m_InstanceID == VideoCatalogInstanceManager.GetOrCreateDefaultInstance())
+                return VideoCatalogInstanceManager.CatalogFilePath;
+            return (m_VideoCatalog as SQLiteVideoCatalog)?.GetCatalogFilePath();
+        }
 
         public void CancelBackup() { BackupJob.Cancel(); }
 
@@ -694,9 +703,8 @@ namespace VideoCatalogService
                 if (file_id == 0)
                 {
                     LogString("UploadFile Begin");
-                    file_id = m_NextUploadFileID;
-                    m_NextUploadFileID++;
-                    mode = FileMode.OpenOrCreate;
+                    file_id = System.Threading.Interlocked.Increment(ref m_NextUploadFileID) - 1;
+                    mode = FileMode.Create;
                 }
 
                 // add this upload to the folder, with a unified name
