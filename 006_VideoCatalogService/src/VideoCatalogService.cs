@@ -231,7 +231,7 @@ namespace VideoCatalogService
             int len = root.Length;
             var shortPath = local_path.Substring(0, len);
             var sLow = shortPath.ToLower();
-            if (sLow != root)
+            if (sLow != root.ToLower())
                 return null;
             var rest = local_path.Substring(shortPath.Length);
 
