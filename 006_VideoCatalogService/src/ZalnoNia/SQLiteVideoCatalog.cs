@@ -741,7 +741,7 @@ sqlCmd.Dispose();
                 SQLiteDataAdapter adapter;
                 DataSet ds = new DataSet();
 
-                sqlCmd.CommandText = "SELECT DISTINCT ID, Name FROM Tags INNER JOIN TaggedVideos ON taggedvideos.TagID = Tags.ID Order by Name COLLATE NOCASE";
+                sqlCmd.CommandText = "SELECT DISTINCT Tags.ID, Name FROM Tags INNER JOIN TaggedVideos ON taggedvideos.TagID = Tags.ID Order by Name COLLATE NOCASE";
 
                 adapter = new SQLiteDataAdapter(sqlCmd);
                 
@@ -1649,7 +1649,7 @@ sqlCmd.Dispose();
 
             sqlCmd = this.m_SqlCon.CreateCommand();
 
-            Collection<Actor> list = null;
+            Collection<Actor> list = new Collection<Actor>();
             try
             {
                 this.m_LastError = "";
@@ -2219,6 +2219,9 @@ sqlCmd.Dispose();
 
                     s_filter = s_filter + "VideoFile.FilePath LIKE '%" + EscapeQuotes(video_query.Properties.FilePath) + "%' ";
                 }
+
+                if (s_filter != "")
+                    s_filter = "(" + s_filter + ") ";
 
                 if (video_query.Properties.Genre > 0)
                 {
@@ -2976,7 +2979,7 @@ sqlCmd.Dispose();
             if(IV != null)
                 iv = Convert.ToBase64String(IV);
 
-            sqlCmd.CommandText = "INSERT into VideoFile (FilePath, Title, LengthSeconds, Description, Genre, Rating, Link, Image, IndexTime, FileSize, Encrypted, IV) VALUES ('" + file_path + "','" + title2 + "','" + video_length + "','" + descriptiion + "','" + genre + "', '" + rating + "', '" + link2 + "', @photo, datetime('now','localtime'), '" + file_size+"', '"+encrypted_path+"', '"+iv+"')";
+            sqlCmd.CommandText = "INSERT into VideoFile (FilePath, Title, LengthSeconds, Description, Genre, Rating, Link, Image, IndexTime, FileSize, Encrypted, IV) VALUES ('" + file_path + "','" + title2 + "','" + video_length.ToString(CultureInfo.InvariantCulture) + "','" + descriptiion + "','" + genre + "', '" + rating + "', '" + link2 + "', @photo, datetime('now','localtime'), '" + file_size+"', '"+encrypted_path+"', '"+iv+"')";
 
             int Size = 0;
             if (preview != null)
@@ -3112,6 +3115,7 @@ sqlCmd.Dispose();
                     sqlCmd.ExecuteNonQuery();
                 }
 
+                ds = new DataSet();
                 sqlCmd.CommandText = "SELECT ID FROM ActorCompanionImage WHERE Path='" + EscapeQuotes(file_path) + "'";
                 adapter = new SQLiteDataAdapter(sqlCmd);
                 adapter.Fill(ds);
@@ -3199,7 +3203,7 @@ sqlCmd.Dispose();
 
             try
             {
-                sqlCmd.CommandText = "INSERT into VideoTags (Name) VALUES (@tag_text)";
+                sqlCmd.CommandText = "INSERT into Tags (Name) VALUES (@tag_text)";
                 sqlCmd.Parameters.AddWithValue("@tag_text", tag_text);
                 sqlCmd.ExecuteNonQuery();
                 sqlCmd.Parameters.Clear();
