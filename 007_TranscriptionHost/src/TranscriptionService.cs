@@ -58,6 +58,7 @@ namespace TranscriptionHost
 
         public TranscriptionSegment[] TranscribeWav(string wavPath, string modelPath, string language)
         {
+            bool whisperLockTaken = false;
             var totalSw = Stopwatch.StartNew();
             try
             {
@@ -148,8 +149,8 @@ namespace TranscriptionHost
                             // model between the first check and this task running.
                             if (_whisperFactory == null || _loadedModelPath != modelPath)
                             {
-                                // Disposing the old factory while another job is still using it is
-                                // not prevented here.
+                                // Jobs hold this lock while using the factory, so disposing it
+                                // here cannot cut off another job.
                                 _whisperFactory?.Dispose();
                                 _whisperFactory = WhisperFactory.FromPath(modelPath);
                                 _loadedModelPath = modelPath;
@@ -184,6 +185,16 @@ namespace TranscriptionHost
                 {
                     modelSw.Stop();
                     Console.WriteLine($"TranscribeWav: Whisper model already cached, skipping load ({modelSw.ElapsedMilliseconds}ms)");
+                }
+
+                Monitor.Enter(_whisperLock, ref whisperLockTaken);
+                // Held until processing ends, so no other job can swap or dispose the factory
+                // while this one uses it; rechecked because another job may have swapped it.
+                if (_whisperFactory == null || _loadedModelPath != modelPath)
+                {
+                    _whisperFactory?.Dispose();
+                    _whisperFactory = WhisperFactory.FromPath(modelPath);
+                    _loadedModelPath = modelPath;
                 }
 
                 var processorSw = Stopwatch.StartNew();
@@ -283,6 +294,10 @@ namespace TranscriptionHost
                 // reason is left in the update queue, so callers must poll GetUpdates to tell an
                 // error from silent audio.
                 return Array.Empty<TranscriptionSegment>();
+            }
+            finally
+            {
+                if (whisperLockTaken) Monitor.Exit(_whisperLock);
             }
         }
     }
