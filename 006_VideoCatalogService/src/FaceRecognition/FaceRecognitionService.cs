@@ -206,6 +206,9 @@ namespace VideoCatalogService.FaceRecognition
                 if (_disposed) return;
                 _disposed = true;
                 _isInitialized = false;
+                // Take every engine so work already running finishes before the engines are disposed.
+                if (_poolSemaphore != null)
+                    for (int i = 0; i < _allEngines.Count; i++) _poolSemaphore.Wait();
                 foreach (var engine in _allEngines) engine.Dispose();
                 _allEngines.Clear();
                 _poolSemaphore?.Dispose();
