@@ -665,8 +665,15 @@ namespace ZalnoNia
             string pw = AskText(Application.Current.TryFindResource("Menu_SetPassword") as string ?? "Set catalog password", "");
             if (pw == null)
                 return;
-            await m_VideoCatalogAdmin.ChangePasswordAsync(pw);
-            m_CatalogPassword = pw;
+            try
+            {
+                await m_VideoCatalogAdmin.ChangePasswordAsync(pw);
+                m_CatalogPassword = pw;
+            }
+            catch (Exception ex)
+            {
+                new FvcDialog(Application.Current.TryFindResource("Menu_SetPassword") as string ?? "Set catalog password", ex.Message).ShowDialog();
+            }
         }
 
         private void OnBackup(object sender, RoutedEventArgs e)
