@@ -39,6 +39,31 @@ public class CatalogTests
     }
 
     [Fact]
+    public void SearchTaggingAndBinRules()
+    {
+        var catalog = new SQLiteVideoCatalog();
+        Assert.True(catalog.Connect(NewCatalogPath(), ""));
+        Assert.NotEmpty(catalog.GetGenres());
+
+        // Stored genre 2 is genre 1 in a query.
+        long beach = catalog.AddVideo("/v/beach.mp4", "Beach day", 1, "", 2, 0, "", null, 1, "", null);
+        catalog.AddVideo("/v/dunes.mp4", "Beach dunes", 1, "", 5, 0, "", null, 1, "", null);
+        catalog.AddVideo("/v/sea.mp4", "Sea", 1, "", 2, 0, "", null, 1, "", null);
+        var byTextAndGenre = new VideoQuery { Properties = new VideoQueryProperties { Title = "Beach", Description = "Beach", Genre = 1 } };
+        Assert.Equal(new[] { beach }, catalog.SearchVideos(byTextAndGenre).Select(v => v.ID));
+        // "beach" and "sea" share no video, so a later term cannot bring results back.
+        Assert.Empty(catalog.SearchVideosFromString("beach sea dunes"));
+
+        catalog.TagVideo(beach, "sun,,sand");
+        Assert.DoesNotContain(catalog.GetAllVideoTags(), t => t.Name == "");
+
+        var bin = catalog.CreateBin("smart", 0, 0, new VideoQuery { IncludeKeywords = new[] { "sun" } });
+        catalog.SetBinQuery(bin.BinID, null);
+        Assert.Null(catalog.GetBinQuery(bin.BinID));
+        catalog.Disconnect();
+    }
+
+    [Fact]
     public void CatalogWithPasswordDoesNotOpenWithoutIt()
     {
         string path = NewCatalogPath();

@@ -246,6 +246,9 @@ public class ServerHostTests
         foreach (var path in new[] { "stats", "classifications/labels", "thumbnails/search?search=x", "subtitles/search?search=hi", "apikeys", $"actors/{actor}" })
             Assert.True(Get(path).IsSuccessStatusCode, path);
         Assert.Equal("rest.mp4", Data(Get("videos?search=rest"))[0].GetProperty("title").GetString());
+        long low = Data(Post("videos", new { path = "/clips/rated-low.mp4", title = "rated-low", rating = 1 })).GetProperty("id").GetInt64();
+        Post("videos", new { path = "/clips/rated-high.mp4", title = "rated-high", rating = 5 });
+        Assert.Equal(new[] { low }, Data(Get("videos?title=rated&maxRating=2")).EnumerateArray().Select(v => v.GetProperty("id").GetInt64()));
         // Indexing is refused before anything is queued: 503 without the indexer host, else 404 (no file).
         bool indexer = File.Exists(AppContext.BaseDirectory + "ImgCapHost" + (OperatingSystem.IsWindows() ? ".exe" : ""));
         Assert.Equal(indexer ? NotFound : ServiceUnavailable, Post($"videos/{video}/index", null).StatusCode);
@@ -290,8 +293,12 @@ public class ServerHostTests
     [Fact]
     public void RestUploadAddsVideoAndImage()
     {
+        // Staging folders left from before a restart are not reused.
+        for (int stale = 1; stale <= 10; stale++)
+            Directory.CreateDirectory($"{m_Host.Root}/upload/{stale}");
         var form = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 0, 0, 0, 24 }), "file", "holiday.mp4" } };
         long upload = Json(Post("upload/video", form)).GetProperty("uploadId").GetInt64();
+        Assert.True(upload > 10);
         var done = Data(Post($"upload/video/{upload}/complete", new { title = "Holiday" }));
         Assert.Equal(m_Host.Root + "/dest/holiday.mp4", done.GetProperty("filePath").GetString());
         long video = done.GetProperty("id").GetInt64();
