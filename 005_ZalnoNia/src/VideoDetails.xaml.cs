@@ -1818,13 +1818,13 @@ namespace ZalnoNia
 
                 // Packs the brush colour as A,R,G,B from the high byte down, the layout ToColor
                 // unpacks. For example, opaque Red (A=255, R=255, G=0, B=0) becomes 0xFFFF0000.
-                uint redmask = ((uint)native.A) << 24;
-                uint greenmask = ((uint)native.R) << 16;
-                uint bluemask = ((uint)native.G) << 8;
-                uint alphamask = ((uint)native.B);
+                uint alphamask = ((uint)native.A) << 24;
+                uint redmask = ((uint)native.R) << 16;
+                uint greenmask = ((uint)native.G) << 8;
+                uint bluemask = ((uint)native.B);
                 // The four shifted bytes never overlap, so adding them gives the same result as
                 // OR-ing them and cannot carry between bytes.
-                uint color = redmask + greenmask + bluemask + alphamask;
+                uint color = alphamask + redmask + greenmask + bluemask;
 
                 await MainWindow.m_MainWindow.SetColorToSelectedVideos(color);
             }
