@@ -146,7 +146,7 @@ namespace ZalnoNia
                             // to, so they are dropped. They are still counted in framesToProcess,
                             // so the bar may stop short of 100% when some are dropped.
                             if (capturedImage.id <= 0) continue;
-                            framesToScore.Add((capturedImage, (long)capturedImage.id));
+                            framesToScore.Add((capturedImage, capturedImage.id));
                         }
                     }
 

@@ -1194,7 +1194,7 @@ namespace ZalnoNia
         //=================================================================================================
         private async void OnOpenPreferences(object sender, RoutedEventArgs e)
         {
-            await MainWindow.m_MainWindow.ShowPreferences(12);
+            await MainWindow.m_MainWindow.ShowPreferences(MainWindow.PreferencesPageImages);
         }
 
         //=================================================================================================

@@ -1005,7 +1005,7 @@ namespace ZalnoNia
             try
             {
                 if (m_SourceActorEmbeddings != null
-                    && m_SourceActorEmbeddings.TryGetValue((long)actor.ID, out ActorFaceEmbeddingEntry src_emb)
+                    && m_SourceActorEmbeddings.TryGetValue(actor.ID, out ActorFaceEmbeddingEntry src_emb)
                     && src_emb.Embedding != null
                     && src_emb.Embedding.Length > 0)
                 {

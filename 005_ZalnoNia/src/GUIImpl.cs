@@ -204,7 +204,7 @@ namespace ZalnoNia
          } else if (min >= max) {
             // min >= max marks the work as indeterminate; -1, -1 is the form UpdateGlobalProgress
             // receives for that.
-            MainWindow.m_MainWindow.UpdateGlobalProgress((int)-1, (int)-1, message);
+            MainWindow.m_MainWindow.UpdateGlobalProgress(-1, -1, message);
          } else {
             // Rebased to start at zero, e.g. value 30 with min 10 and max 110 gives 20 of 100.
             MainWindow.m_MainWindow.UpdateGlobalProgress(value - min, max - min, message);

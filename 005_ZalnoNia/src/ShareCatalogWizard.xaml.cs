@@ -53,7 +53,7 @@ namespace ZalnoNia
             InitializeComponent();
             if (MainWindow.m_MainWindow != null)
             {
-                Owner = (Window)MainWindow.m_MainWindow;
+                Owner = MainWindow.m_MainWindow;
             }
         }
         void OnClose(object sender, RoutedEventArgs e)
@@ -1207,7 +1207,6 @@ namespace ZalnoNia
 
                 foreach (ManagementObject share in searcher.Get())
                 {
-                    ManagementObject mShareObject = (ManagementObject)share;
                     // Get the the share name in quotes
                     string tShareName = "";
                     // RelativePath has the form Win32_Share.Name="X"; the first quoted part is
@@ -1223,7 +1222,7 @@ namespace ZalnoNia
                     {
                         // A ReturnValue of 0 means the delete succeeded. When no share matches,
                         // the method also returns true.
-                        uint rc = (uint)mShareObject.InvokeMethod("Delete", null, null).Properties["ReturnValue"].Value;
+                        uint rc = (uint)share.InvokeMethod("Delete", null, null).Properties["ReturnValue"].Value;
 
                         if (rc != 0)
                         {

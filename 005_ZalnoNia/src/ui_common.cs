@@ -460,12 +460,12 @@ namespace ZalnoNia
                                 browser.GetHost().CloseDevTools();
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuImageAsVideoThumb:
+                            case CefMenuImageAsVideoThumb:
                             {
                                 DownloadHandler.RegisterDownloadAction(browser, m_SourceUrl, DownloadHandler.url_action.ActionVideoThumbnail);
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuImageNewActorPortrait:
+                            case CefMenuImageNewActorPortrait:
                             {
                                 DownloadHandler.ActionData action = new DownloadHandler.ActionData();
                                 action.action = DownloadHandler.url_action.ActionActorPortrait;
@@ -476,24 +476,24 @@ namespace ZalnoNia
                                 DownloadHandler.RegisterDownloadAction(browser, m_SourceUrl, action);
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuActorFirst:
+                            case CefMenuActorFirst:
                             {
                                 // m_Text is set here, because these entries are offered only when
                                 // text was selected.
                                 MainWindow.m_MainWindow.actors.SetFirstName(m_Text.Trim());
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuActorLast:
+                            case CefMenuActorLast:
                             {
                                 MainWindow.m_MainWindow.actors.SetLastName(m_Text.Trim());
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuActorBio:
+                            case CefMenuActorBio:
                             {
                                 MainWindow.m_MainWindow.actors.SetBio(m_Text.Trim());
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuActorLink:
+                            case CefMenuActorLink:
                             {
                                 if (m_Link != "")
                                 {
@@ -505,14 +505,14 @@ namespace ZalnoNia
                                 }
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuActorKeywords:
+                            case CefMenuActorKeywords:
                             {
                                 // Keywords take the selection untrimmed, unlike the other actor
                                 // fields.
                                 MainWindow.m_MainWindow.actors.SetKeywords(m_Text);               
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSave:
+                            case CefMenuSave:
                             {
                                 String url = "";
                                 // The image source is preferred over the link, and url stays empty
@@ -535,7 +535,7 @@ namespace ZalnoNia
                                 DownloadHandler.RegisterDownloadAction(browser, url, action_data);
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveLink:
+                            case CefMenuSaveLink:
                             {
                                 String url = m_Link;
                                 bool shift_down = true;
@@ -550,7 +550,7 @@ namespace ZalnoNia
                                 DownloadHandler.RegisterDownloadAction(browser, url, action_data);
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveLinkAs:
+                            case CefMenuSaveLinkAs:
                             {
                                 String url = m_Link;
                                 bool shift_down = false;
@@ -564,7 +564,7 @@ namespace ZalnoNia
                                 DownloadHandler.RegisterDownloadAction(browser, url, action_data);
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveAs:
+                            case CefMenuSaveAs:
                             {
                                 bool shift_down = false;
                                 bool file_name  = false;
@@ -580,7 +580,7 @@ namespace ZalnoNia
                                 DownloadHandler.RegisterDownloadAction(browser, url, action_data);
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveAndClose:
+                            case CefMenuSaveAndClose:
                             {
                                 String url = "";
                                 if (m_SourceUrl != "") url = m_SourceUrl;
@@ -596,7 +596,7 @@ namespace ZalnoNia
                                 DownloadHandler.RegisterDownloadAction(browser, url, action_data);
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveVideo:
+                            case CefMenuSaveVideo:
                             {
                                 bool shift_down = true;
                                 bool ctrl_down  = false;
@@ -613,7 +613,7 @@ namespace ZalnoNia
                                 }
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveVideoAs:
+                            case CefMenuSaveVideoAs:
                             {
                                 // The other entries fix the flags. This one reads Shift and Ctrl
                                 // as they are held at the moment the entry is clicked.
@@ -631,7 +631,7 @@ namespace ZalnoNia
                                 }
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveAsAndClose:
+                            case CefMenuSaveAsAndClose:
                             {
                                 String url = "";
                                 if (m_SourceUrl != "") url = m_SourceUrl;
@@ -647,7 +647,7 @@ namespace ZalnoNia
                                 DownloadHandler.RegisterDownloadAction(browser, url, action_data);
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveVideoAndClose:
+                            case CefMenuSaveVideoAndClose:
                             {
                                 if (m_Link != "")
                                 {
@@ -662,7 +662,7 @@ namespace ZalnoNia
                                 }
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSaveVideoAsAndClose:
+                            case CefMenuSaveVideoAsAndClose:
                             {
                                 if (m_Link != "")
                                 {
@@ -676,7 +676,7 @@ namespace ZalnoNia
                                 }
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuOpenTab:
+                            case CefMenuOpenTab:
                             {
                                 if (m_Link != "")
                                 {
@@ -684,17 +684,17 @@ namespace ZalnoNia
                                 }
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuCloseTab:
+                            case CefMenuCloseTab:
                             {
                                 MainWindow.m_MainWindow.CloseBrowserTab();
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSearchActors:
+                            case CefMenuSearchActors:
                             {
                                 await MainWindow.m_MainWindow.SetActorSearchText(m_Text.Trim());
                                 break;
                             }
-                            case (CefSharp.CefMenuCommand)CefMenuSearchVideos:
+                            case CefMenuSearchVideos:
                             {
                                 // This uses the full trimmed selection, not the 10-character
                                 // label.

@@ -13,18 +13,17 @@ namespace VideoCatalogService
   {
       public void CreateDatabase()
       {
-          SqliteCommand cmd = new SqliteCommand();
           // connection must exist!
 
 
-          cmd = m_SqlCon.CreateCommand();
+          SqliteCommand cmd = m_SqlCon.CreateCommand();
 
 
 
 
           // SQLite applies page_size only before the first table is written (or on a later
           // VACUUM), so on an existing file this setting has no effect.
-          cmd.CommandText = "PRAGMA page_size = 32768;";
+          cmd.CommandText = $"PRAGMA page_size = {CatalogPageSize};";
           cmd.ExecuteNonQuery();
 
           // A negative cache_size counts KiB rather than pages: -4096 gives about 4 MiB of cache

@@ -143,7 +143,7 @@ namespace VideoCatalogService
 								// A missing source thumbnail becomes -1, because the tuple's field
 								// is a plain long rather than long?.
 								result_list.Add((rdr.GetInt64(0), (byte[])rdr["Embedding"],
-									rdr.IsDBNull(2) ? (long)-1 : rdr.GetInt64(2),
+									rdr.IsDBNull(2) ? -1 : rdr.GetInt64(2),
 									rdr.IsDBNull(3) ? null : rdr.GetString(3),
 									rdr.IsDBNull(4) ? null : rdr.GetString(4)));
 							}

@@ -914,9 +914,7 @@ namespace VideoCatalogService
         /// </summary>
         public SqliteCommand GetSqliteCommand()
         {
-            SqliteCommand sqlCmd = new SqliteCommand();
-            sqlCmd = m_SqlCon.CreateCommand();
-            return sqlCmd;
+            return m_SqlCon.CreateCommand();
         }
 
         /// <summary>
