@@ -454,16 +454,16 @@ namespace VideoCatalogService
           bool first_keyword = true;
           foreach (string search_keyword in search)
           {
-            ActorQuery sbq = new ActorQuery();
-            sbq.Properties = new ActorQueryProperties();
-            sbq.Properties.Bio = search_keyword;
-            sbq.Properties.FirstName = search_keyword;
-            sbq.Properties.LastName = search_keyword;
-            sbq.Properties.Link = search_keyword;
-            sbq.IncludeKeywords = new string[1] { search_keyword };
-            sbq.IsIncludeCategoriesAND = false; // This is UNION (OR)
-            sbq.IsIncludeKeywordsAND = false; 
-            Actor[] search_actors = SearchActors(sbq, false);
+            ActorQuery keyword_query = new ActorQuery();
+            keyword_query.Properties = new ActorQueryProperties();
+            keyword_query.Properties.Bio = search_keyword;
+            keyword_query.Properties.FirstName = search_keyword;
+            keyword_query.Properties.LastName = search_keyword;
+            keyword_query.Properties.Link = search_keyword;
+            keyword_query.IncludeKeywords = new string[1] { search_keyword };
+            keyword_query.IsIncludeCategoriesAND = false; // This is UNION (OR)
+            keyword_query.IsIncludeKeywordsAND = false; 
+            Actor[] search_actors = SearchActors(keyword_query, false);
             if (search_actors != null)
             {
               if(first_keyword)

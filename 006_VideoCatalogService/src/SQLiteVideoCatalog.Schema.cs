@@ -333,11 +333,11 @@ namespace VideoCatalogService
               using (var transaction = m_SqlCon.BeginTransaction())
               {
                   cmd.Transaction = transaction;
-                  foreach (var genreverte in genrearray)
+                  foreach (var genre_title in genrearray)
                   {
                       // Titles are pasted into the SQL text, so a title containing a single quote
                       // would break the statement.
-                      cmd.CommandText = "INSERT into Genre (Title) VALUES ('" + genreverte + "')";
+                      cmd.CommandText = "INSERT into Genre (Title) VALUES ('" + genre_title + "')";
                       cmd.ExecuteNonQuery();
                   }
                   transaction.Commit();
