@@ -1,5 +1,5 @@
 // Stand-in for DlibDotNet (not served): the plain value and matrix types that
-// 006_VideoCatalogService/src/FaceRecognition calls. They hold managed data; nothing native.
+// VideoCatalogService/src/FaceRecognition calls. They hold managed data; nothing native.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for DlibDotNet (not served): the detectors, the pose predictor and the image
-// functions that 006_VideoCatalogService/src/FaceRecognition calls. Loading a model file that does
+// functions that VideoCatalogService/src/FaceRecognition calls. Loading a model file that does
 // not exist throws FileNotFoundException; everything that needs dlib's native engine throws
 // NotSupportedException, because no native dlib is on these machines.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for DlibDotNet.Dnn (not served): the two networks that
-// 006_VideoCatalogService/src/FaceRecognition/DlibFaceEngine.cs loads (MMOD face detector, ResNet
+// VideoCatalogService/src/FaceRecognition/DlibFaceEngine.cs loads (MMOD face detector, ResNet
 // face encoder) and their output list. A missing model file throws FileNotFoundException; loading
 // or running a network needs dlib's native engine and throws NotSupportedException.
 using System.Collections;

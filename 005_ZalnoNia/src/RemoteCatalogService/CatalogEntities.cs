@@ -1,4 +1,4 @@
-// Client copies of the catalog service's data contracts (006_VideoCatalogService/src/CatalogEntities.cs): the
+// Client copies of the catalog service's data contracts (VideoCatalogService/src/CatalogEntities.cs): the
 // contract Name, Namespace and member names match the server's, so its replies bind.
 using System.Runtime.Serialization;
 
