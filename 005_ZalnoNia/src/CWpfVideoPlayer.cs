@@ -1,7 +1,7 @@
 // CWpfVideoPlayer: drives the player panel (VideoPlayerWindow, Fullscreen) and is the transport the
 // folder tree, scripts and DeviceInput/WpfTransportTarget reach. It shipped in the C++/CLI
 // VideoPlayer.dll and no source of it is here; it is written from its callers and kept in the
-// client because it works on the client's ApplicationSettings and on MyHwndHost (008_VideoPlayer).
+// client because it works on the client's ApplicationSettings and on MyHwndHost (VideoPlayer).
 // Playback goes through MyHwndHost to the native player, a stand-in in stubs/VideoPlayer that keeps
 // position, length, rate and volume but decodes nothing.
 using System;
