@@ -5,7 +5,7 @@ using System.Xml;
 namespace ZalnoNia
 {
 	/// <summary>
-	/// Client bindings for the server's four HTTP endpoints (004_Host Program.cs): the catalog, user auth
+	/// Client bindings for the server's four HTTP endpoints (Host Program.cs): the catalog, user auth
 	/// and user management endpoints share one buffered MTOM binding, the upload endpoint streams.
 	/// </summary>
 	public static class ServiceBindings
