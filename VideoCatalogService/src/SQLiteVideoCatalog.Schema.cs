@@ -355,36 +355,29 @@ namespace VideoCatalogService
 
 
           // Alter exsting tables for version 4.5
-          try
-          {
-              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Link varchar(256)");
-              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Description varchar(256)");
-              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Image blob");
+          ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Link varchar(256)");
+          ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Description varchar(256)");
+          ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Image blob");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Link varchar(256)");
-              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Description varchar(256)");
-              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Image blob");
+          ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Link varchar(256)");
+          ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Description varchar(256)");
+          ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Image blob");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE Bin ADD Query blob");
+          ExecuteAlterLogged(cmd, "ALTER TABLE Bin ADD Query blob");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE VideoFile ADD Color integer");
+          ExecuteAlterLogged(cmd, "ALTER TABLE VideoFile ADD Color integer");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD TagParentID integer");
+          ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD TagParentID integer");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Color integer");
+          ExecuteAlterLogged(cmd, "ALTER TABLE ActorTags ADD Color integer");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD TagParentID integer");
+          ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD TagParentID integer");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Color integer");
+          ExecuteAlterLogged(cmd, "ALTER TABLE Tags ADD Color integer");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE Actor ADD Link varchar(256)");
+          ExecuteAlterLogged(cmd, "ALTER TABLE Actor ADD Link varchar(256)");
 
-              ExecuteAlterLogged(cmd, "ALTER TABLE Actor ADD GUID varchar(64)");
-          }
-          catch (Exception e)
-          {
-              LogString("Probably already up to date: " + e.Message);
-          }
+          ExecuteAlterLogged(cmd, "ALTER TABLE Actor ADD GUID varchar(64)");
 
 
           // Add serverpath to companion images
