@@ -196,9 +196,8 @@ namespace VideoCatalogService
 						    for (int p = 0; p < rows_count; p++)
 						    {
 							    ret[p] = new VideoPlaylist();
-							    // This direct cast throws if a Name is NULL, and the catch then
-							    // leaves ret partly filled.
-							    ret[p].Name = (string)ds.Tables[0].Rows[p]["Name"];
+							    // A NULL Name, which CreateVideoPlaylist allows, comes back as null.
+							    ret[p].Name = ds.Tables[0].Rows[p]["Name"] as string;
 							    ret[p].ID = Convert.ToInt64(ds.Tables[0].Rows[p]["PlaylistID"]);
 						    }
 					    }
@@ -275,7 +274,10 @@ namespace VideoCatalogService
                     using (var cmd = Db.CreateCommand())
 				    {
 
-					    cmd.CommandText = "INSERT into VideoPlaylist ( PlaylistID, Place, VideoClipID ) VALUES ('" + playlist_id.ToString() + "','" + order_index.ToString() + "','" + clip_id.ToString() + "')";
+					    cmd.CommandText = "UPDATE VideoPlaylist SET VideoClipID = @clip WHERE PlaylistID = @playlist AND Place = @place";
+					    cmd.Parameters.AddWithValue("@clip", clip_id);
+					    cmd.Parameters.AddWithValue("@playlist", playlist_id);
+					    cmd.Parameters.AddWithValue("@place", order_index);
 					    cmd.ExecuteNonQuery();
 				    }
                 }
@@ -596,11 +598,11 @@ namespace VideoCatalogService
                 {
                     using (var cmd = Db.CreateCommand())
                     {
-                        cmd.CommandText = "DELETE FROM Subtitle WHERE VideoFileID = '" + video_id.ToString() + "'";
-                        cmd.ExecuteNonQuery();
-
                         cmd.CommandText = "DELETE FROM SubtitleSearch WHERE ROWID IN ( " +
                            "SELECT a.ROWID FROM SubtitleSearch a INNER JOIN Subtitle b ON (a.rowid = b.ID ) WHERE b.VideoFileID = '" + video_id.ToString() + "')";
+                        cmd.ExecuteNonQuery();
+
+                        cmd.CommandText = "DELETE FROM Subtitle WHERE VideoFileID = '" + video_id.ToString() + "'";
                         cmd.ExecuteNonQuery();
                     }
                 }

@@ -64,6 +64,26 @@ public class CatalogTests
     }
 
     [Fact]
+    public void PlaylistAndSubtitleRules()
+    {
+        var catalog = new SQLiteVideoCatalog();
+        Assert.True(catalog.Connect(NewCatalogPath(), ""));
+        long unnamed = catalog.CreateVideoPlaylist(null);
+        long named = catalog.CreateVideoPlaylist("Trips");
+        Assert.Equal(new[] { unnamed, named }, catalog.GetAllVideoPlaylists().Select(p => p.ID));
+
+        catalog.SetClipToPlaylist(named, 0, 5);
+        catalog.UpdatePlaylistClip(named, 0, 7);
+        Assert.Equal(new[] { 7 }, catalog.GetPlaylistClipIDs(named));
+
+        long video = catalog.AddVideo("/videos/port.mp4", "Port", 5, "", 0, 0, "", null, 1, "", null);
+        catalog.SetSubtitle(new Subtitle { VideoFileID = video, StartTime = 0, EndTime = 1, Text = "harbour" });
+        catalog.RemoveSubtitlesFromVideo(video);
+        Assert.Null(catalog.SearchSubtitlesFromString("harbour", -1));
+        catalog.Disconnect();
+    }
+
+    [Fact]
     public void CatalogWithPasswordDoesNotOpenWithoutIt()
     {
         string path = NewCatalogPath();
