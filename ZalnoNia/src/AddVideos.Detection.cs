@@ -244,7 +244,7 @@ namespace ZalnoNia
                         if (RunImageTagging)
                         {
                             var imageTagResults = await Task.Run(() =>
-                                tagService!.TagImage(imageData!));
+                                tagService!.TagImage(imageData!, tagSensitivity));
                             foreach (var imageTagResult in imageTagResults)
                             {
                                 await m_VideoCatalog.SaveSceneClassificationAsync(

@@ -570,12 +570,15 @@ namespace ZalnoNia
                 // Use the Duplex Service to upload the images
                 foreach (string path in file_paths)
                 {
-                    FileStream video_file_stream = null;
+                    Stream video_file_stream = null;
                     try
                     {
                         // FileShare.Read lets other readers keep the file open while it is
                         // uploaded.
-                        video_file_stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        var (zip_path, entry_path) = ZipImageHelper.ParseZipEntryPath(path);
+                        video_file_stream = ZipImageHelper.IsZipEntryPath(path)
+                            ? ZipImageHelper.GetImageStreamFromZipEntry(zip_path, entry_path)
+                            : new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                         RemoteCatalogUploadService.ResponseFile response_file = new RemoteCatalogUploadService.ResponseFile();
                         response_file.byteStart = 0;
                         response_file.FileByteStream = video_file_stream;

@@ -628,11 +628,14 @@ namespace ZalnoNia
                 bool first_image = true;
                 foreach (string path in file_paths)
                 {
-                    FileStream video_file_stream = null;
+                    Stream video_file_stream = null;
                     try
                     {
                         // Upload the image file
-                        video_file_stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        var (zip_path, entry_path) = ZipImageHelper.ParseZipEntryPath(path);
+                        video_file_stream = ZipImageHelper.IsZipEntryPath(path)
+                            ? ZipImageHelper.GetImageStreamFromZipEntry(zip_path, entry_path)
+                            : new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
 
                         ResponseFile response_file = new ResponseFile();
                         response_file.byteStart = 0;
